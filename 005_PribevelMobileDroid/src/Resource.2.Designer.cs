@@ -1,0 +1,14 @@
+namespace Pribevel.Mobile.Droid
+{
+	public partial class Resource
+	{
+		public partial class Style
+		{
+			static Style() => global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+
+			private Style()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Pribevel.Store.Mapping
+{
+    public enum MergeStrategies
+    {
+        OverwriteTarget,
+        PreferTarget
+    }
+}

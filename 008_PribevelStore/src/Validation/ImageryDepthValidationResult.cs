@@ -1,0 +1,12 @@
+namespace Pribevel.Store.Validation
+{
+    /// <summary>
+    /// Carries no data.
+    /// </summary>
+    internal class ImageryDepthValidationResult
+    {
+        public ImageryDepthValidationResult()
+        {
+        }
+    }
+}

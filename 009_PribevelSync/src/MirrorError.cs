@@ -1,0 +1,12 @@
+namespace Pribevel.Sync {
+
+	/// <summary>
+	/// Reason a mirror job failed; None is the default value 0.
+	/// </summary>
+	public enum MirrorError {
+		None,
+		JobCancelled,
+		Offline,
+		UnknownError
+	}
+}

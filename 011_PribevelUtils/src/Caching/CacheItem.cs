@@ -1,0 +1,17 @@
+using System;
+
+namespace Pribevel.Utils.Caching
+{
+    public class CacheItem<T>
+    {
+        public DateTime Expires { get; private set; }
+        public T Data { get; private set; }
+
+        public CacheItem(TimeSpan expiresIn, T data)
+        {
+            // Uses local time; compare Expires against DateTime.Now, not UtcNow.
+            Expires = DateTime.Now.Add(expiresIn);
+            Data = data;
+        }
+    }
+}
