@@ -16,5 +16,10 @@ public enum CameraSensorEventName {
     [Description("Capture Finishing")] CaptureFinishing,
     [Description("Capture Finished")] CaptureFinished,
     [Description("Capture Failed")] CaptureFailed,
-    [Description("Capture Cancelled")] CaptureCancelled
+    [Description("Capture Cancelled")] CaptureCancelled,
+    /// <summary>
+    /// The names the Android camera uses for finished and failed.
+    /// </summary>
+    [Description("Capture Finished")] CaptureCompleted = CaptureFinished,
+    [Description("Capture Failed")] CaptureError = CaptureFailed
 }

@@ -5,6 +5,8 @@ namespace Pribevel.Cameras {
     public enum CameraSettingValueMode {
         NotSet,
         Specified,
-        NotSupported
+        NotSupported,
+        Auto,
+        RadioList
     }
 }

@@ -6,5 +6,10 @@ namespace Pribevel.Cameras;
 public enum CameraStatus {
     NotConnected,
     Ready,
-    Busy
+    Busy,
+    /// <summary>
+    /// The names the NeoSpectra and Android cameras report: connected is ready to capture.
+    /// </summary>
+    CONNECTED = Ready,
+    NOT_CONNECTED = NotConnected
 }

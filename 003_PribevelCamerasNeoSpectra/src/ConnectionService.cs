@@ -329,7 +329,7 @@ namespace Pribevel.Cameras.NeoSpectra
             // cleanup does not run, so the handler stays attached.
             if(tableWavelength.Length != 0 && tableRefl.Length != 0)
             {
-                SpectraReading reading = new SpectraReading(tableWavelength, tableRefl, true);
+                SpectraReading reading = new SpectraReading(tableRefl, tableWavelength, true);
                 reading.ResponsePacket = packet;
                 SpectrumContstants.gAllSpectra.Add(reading);
                 DataRecievedEvent?.Invoke(reading);

@@ -22,14 +22,14 @@ namespace Pribevel.Imaging
         /// The sensorType argument replaces the "RGB" property initializer, so passing null leaves
         /// SensorType null rather than "RGB".
         /// </summary>
-        public CR2ImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metaData = null)
+        public CR2ImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             Filename = filename;
             SensorType = sensorType;
             // Only the outer dictionary is new; each inner dictionary is the caller's instance
             // cast to read-only, so later changes by the caller still show through. A null
             // argument gives an empty map, never null.
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -67,10 +67,10 @@ namespace Pribevel.Imaging
     {
         public string SensorType { get; } = "Spectral";
 
-        public ENVIImageFile(string filename, Dictionary<string, Dictionary<string, object>> metaData = null)
+        public ENVIImageFile(string filename, Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             Filename = filename;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -107,9 +107,9 @@ namespace Pribevel.Imaging
         /// <summary>
         /// Filename stays null here unless set afterwards.
         /// </summary>
-        public ENVIMemoryImage(byte[] bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metaData = null)
+        public ENVIMemoryImage(byte[] bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metadata = null)
         {
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                        ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
             // The array is kept by reference, so changes the caller makes to it appear in later
             // streams.
@@ -150,11 +150,11 @@ namespace Pribevel.Imaging
     {
         public string SensorType { get; } = "RGB";
 
-        public JPEGImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metaData = null)
+        public JPEGImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             Filename = filename;
             SensorType = sensorType;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -186,12 +186,12 @@ namespace Pribevel.Imaging
 
         private readonly ArraySegment<byte> _bytes;
 
-        public JPEGMemoryImage(ArraySegment<byte> bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metaData = null)
+        public JPEGMemoryImage(ArraySegment<byte> bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             _bytes = bytes;
             Width = width;
             Height = height;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -227,11 +227,11 @@ namespace Pribevel.Imaging
     {
         public string SensorType { get; } = "RGB";
 
-        public PNGImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metaData = null)
+        public PNGImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             Filename = filename;
             SensorType = sensorType;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -263,12 +263,12 @@ namespace Pribevel.Imaging
 
         private readonly ArraySegment<byte> _bytes;
 
-        public PNGMemoryImage(ArraySegment<byte> bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metaData = null)
+        public PNGMemoryImage(ArraySegment<byte> bytes, int width, int height, Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             _bytes = bytes;
             Width = width;
             Height = height;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 
@@ -299,11 +299,11 @@ namespace Pribevel.Imaging
     {
         public string SensorType { get; } = "RGB";
 
-        public TIFFImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metaData = null)
+        public TIFFImageFile(string filename, string sensorType = "RGB", Dictionary<string, Dictionary<string, object>> metadata = null)
         {
             Filename = filename;
             SensorType = sensorType;
-            MetaData = metaData?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
+            MetaData = metadata?.ToDictionary(pair => pair.Key, pair => (IReadOnlyDictionary<string, object>)pair.Value)
                         ?? new Dictionary<string, IReadOnlyDictionary<string, object>>();
         }
 

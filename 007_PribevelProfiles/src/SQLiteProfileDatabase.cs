@@ -111,9 +111,7 @@ namespace Pribevel.Profiles
             this.database = null;
             if(db != null)
             {
-                var conn = db.GetConnection();
-                conn.Close();
-                conn.Dispose();
+                db.CloseAsync().Wait();
             }
         }
 

@@ -19,13 +19,13 @@ namespace Pribevel.Profiles
             // instead of failing on the member access.
             properties.Add("profileId", ((object)profile?.Id).ToKey());
             // Events are dropped silently when no telemetry logger instance exists.
-            TelemetryLogger.Instance?.LogEvent(eventName, properties, callerMemberName, callerFilePath, callerLineNumber);
+            TelemetryLogger.Instance?.LogEvent(eventName, properties);
         }
         public static void LogException(this ITelemetryLogger telemetryLogger, IBaseProfile profile, Exception exp, [CallerMemberName] string callerMemberName = "", [CallerFilePath]string callerFilePath = "", [CallerLineNumber]int callerLineNumber = 0)
         {
             var properties = new Dictionary<string, string>();
             properties.Add("profileId", ((object)profile?.Id).ToKey());
-            telemetryLogger.LogException(exp, properties, callerMemberName, callerFilePath, callerLineNumber);
+            telemetryLogger.LogException(exp, properties);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Pribevel.Profiles
                 try
                 {
                     var task = func(_db);
-                    tcs.SetResult(task.Result);
+                    tcs.SetResult(task.GetAwaiter().GetResult());
                 }
                 catch (Exception exc)
                 {

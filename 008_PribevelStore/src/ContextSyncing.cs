@@ -1,8 +1,6 @@
 using Pribevel.Shared.IO.Classes;
 using Pribevel.Shared.IO.Interfaces;
 using Pribevel.Shared.IO.Utils;
-using Pribevel.Store.DB.DataManager;
-using Pribevel.Store.DB.DataManager.Rest;
 using Pribevel.Store.DB.Entities;
 using Pribevel.Store.DB.Models;
 using Pribevel.Utils;

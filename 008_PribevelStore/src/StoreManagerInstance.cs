@@ -1,4 +1,3 @@
-using Pribevel.Store.Helpers;
 using Pribevel.Telemetry;
 using Pribevel.Utils;
 using System;

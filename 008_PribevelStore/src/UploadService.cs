@@ -45,8 +45,8 @@ namespace Pribevel.Store
         }
 
         /// <summary>
-        /// Any job type reporting Failed sets the failure flag, which stays set until the next
-        /// UploadAsync resets it.
+        /// Any job type reporting Failed or Error sets the failure flag, which stays set until the
+        /// next UploadAsync resets it.
         /// </summary>
         private void JobStatusChanged(IUploadJob job, IUploadJobStatus status)
         {
@@ -60,7 +60,7 @@ namespace Pribevel.Store
                     break;
             }
 
-            if (status.Status == UploadingStatus.Failed)
+            if (status.Status == UploadingStatus.Failed || status.Status == UploadingStatus.Error)
             {
                 _hasUploadFailure = true;
             }

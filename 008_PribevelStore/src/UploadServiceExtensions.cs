@@ -1,5 +1,3 @@
-using Pribevel.Store.Helpers;
-using Pribevel.Store.Insights;
 using Pribevel.Store.Uploading;
 using Pribevel.Store.Validation;
 using System.Linq;

@@ -7,6 +7,12 @@ namespace Pribevel.Sync {
 		None,
 		JobCancelled,
 		Offline,
-		UnknownError
+		UnknownError,
+		Cancelled = JobCancelled,
+		Cancellation = JobCancelled,
+		InternetOffline = Offline,
+		PribevelOffline = Offline,
+		Exception = UnknownError,
+		Unknown = UnknownError
 	}
 }

@@ -179,7 +179,7 @@ namespace Pribevel.Sync
 		void ThrowIfDisposed()
 		{
 			if (_disposedValue)
-				throw new ObjectDisposedException(nameof(UploadManager));
+				throw new ObjectDisposedException(nameof(MirrorManager));
 		}
 
 		protected virtual void Dispose(bool disposing)

@@ -8,5 +8,7 @@ namespace Pribevel.Sync {
 		Started,
 		Failed,
 		Completed,
+		Running = Started,
+		Done = Completed
 	}
 }

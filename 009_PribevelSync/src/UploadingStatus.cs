@@ -15,6 +15,25 @@ namespace Pribevel.Sync {
 		Invalid,
 		AncestorInvalid,
 		ValidationErrorSuppressed,
-		Remote
+		Remote,
+		Complete,
+		Error,
+		InProgress,
+		NotUploaded,
+		Uploading,
+		Succeeded,
+		Processing,
+		SuccessfulUpload,
+		Uploaded,
+		UploadFailed,
+		Created,
+		Updated,
+		Local,
+		Validated,
+		ValidatedValid,
+		ValidatedInvalid,
+		ValidationError,
+		WaitingForUpload,
+		CouldNotValidate
 	}
 }

@@ -79,6 +79,12 @@ namespace Pribevel.Utils
         }
 
         /// <summary>
+        /// Same as ToKey() for a boxed Guid; any other value gives its ToString(), and null gives
+        /// null.
+        /// </summary>
+        public static string ToKey(this object value) => value is Guid g ? g.ToKey() : value?.ToString();
+
+        /// <summary>
         /// Converts the string to a guid if it can, otherwise we return an empty guid value.
         /// </summary>
         /// <param name="val">The guid as string.</param>

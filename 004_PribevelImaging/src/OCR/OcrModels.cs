@@ -56,7 +56,7 @@ namespace Pribevel.Imaging.OCR
                     NamedResult.StartDepth = val as double?;
                     break;
                 case "enddepth":
-                    NamedResult.StartDepth = val as double?;
+                    NamedResult.EndDepth = val as double?;
                     break;
                 case "x":
                     NamedResult.X = val as double?;

@@ -2,7 +2,6 @@ using Android.Media;
 using Pribevel.Mobile.Core;
 using Pribevel.Mobile.Core.Services;
 using MvvmCross;
-using Plugin.Media;
 
 namespace Pribevel.Mobile.Droid.Services
 {

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Profiles.Serializers;
 using Pribevel.Profiles;
 using Pribevel.Store.Extensions;

@@ -313,11 +313,11 @@ namespace Pribevel.Mobile.Core.Services
 
             if ( guid == Guid.Empty )
             {
-                TelemetryLogger.Instance?.LogError("SignIn.Failed.OfflineSignInFailed", logData: BuildLogData(credentials));
+                TelemetryLogger.Instance?.LogError("SignIn.Failed.OfflineSignInFailed", properties: BuildLogData(credentials));
             }
             else
             {
-                TelemetryLogger.Instance?.LogEvent("Application.SignInOffline", logData: BuildLogData(credentials));
+                TelemetryLogger.Instance?.LogEvent("Application.SignInOffline", properties: BuildLogData(credentials));
             }
             return guid;
         }

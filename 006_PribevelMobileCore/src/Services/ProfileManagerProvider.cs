@@ -16,7 +16,7 @@ namespace Pribevel.Mobile.Core.Services
 
         public ProfileManagerProvider(IAppConfiguration configuration)
         {
-            Manager = ProfileManagerInstance<GlobalSettings, UserSettings>.CreateDatabaseInstance(configuration.DataFolder, configuration, initializeDatabase: true, localSettingsName: "Local Settings");
+            Manager = ProfileManagerInstance<GlobalSettings, UserSettings>.CreateDatabaseInstance(configuration.DataFolder, configuration, createDefaultProfiles: true, defaultProfileName: "Local Settings");
         }
 
         /// <summary>

@@ -375,6 +375,8 @@ namespace Pribevel.Mobile.Core.Services
             await ResetAsync();
         }
 
+        public Task LoadImageAsync() => LoadImageAsync(Guid.Empty);
+
         public async Task ResetAsync()
         {
             // An empty ImageId or a missing store clears every field to its default instead of

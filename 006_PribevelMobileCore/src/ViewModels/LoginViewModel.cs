@@ -211,7 +211,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             {
                 try
                 {
-                    TelemetryLogger.Instance.LogEvent("Profile.Syncing", null);
+                    TelemetryLogger.Instance.LogEvent("Profile.Syncing");
                     LoginState = LoginStates.LoggedInSyncingProfile;
 
                     await _syncService.MirrorAsync(false);

@@ -20,7 +20,7 @@ using Pribevel.Store;
 using Pribevel.Store.Mapping;
 using Pribevel.Store.Models;
 using Pribevel.Utils;
-using Helper = Pribevel.Mobile.Core.Helper.ImageryHelper;
+using Pribevel.Mobile.Core.Helper;
 
 namespace Pribevel.Mobile.Core.ViewModels
 {
@@ -593,7 +593,7 @@ namespace Pribevel.Mobile.Core.ViewModels
 
                         InvokeOnMainThread(async () => await _profileService.SaveUserSettings((settings) => settings.Target.CollectionTargetId = result.Id));
 
-                        await Helper.AutoIncrementImageryDepth(_storeProvider, _profileService, target);
+                        await ImageryHelper.AutoIncrementImageryDepth(_storeProvider, _profileService, target);
 
                         await UpdateViewModelFromProfile();
                     }
@@ -839,7 +839,7 @@ namespace Pribevel.Mobile.Core.ViewModels
 			}
 
             // The increment is given the target as it stood before the save.
-            await Helper.AutoIncrementImageryDepth(_storeProvider, _profileService, oldTarget);
+            await ImageryHelper.AutoIncrementImageryDepth(_storeProvider, _profileService, oldTarget);
 
             await UpdateViewModelFromProfile();
 		}

@@ -228,16 +228,16 @@ namespace Pribevel.Mobile.Core.Views
                         {
                             // On Android, sensors were already started when the shutter was
                             // pressed. Otherwise the reading starts now, after the capture.
-                            compassTask = _compasstask ?? _compassService.GetReadingAsync(SensorSpeed.Game);
+                            compassTask = _compasstask ?? _compassService.GetReadingAsync();
                         }
                         catch
                         {
 
                         }
                         var locationTask = _locationtask ?? _locationHelper.GetLocationAsync();
-                        var speed = SensorSpeed.Game;
+                        var readings = 1;
                         cameraView.CameraLogger.Log("Gettings Orientation");
-                        orientationHelper.GetAverageOrientation(speed, async measurement =>
+                        orientationHelper.GetAverageOrientation(readings, async measurement =>
                         {
                             cameraView.CameraLogger.Log($"Orientation Recieved: {measurement?.EulerX}, {measurement?.EulerY}, {measurement?.EulerZ}");
                             if (Device.RuntimePlatform == Device.Android)
@@ -565,7 +565,7 @@ namespace Pribevel.Mobile.Core.Views
             {
                 // start compass and gps
 
-                _compasstask = Task.Run(() => _compassService.GetReadingAsync(SensorSpeed.Game));
+                _compasstask = Task.Run(() => _compassService.GetReadingAsync());
                 _locationtask = Task.Run(() => _locationHelper.GetLocationAsync());
             }
 

@@ -9,6 +9,10 @@ namespace Pribevel.Mobile.Core.Views
 {
     public partial class MainDetailPage : BaseContentPage<MainDetailViewModel>
     {
+        private CollectionView listView;
+        private TakePhotoButton takePhotoButton;
+        private StackLayout listViewImageType;
+
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary

@@ -58,6 +58,7 @@ namespace Pribevel.Mobile.Core.Views
             // Runs on every disappearance, so the photo button's field mode is cleaned up whenever
             // this screen is left.
             takePhotoButton.RequestFieldModeCleanup();
+            base.OnDisappearing();
         }
 
         private void OnScrollToRequested(object sender, MvxValueEventArgs<int> eventArgs)

@@ -7,8 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Pribevel.Mobile.Core.Views
 {
-    [MvxContentPagePresentation(Title = "Settings")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPage : BaseContentPage<SettingsViewModel>
     {
         /// <summary>

@@ -821,7 +821,7 @@ namespace Pribevel.Store.DB
 
             queryBuilder.AddAndEqualsQuery(() => HasParam(query.ImageryId), "IM.Id", query.ImageryId.ToKey());
             queryBuilder.AddAndEqualsQuery(() => !HasParam(query.ImageryId)
-                                                 && HasParam(query.Imagery), "IM.Name", query.Imagery);
+                                                 && HasParam(query.Imagery), "IM.ImageryName", query.Imagery);
 
             // An empty or null array adds no IN clause, so the query is not limited to an empty
             // set.
@@ -1266,6 +1266,14 @@ namespace Pribevel.Store.DB
         }
 
         #endregion
+
+        /// <summary>
+        /// Closes the pooled connection of this database file only.
+        /// </summary>
+        internal Task CloseAsync()
+        {
+            return database.CloseAsync();
+        }
 
         /// <summary>
         /// Closes the pooled SQLite connections for every SQLiteStoreDatabase in the process, not

@@ -302,7 +302,7 @@ namespace Pribevel.Store.Mapping
                 ImageryId = src.ImageryId.ToKey(),
                 FeatureTypeId = src.FeatureTypeId.ToKey(),
                 ImageTypeId = src.ImageTypeId.ToKey(),
-                RefImageryId = src.RefImageryId.ToKey(),
+                RefImageryId = src.RefImageryId.ToKey() ?? string.Empty,
                 PointsJson = Serialize(src.Points),
             };
         }

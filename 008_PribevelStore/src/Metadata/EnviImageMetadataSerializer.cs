@@ -1,4 +1,4 @@
-using Pribevel.Store.Models.LocalImageMetaData;
+using static Pribevel.Store.Models.LocalImageMetaData;
 using Pribevel.Utils;
 using Pribevel.Utils.Helpers;
 using System.Collections.Generic;

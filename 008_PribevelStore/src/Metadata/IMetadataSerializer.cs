@@ -1,4 +1,4 @@
-using Pribevel.Store.Models.LocalImageMetaData;
+using static Pribevel.Store.Models.LocalImageMetaData;
 using System.Threading.Tasks;
 
 namespace Pribevel.Store.Metadata

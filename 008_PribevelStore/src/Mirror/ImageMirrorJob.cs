@@ -6,7 +6,6 @@ using Pribevel.Store.Models;
 using Pribevel.Store.Mapping;
 using Pribevel.Sync;
 using Pribevel.Utils;
-using Pribevel.Utils.Extensions;
 using Pribevel.Utils.IO;
 using Pribevel.Utils.Exceptions;
 using Pribevel.Shared.IO.Client;

@@ -1,3 +1,4 @@
+using Pribevel.Shared.IO;
 using Pribevel.Shared.IO.Classes;
 using Pribevel.Shared.IO.Client;
 using Pribevel.Shared.IO.Interfaces;
@@ -5,7 +6,6 @@ using Pribevel.Store.Mapping;
 using Pribevel.Store.Models;
 using Pribevel.Sync;
 using Pribevel.Utils;
-using Pribevel.Utils.BackgroundTask;
 using Pribevel.Utils.Diagnostics;
 using Pribevel.Utils.IO;
 using Pribevel.Utils.Services;

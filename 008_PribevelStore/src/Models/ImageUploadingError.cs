@@ -3,6 +3,12 @@ namespace Pribevel.Store.Models
     public enum ImageUploadingError
     {
         None,
+
+        /// <summary>
+        /// The jobs' other name for no error.
+        /// </summary>
+        NoError = None,
+
         TargetNotFullySpecified,
         NoCollectionFound,
         NoImageryFound,
@@ -43,5 +49,42 @@ namespace Pribevel.Store.Models
         ImageryMissingBoxNumbers,
         ImageMissingCoreRows,
         ImageMissingCoreBoundary,
+
+        // The members below follow Pribevel.Sync.UploadingError, so that StatusExtensions can
+        // convert every error the jobs write by name.
+        AncestorImageryExistsOnCloud,
+        AncestorImageryHasSameCoordinates,
+        Cancelled,
+        ClientCancelled,
+        ClientVersionInvalid,
+        CloudContainedTarget,
+        CloudEqualToTarget,
+        CloudOverlap,
+        CollectionDoesNotExistInCloud,
+        GeneralUploadError,
+        ImageNotFound,
+        ImageryForUserNotFound,
+        ImageryOverlapsExisting,
+        LocalCollectionNotFound,
+        LocalContainedTarget,
+        LocalEqualToTarget,
+        LocalImageryNotFound,
+        LocalOverlap,
+        MetadataUploadError,
+        MissingRequiredCoreBoundary,
+        MissingRequiredCoreRow,
+        MissingRequiredImages,
+        NotAuthorised,
+        NotPermitted,
+        Other,
+        Timeout,
+        Unauthorised,
+        Unknown,
+        Unlinked,
+        UploadCancelled,
+        UploadFailed,
+        UploadImagesFailed,
+        VerificationFailed,
+        ParentCollectionError,
     }
 }

@@ -13,7 +13,24 @@ namespace Pribevel.Store.Models
         {
             none,
             point,
+
+            /// <summary>
+            /// Names the app uses for imagery identified by its name, as point imagery is.
+            /// </summary>
+            Point = point,
+            Polygon = point,
+            Embedded = point,
+
             trace,
+
+            /// <summary>
+            /// Names the app uses for imagery placed by depth along a line, as trace imagery is.
+            /// </summary>
+            Trace = trace,
+            Linear = trace,
+            Line = trace,
+            Depth = trace,
+            Well = trace,
         }
 
         public enum ContentTypes

@@ -163,14 +163,14 @@ namespace Pribevel.Store.Services
 
                             await _storeProvider
                                     .Store
-                                    .UpdateImageStatusAsync(imageId: image.ImageId,
+                                    .UpdateImageStatusAsync(id: image.ImageId,
                                                             status: UploadingStatus.Pending,
                                                             error: UploadingError.None);
                         }
 
                         await _storeProvider
                                 .Store
-                                .UpdateImageryStatusAsync(imageryId: collectionImages.Key,
+                                .UpdateImageryStatusAsync(id: collectionImages.Key,
                                                           status: UploadingStatus.Pending,
                                                           error: UploadingError.None);
                     }

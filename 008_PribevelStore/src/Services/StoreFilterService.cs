@@ -19,11 +19,9 @@ namespace Pribevel.Store.Services
         #region Private APIs
 
         /// <summary>
-        /// An empty set means either no rule matched anything or no refresh has succeeded yet. In
-        /// both cases every item is shown, so a rule that matches nothing widens the view rather
-        /// than hiding everything.
+        /// Every item is shown only when no rule is set; rules that match nothing show nothing.
         /// </summary>
-        private bool DisplayAll => _allowedIds.Count == 0;
+        private bool DisplayAll => !_options.Filters.Any();
 
         private HashSet<Guid> _allowedIds = new HashSet<Guid>();
         private StoreFilterOptions _options = StoreFilterOptions.Empty();

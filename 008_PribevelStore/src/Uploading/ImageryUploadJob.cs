@@ -57,7 +57,7 @@ namespace Pribevel.Store.Uploading
         {
             // Returns without changing Status, touching the store or raising the event, so the
             // record keeps whatever status it already had.
-            if (!await _clientProvider.IsOnlineAndSignedIn(checkNetworkType: false) || cancellationToken.IsCancellationRequested)
+            if (!await _clientProvider.IsOnlineAndSignedIn(false) || cancellationToken.IsCancellationRequested)
                 return;
 
             LogEvent("Upload.Started");

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Pribevel.Utils;
-using Pribevel.Utils.Ensure;
 
 namespace Pribevel.Store.Validation
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Pribevel.Sync;
-using Pribevel.Utils.Api.Models;
 using Pribevel.Utils.Exceptions;
 using Pribevel.Utils.Measurement;
 using Pribevel.Store.Extensions;

@@ -4,6 +4,9 @@ namespace Pribevel.Utils.Caching
 {
     public class CacheItem<T>
     {
+        /// <summary>
+        /// Fixed at construction from the local clock; a zero span is already expired.
+        /// </summary>
         public DateTime Expires { get; private set; }
         public T Data { get; private set; }
 

@@ -6,7 +6,7 @@ namespace Pribevel.Utils.Helpers
     /// <summary>
     /// Wraps Newtonsoft.Json so that failures return a fallback instead of throwing.
     /// </summary>
-    public class JsonHelper
+    public static class JsonHelper
     {
         /// <summary>
         /// These overloads fall back to an empty string.
@@ -17,7 +17,7 @@ namespace Pribevel.Utils.Helpers
         public static string TrySerialize<T>(T item, JsonConverter converter) =>
             TrySerialize(item, () => string.Empty, converter);
 
-        public static string TrySerialize<T>(T item, JsonSerializerSettings jsonSerializerSettings) =>
+        public static string TrySerialize<T>(this T item, JsonSerializerSettings jsonSerializerSettings) =>
             TrySerialize(item, () => string.Empty, jsonSerializerSettings);
 
         public static string TrySerialize<T>(T item, Formatting formatting) =>

@@ -6,7 +6,7 @@ namespace Pribevel.Utils.Helpers
 {
     public static class StringHelper
     {
-        public static bool EqualsIgnoreCase(string a, string b)
+        public static bool EqualsIgnoreCase(this string a, string b)
         {
             // Uses the current culture, so results can differ between machines with different
             // culture settings.

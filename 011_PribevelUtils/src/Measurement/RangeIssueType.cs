@@ -7,6 +7,8 @@ namespace Pribevel.Utils.Measurement
 	{
 		GapAfter,
 		GapBefore,
-		Overlap
+		Overlap,
+		TargetEqualToRange,
+		TargetContainedInRange
 	}
 }

@@ -88,9 +88,8 @@ namespace Pribevel.Utils.Measurement
                     previousItem = item;
                 }
 
-                // The && binds before the ||, so any item with Start > End replaces nextItem, not
-                // just the first one. The value left at the end is the last such item in order.
-                if (nextItem == null && tolerance.AreEqual(item.Start, End) || item.Start > End)
+                // Items come sorted by Start, so the first match is the closest following range.
+                if (nextItem == null && (tolerance.AreEqual(item.Start, End) || item.Start > End))
                 {
                     nextItem = item;
                 }
@@ -217,7 +216,8 @@ namespace Pribevel.Utils.Measurement
 
         /// <summary>
         /// Ranges whose Start and End both match within tolerance collapse into the first one seen.
-        /// The others are attached to it as duplicates and left out of the result.
+        /// The others are attached to it as duplicates and left out of the result; each such pair
+        /// is flagged TargetEqualToRange on both sides.
         /// </summary>
         private static RangeWithId[] SortAndRemoveDuplicates(IEnumerable<RangeWithId> items, Tolerance tolerance)
         {
@@ -233,6 +233,8 @@ namespace Pribevel.Utils.Measurement
                 // sorts right next to its match.
                 if (previous != null && comparer.Compare(previous, current) == 0)
                 {
+                    previous.AddIssue(current, RangeIssueType.TargetEqualToRange);
+                    current.AddIssue(previous, RangeIssueType.TargetEqualToRange);
                     previous.AddDuplicate(current);
                 }
                 else

@@ -1,4 +1,6 @@
 using Pribevel.Shared.IO.Classes;
+using Pribevel.Store.Mapping;
+using Pribevel.Store.Models;
 using Pribevel.Utils;
 using System;
 using System.Threading.Tasks;
@@ -40,8 +42,8 @@ namespace Pribevel.Store.DB.Models
         public bool CheckZ { get; set; }
 
         /// <summary>
-        /// Builds match criteria from the target's imagery type. Pillar and Borehole compare
-        /// depths, Box compares the name. Example: a Borehole with StartDepth 5 and no name checks
+        /// Builds match criteria from the target's imagery type. Trace imagery compares depths,
+        /// point imagery compares the name. Example: a trace with StartDepth 5 and no name checks
         /// StartDepth only. X, Y and Z are never checked.
         /// </summary>
         internal static async Task<ImageryQueryModel> Build(SQLiteStoreDatabase db, Guid userId, bool filterByActiveUser, ImageryTarget target)
@@ -52,12 +54,13 @@ namespace Pribevel.Store.DB.Models
             var imageryTypeTarget = await db.GetImageryTypeByIdAsync(userId, filterByActiveUser, target.ImageryTypeTargetId);
 
             // An unknown imagery type leaves both flags false, so only the Id fields apply.
-            if (string.Equals(imageryTypeTarget?.GeometryType, ImageryType.GeometryTypes.Pillar.ToString(), StringComparison.InvariantCultureIgnoreCase)
-                || string.Equals(imageryTypeTarget?.GeometryType, ImageryType.GeometryTypes.Borehole.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            // Types are stored with the local vocabulary (point, trace, none), read through ToModel.
+            var geometryType = imageryTypeTarget.ToModel()?.GeometryType;
+            if (geometryType == LocalImageryTypeModel.GeometryTypes.trace)
             {
                 checkDepths = true;
             }
-            if (string.Equals(imageryTypeTarget?.GeometryType, ImageryType.GeometryTypes.Box.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (geometryType == LocalImageryTypeModel.GeometryTypes.point)
             {
                 checkCoords = true;
             }

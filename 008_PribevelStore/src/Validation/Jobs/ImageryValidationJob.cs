@@ -1,6 +1,4 @@
 using Pribevel.Store.Models;
-using Pribevel.Store.Validation.Validators.Features;
-using Pribevel.Store.Validation.Validators.FeatureSet;
 using Pribevel.Sync;
 using Pribevel.Telemetry;
 using Pribevel.Utils;

@@ -1,0 +1,17 @@
+using System;
+using MvvmCross.Views;
+using Xamarin.Forms;
+
+namespace Pribevel.Mobile.Core.Controls
+{
+    public static class PageExtensions
+    {
+        /// <summary>
+        /// True when the page is an MvvmCross view whose view model is of the given type.
+        /// </summary>
+        public static bool IsViewModelTypeOf(this Page page, Type viewModelType)
+        {
+            return page is IMvxView view && viewModelType.IsInstanceOfType(view.ViewModel);
+        }
+    }
+}

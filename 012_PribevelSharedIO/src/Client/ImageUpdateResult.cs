@@ -1,0 +1,9 @@
+using System;
+
+namespace Pribevel.Shared.IO.Client
+{
+    public class ImageUpdateResult
+    {
+        public Guid ImageId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Pribevel.Shared.IO.Interfaces
+{
+    public interface IImageType
+    {
+        Guid Id { get; }
+
+        string Name { get; }
+    }
+}

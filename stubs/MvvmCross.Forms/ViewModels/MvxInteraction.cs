@@ -1,0 +1,24 @@
+// Stand-in for MvvmCross' interactions: a view model raises a request, the bound view handles it.
+// Raise is on the interface because the app raises through an IMvxInteraction<T> field.
+using System;
+using MvvmCross.Base;
+
+namespace MvvmCross.ViewModels
+{
+    public interface IMvxInteraction<T>
+    {
+        event EventHandler<MvxValueEventArgs<T>> Requested;
+
+        void Raise(T request);
+    }
+
+    public class MvxInteraction<T> : IMvxInteraction<T>
+    {
+        public event EventHandler<MvxValueEventArgs<T>> Requested;
+
+        public void Raise(T request)
+        {
+            Requested?.Invoke(this, new MvxValueEventArgs<T>(request));
+        }
+    }
+}

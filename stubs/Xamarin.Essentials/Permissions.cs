@@ -1,0 +1,43 @@
+// Stand-in for Xamarin.Essentials.Permissions: every permission the app asks for is granted.
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum PermissionStatus
+    {
+        Unknown,
+        Denied,
+        Disabled,
+        Granted,
+        Restricted
+    }
+
+    public static class Permissions
+    {
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
+            => Task.FromResult(PermissionStatus.Granted);
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
+            => Task.FromResult(PermissionStatus.Granted);
+
+        public abstract class BasePermission
+        {
+        }
+
+        public class Camera : BasePermission
+        {
+        }
+
+        public class LocationWhenInUse : BasePermission
+        {
+        }
+
+        public class StorageRead : BasePermission
+        {
+        }
+
+        public class StorageWrite : BasePermission
+        {
+        }
+    }
+}

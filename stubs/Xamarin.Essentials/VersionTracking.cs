@@ -1,0 +1,35 @@
+// Stand-in for Xamarin.Essentials.VersionTracking: records each version the app has run as in the
+// preferences, and tells the running version (PRIBEVEL_APP_VERSION, else the start assembly's).
+using System.Linq;
+using System.Reflection;
+
+namespace Xamarin.Essentials
+{
+    public static class VersionTracking
+    {
+        const string sharedName = "xamarin.essentials.versiontracking";
+        const string versionsKey = "VersionTracking.Versions";
+
+        public static void Track()
+        {
+            var versions = (Preferences.Get(versionsKey, string.Empty, sharedName) ?? string.Empty)
+                .Split('|').Where(x => x.Length > 0).ToList();
+            if (!versions.Contains(CurrentVersion))
+            {
+                versions.Add(CurrentVersion);
+                Preferences.Set(versionsKey, string.Join("|", versions), sharedName);
+            }
+        }
+
+        public static string CurrentVersion
+        {
+            get
+            {
+                var version = DeviceSettings.Get("PRIBEVEL_APP_VERSION");
+                if (!string.IsNullOrWhiteSpace(version))
+                    return version;
+                return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version.ToString();
+            }
+        }
+    }
+}
