@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Pribevel.Cameras;
+using Pribevel.Imaging;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Services;

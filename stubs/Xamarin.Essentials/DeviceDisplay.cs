@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials.DeviceDisplay: the screen is PRIBEVEL_DISPLAY="width,height,density"
-// in pixels (default 1080,1920,1), portrait unless wider than high; it does not rotate.
+// Stand-in for Xamarin.Essentials.DeviceDisplay: the screen is PRIBEVEL_DISPLAY="width,height" in
+// pixels (default 1080,1920), portrait unless wider than high; it does not rotate.
 using System;
 
 namespace Xamarin.Essentials
@@ -13,19 +13,13 @@ namespace Xamarin.Essentials
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation)
+        public DisplayInfo(double width, DisplayOrientation orientation)
         {
             Width = width;
-            Height = height;
-            Density = density;
             Orientation = orientation;
         }
 
         public double Width { get; }
-
-        public double Height { get; }
-
-        public double Density { get; }
 
         public DisplayOrientation Orientation { get; }
     }
@@ -45,10 +39,9 @@ namespace Xamarin.Essentials
         {
             get
             {
-                var values = DeviceSettings.Numbers("PRIBEVEL_DISPLAY", 1080, 1920, 1);
-                var density = values.Length > 2 ? values[2] : 1;
+                var values = DeviceSettings.Numbers("PRIBEVEL_DISPLAY", 1080, 1920);
                 var orientation = values[0] > values[1] ? DisplayOrientation.Landscape : DisplayOrientation.Portrait;
-                return new DisplayInfo(values[0], values[1], density, orientation);
+                return new DisplayInfo(values[0], orientation);
             }
         }
 

@@ -30,7 +30,6 @@ namespace Xamarin.Essentials
             Latitude = latitude;
             Longitude = longitude;
             Altitude = altitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
@@ -38,15 +37,11 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
 
         public double? Altitude { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public static class Geolocation
     {
         public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Fix());
-
-        public static Task<Location> GetLocationAsync() => Task.FromResult(Fix());
 
         public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(Fix());
 

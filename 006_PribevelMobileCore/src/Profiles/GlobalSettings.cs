@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pribevel.Mobile.Core.Helpers;
 using Pribevel.Profiles;
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Pribevel.Cameras;
-using Pribevel.Mobile.Core.Helpers;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Profiles;
 using Newtonsoft.Json;

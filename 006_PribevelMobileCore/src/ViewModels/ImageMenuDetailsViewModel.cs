@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Mobile.Core.ViewModels;
-using Pribevel.Mobile.Core.ViewModels.Abstract;
 using Pribevel.Utils;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

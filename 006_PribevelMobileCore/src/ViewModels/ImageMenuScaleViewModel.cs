@@ -6,8 +6,6 @@ using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Models;
 using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Services;
-using Pribevel.Mobile.Core.Services.BatchUpload.Parameters;
-using Pribevel.Mobile.Core.Services.Calculator;
 using Pribevel.Profiles;
 using Pribevel.Shared.Telemetry;
 using Pribevel.Store.Metadata;

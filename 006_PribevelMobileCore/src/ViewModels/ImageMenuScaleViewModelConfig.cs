@@ -1,10 +1,8 @@
-using Pribevel.Mobile.Core.Controls.Overlays;
 using Pribevel.Mobile.Core.Helper;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Mobile.Core.Util;
 using Pribevel.Mobile.Core.ViewModels;
-using Pribevel.Mobile.Core.ViewModels.Abstract;
 using Pribevel.Utils;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

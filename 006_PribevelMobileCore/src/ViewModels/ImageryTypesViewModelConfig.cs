@@ -1,11 +1,8 @@
 using System;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Models;
-using Pribevel.Mobile.Core.Plugins.Abstractions;
 using Pribevel.Mobile.Core.Profiles;
-using Pribevel.Mobile.Core.Resources;
 using Pribevel.Mobile.Core.Services;
-using Pribevel.Mobile.Core.Services.Rules;
 using Pribevel.Profiles;
 using Pribevel.Utils;
 using Pribevel.Utils.IO;

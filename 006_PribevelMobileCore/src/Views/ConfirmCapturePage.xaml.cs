@@ -1,4 +1,3 @@
-using Pribevel.Mobile.Core.Shared;
 using Pribevel.Mobile.Core.Controls;
 using Pribevel.Mobile.Core.ViewModels;
 

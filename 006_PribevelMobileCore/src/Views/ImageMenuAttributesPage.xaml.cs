@@ -1,9 +1,6 @@
 using Pribevel.Mobile.Core.Controls;
 using Pribevel.Mobile.Core.Extensions;
-using Pribevel.Mobile.Core.Themes;
 using Pribevel.Mobile.Core.ViewModels;
-using Pribevel.Profiles.Attributes;
-using Pribevel.Store.Relational.Models;
 using MvvmCross.Forms.Bindings;
 using MvvmCross.Forms.Presenters.Attributes;
 using Xamarin.Forms;

@@ -1,0 +1,26 @@
+// Stand-in for MvvmCross.Forms' page interfaces: a page that shows a view model. The presenter
+// finds the page of a view model through IMvxPage<TViewModel>.
+using System;
+using MvvmCross.ViewModels;
+using Xamarin.Forms;
+
+namespace MvvmCross.Forms.Views
+{
+    public interface IMvxPage
+    {
+        IMvxViewModel ViewModel { get; set; }
+    }
+
+    public interface IMvxPage<TViewModel> : IMvxPage where TViewModel : class, IMvxViewModel
+    {
+        new TViewModel ViewModel { get; set; }
+    }
+
+    public static class MvxPageExtensions
+    {
+        public static bool IsViewModelTypeOf(this Page page, Type viewModelType)
+        {
+            return (page as IMvxPage)?.ViewModel?.GetType() == viewModelType;
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using Pribevel.Mobile.Core.Profiles;
+using Pribevel.Mobile.Core.Services;
+using Pribevel.Profiles;
+using Pribevel.Store;
+using Pribevel.Store.Mirror;
+using Pribevel.Store.Services;
+using Pribevel.Store.Uploading;
+using Pribevel.Store.Validation;
+using Pribevel.Sync;
+using Pribevel.Utils;
+using Pribevel.Utils.Services;
+using Pribevel.Utils.Support;
+using Xunit;
+
+namespace Pribevel.Tests.Core
+{
+    [Collection(CoreCollection.Name)]
+    public class CoreAppTests
+    {
+        private readonly CoreAppFixture _fixture;
+
+        public CoreAppTests(CoreAppFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        /// <summary>
+        /// Everything CoreApp registers itself, and every service its "Service" scan registers,
+        /// can be built from the container. The platform services it takes from
+        /// DependencyService come with the Android head and are left out.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(IAppConfiguration))]
+        [InlineData(typeof(IDataProtectionService))]
+        [InlineData(typeof(IUserDialogs))]
+        [InlineData(typeof(IBase64Service))]
+        [InlineData(typeof(ICacheProvider))]
+        [InlineData(typeof(IImageMetadataService))]
+        [InlineData(typeof(IAuthorisationService))]
+        [InlineData(typeof(IPribevelClientProvider))]
+        [InlineData(typeof(IProfileManagerProvider<GlobalSettings, UserSettings>))]
+        [InlineData(typeof(IStoreEventService))]
+        [InlineData(typeof(IStoreProvider))]
+        [InlineData(typeof(IStoreUploadManager))]
+        [InlineData(typeof(IStoreMirrorManager))]
+        [InlineData(typeof(IMirrorManager))]
+        [InlineData(typeof(IUploadManager))]
+        [InlineData(typeof(IUploadService))]
+        [InlineData(typeof(IProfileService))]
+        [InlineData(typeof(IUserContextStore))]
+        [InlineData(typeof(IUserContextProvider))]
+        [InlineData(typeof(IValidationManager))]
+        [InlineData(typeof(IMemoryImageHelper))]
+        [InlineData(typeof(INeoSpectraScanner))]
+        [InlineData(typeof(ISupportPackageHelper))]
+        [InlineData(typeof(IRemoteUploadService))]
+        [InlineData(typeof(ICloudProfileMirrorService))]
+        [InlineData(typeof(ICompassService))]
+        [InlineData(typeof(ICsvWriterService))]
+        [InlineData(typeof(IDialogService))]
+        [InlineData(typeof(IEventService))]
+        [InlineData(typeof(IExifService))]
+        [InlineData(typeof(IImagesService))]
+        [InlineData(typeof(ILoginService))]
+        [InlineData(typeof(IProfileWatcherService))]
+        [InlineData(typeof(ISelectedCollectionService))]
+        [InlineData(typeof(ISelectedImageService))]
+        [InlineData(typeof(ISelectedSurveyStationService))]
+        [InlineData(typeof(ISyncService))]
+        [InlineData(typeof(IMvxAppStart))]
+        public void Initialize_RegistersAServiceThatResolves(Type serviceType)
+        {
+            Assert.NotNull(Mvx.IoCProvider.Resolve(serviceType));
+        }
+
+        [Fact]
+        public void Initialize_KeepsTheDataInTheGivenFolder()
+        {
+            Assert.StartsWith(_fixture.Folder, Mvx.IoCProvider.Resolve<IAppConfiguration>().DataFolder);
+        }
+
+        [Fact]
+        public async Task ProfileService_SavedProfileComesBack()
+        {
+            var profileService = Mvx.IoCProvider.Resolve<IProfileService>();
+            var id = profileService.ActiveProfile.Id;
+
+            await profileService.UpdateActiveProfile(profile => profile.KeepSyncedPhotoCount = 1234);
+
+            var stored = await profileService.Manager.GetProfileByIdAsync(id, MobileProfileSerializer.Current);
+            Assert.Equal(1234, stored.KeepSyncedPhotoCount);
+        }
+    }
+}
