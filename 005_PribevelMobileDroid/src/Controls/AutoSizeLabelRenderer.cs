@@ -8,7 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Plugin.CurrentActivity;
 
-[assembly: ExportRenderer(typeof(Pribevel.Mobile.Core.Controls.AutoSizedLabel), typeof(AutoSizeLabelRenderer))]
+[assembly: ExportRenderer(typeof(Pribevel.Mobile.Core.Controls.AutoSizeLabel), typeof(AutoSizeLabelRenderer))]
 namespace Pribevel.Mobile.Droid.Controls
 {
 	class AutoSizeLabelRenderer : LabelRenderer

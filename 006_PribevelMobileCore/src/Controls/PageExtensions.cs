@@ -1,5 +1,5 @@
 using System;
-using MvvmCross.Views;
+using MvvmCross.Forms.Views;
 using Xamarin.Forms;
 
 namespace Pribevel.Mobile.Core.Controls
@@ -7,11 +7,11 @@ namespace Pribevel.Mobile.Core.Controls
     public static class PageExtensions
     {
         /// <summary>
-        /// True when the page is an MvvmCross view whose view model is of the given type.
+        /// True when the page is an MvvmCross page whose view model is of the given type.
         /// </summary>
         public static bool IsViewModelTypeOf(this Page page, Type viewModelType)
         {
-            return page is IMvxView view && viewModelType.IsInstanceOfType(view.ViewModel);
+            return page is IMvxPage mvxPage && viewModelType.IsInstanceOfType(mvxPage.ViewModel);
         }
     }
 }

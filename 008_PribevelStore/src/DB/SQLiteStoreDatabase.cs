@@ -580,9 +580,9 @@ namespace Pribevel.Store.DB
             //Gets imagery to be updated
             LocalImagery originalImagery = await GetItemAsync<LocalImagery>(userId, filterByActiveUser, imageryId);
             //The original target of the Imagery being updated
-            ImageryTarget originalTarget = originalImagery.BuildImageryTarget(null);
+            ImageryTarget originalTarget = originalImagery?.BuildImageryTarget(null);
 
-            if (!HasTargetChanged(originalTarget, target))
+            if (originalTarget != null && !HasTargetChanged(originalTarget, target))
             {
                 return true;
             }

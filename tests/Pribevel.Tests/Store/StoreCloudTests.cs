@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Pribevel.Imaging;
 using Pribevel.Shared.IO;
 using Pribevel.Shared.IO.Client;
+using Pribevel.Store;
 using Pribevel.Store.Mirror;
 using Pribevel.Store.Models;
 using Pribevel.Store.Uploading;
