@@ -103,7 +103,8 @@ namespace Java.Lang
     }
 
     /// <summary>
-    /// The Java heap is the .NET managed heap here.
+    /// The Java heap is the .NET managed heap here: total is what the process holds, free the part
+    /// of it the heap does not use, max the memory the runtime may take.
     /// </summary>
     public class Runtime : Object
     {
@@ -111,15 +112,17 @@ namespace Java.Lang
 
         public static Runtime GetRuntime() => current;
 
-        public long TotalMemory() => GC.GetTotalMemory(false) + FreeMemory();
+        public long TotalMemory() => System.Math.Max(Environment.WorkingSet, GC.GetTotalMemory(false));
 
-        public long FreeMemory()
+        public long FreeMemory() => TotalMemory() - GC.GetTotalMemory(false);
+
+        public long MaxMemory()
         {
-            var info = GC.GetGCMemoryInfo();
-            return Math.Max(0, info.TotalAvailableMemoryBytes - info.MemoryLoadBytes);
+            // GC.GetGCMemoryInfo is not in netstandard2.0; the runtime that runs the app has it.
+            var info = typeof(GC).GetMethod("GetGCMemoryInfo", Type.EmptyTypes)?.Invoke(null, null);
+            var available = info?.GetType().GetProperty("TotalAvailableMemoryBytes")?.GetValue(info);
+            return available != null ? (long)available : TotalMemory();
         }
-
-        public long MaxMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
 
         public int AvailableProcessors() => Environment.ProcessorCount;
     }

@@ -1,0 +1,118 @@
+// Stand-in for Android.OS (Mono.Android): bundles, the build version, the storage folder names and
+// StatFs over the machine's drive.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Android.OS
+{
+    public interface IParcelable : Android.Runtime.IJavaObject
+    {
+    }
+
+    public class Bundle : Java.Lang.Object, IParcelable
+    {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public bool ContainsKey(string key) => values.ContainsKey(key);
+
+        public void PutString(string key, string value) => values[key] = value;
+
+        public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
+
+        public void PutInt(string key, int value) => values[key] = value;
+
+        public int GetInt(string key) => values.TryGetValue(key, out var value) && value is int i ? i : 0;
+
+        public void PutBoolean(string key, bool value) => values[key] = value;
+
+        public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is bool b && b;
+    }
+
+    public enum BuildVersionCodes
+    {
+        Kitkat = 19,
+        Lollipop = 21,
+        LollipopMr1 = 22,
+        M = 23,
+        N = 24,
+        NMr1 = 25,
+        O = 26,
+        OMr1 = 27,
+        P = 28,
+        Q = 29,
+        R = 30,
+        S = 31,
+        SV2 = 32,
+        Tiramisu = 33
+    }
+
+    public static class Build
+    {
+        public static string Manufacturer => "Stand-in";
+
+        public static string Model => "Headless";
+
+        public static class VERSION
+        {
+            /// <summary>
+            /// The API level the binding targets (Android 13).
+            /// </summary>
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+
+            public static string Release => "13";
+        }
+    }
+
+    public static class Environment
+    {
+        public static string DirectoryPictures => "Pictures";
+        public static string DirectoryDownloads => "Download";
+        public static string DirectoryDocuments => "Documents";
+        public static string DirectoryDcim => "DCIM";
+        public static string DirectoryMovies => "Movies";
+
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Android.App.ActivityHost.StorageFolder);
+    }
+
+    /// <summary>
+    /// Block figures of the drive that holds the path, in 4096-byte blocks.
+    /// </summary>
+    public class StatFs : Java.Lang.Object
+    {
+        const long Block = 4096;
+        readonly DriveInfo drive;
+
+        public StatFs(string path)
+        {
+            var full = System.IO.Path.GetFullPath(path);
+            DriveInfo best = null;
+            foreach (var candidate in DriveInfo.GetDrives())
+            {
+                try
+                {
+                    if (candidate.IsReady && full.StartsWith(candidate.RootDirectory.FullName, StringComparison.Ordinal)
+                        && (best == null || candidate.RootDirectory.FullName.Length > best.RootDirectory.FullName.Length))
+                        best = candidate;
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+            drive = best ?? new DriveInfo(System.IO.Path.GetPathRoot(full));
+        }
+
+        public long BlockSizeLong => Block;
+        public long BlockCountLong => drive.TotalSize / Block;
+        public long AvailableBlocksLong => drive.AvailableFreeSpace / Block;
+        public long FreeBlocksLong => drive.TotalFreeSpace / Block;
+
+        public int BlockSize => (int)Block;
+        public int BlockCount => (int)Math.Min(int.MaxValue, BlockCountLong);
+        public int AvailableBlocks => (int)Math.Min(int.MaxValue, AvailableBlocksLong);
+        public int FreeBlocks => (int)Math.Min(int.MaxValue, FreeBlocksLong);
+    }
+}
