@@ -1,7 +1,6 @@
-// Stand-in for the expression language of MvvmCross' Tibet bindings, as far as Bi.nd uses it:
-// property paths, 'string' literals, numbers, true/false/null, !, &&, ||, +, parentheses and the
-// functions And(...), Or(...) and Not(...). As a multi-value converter it evaluates the expression
-// over the values of its paths.
+// Stand-in for the expression language of MvvmCross' Tibet bindings, as far as the app's Bi.nd
+// texts use it: property paths, 'string' literals, !, ||, + (concatenation), parentheses and
+// And(...). As a multi-value converter it evaluates the expression over the values of its paths.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,24 +52,12 @@ namespace MvvmCross.Forms.Bindings
 
         private Func<object[], object> ParseOr()
         {
-            var left = ParseAnd();
+            var left = ParseAdd();
             while (Accept("||"))
             {
                 var l = left;
-                var r = ParseAnd();
-                left = v => IsTrue(l(v)) || IsTrue(r(v));
-            }
-            return left;
-        }
-
-        private Func<object[], object> ParseAnd()
-        {
-            var left = ParseAdd();
-            while (Accept("&&"))
-            {
-                var l = left;
                 var r = ParseAdd();
-                left = v => IsTrue(l(v)) && IsTrue(r(v));
+                left = v => IsTrue(l(v)) || IsTrue(r(v));
             }
             return left;
         }
@@ -82,7 +69,7 @@ namespace MvvmCross.Forms.Bindings
             {
                 var l = left;
                 var r = ParseUnary();
-                left = v => Add(l(v), r(v));
+                left = v => $"{l(v)}{r(v)}";
             }
             return left;
         }
@@ -117,15 +104,6 @@ namespace MvvmCross.Forms.Bindings
                 return v => literal;
             }
 
-            if (_position < _text.Length && char.IsDigit(_text[_position]))
-            {
-                var start = _position;
-                while (_position < _text.Length && (char.IsDigit(_text[_position]) || _text[_position] == '.'))
-                    _position++;
-                var number = double.Parse(_text.Substring(start, _position - start), CultureInfo.InvariantCulture);
-                return v => number;
-            }
-
             var startOfName = _position;
             while (_position < _text.Length && (char.IsLetterOrDigit(_text[_position]) || _text[_position] == '_' || _text[_position] == '.'))
                 _position++;
@@ -135,12 +113,6 @@ namespace MvvmCross.Forms.Bindings
 
             if (Accept("("))
                 return ParseFunction(name);
-            switch (name)
-            {
-                case "true": return v => true;
-                case "false": return v => false;
-                case "null": return v => null;
-            }
 
             var index = Paths.IndexOf(name);
             if (index < 0)
@@ -163,20 +135,9 @@ namespace MvvmCross.Forms.Bindings
                 Expect(")");
             }
 
-            switch (name)
-            {
-                case "And": return v => arguments.All(a => IsTrue(a(v)));
-                case "Or": return v => arguments.Any(a => IsTrue(a(v)));
-                case "Not": return v => !IsTrue(arguments.Single()(v));
-                default: throw Error($"unknown function {name}");
-            }
-        }
-
-        private static object Add(object left, object right)
-        {
-            if (left is string || right is string || left == null || right == null)
-                return $"{left}{right}";
-            return System.Convert.ToDouble(left, CultureInfo.InvariantCulture) + System.Convert.ToDouble(right, CultureInfo.InvariantCulture);
+            if (name != "And")
+                throw Error($"unknown function {name}");
+            return v => arguments.All(a => IsTrue(a(v)));
         }
 
         private static bool IsTrue(object value)

@@ -1,0 +1,9 @@
+namespace Pribevel.Cameras.Mobile.Views
+{
+    public enum CameraCaptureMode
+    {
+        Default,
+        Photo,
+        Video
+    }
+}

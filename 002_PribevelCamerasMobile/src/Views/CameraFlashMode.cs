@@ -1,0 +1,10 @@
+namespace Pribevel.Cameras.Mobile.Views
+{
+    public enum CameraFlashMode
+    {
+        Off,
+        On,
+        Auto,
+        Torch
+    }
+}

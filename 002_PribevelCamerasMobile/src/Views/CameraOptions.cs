@@ -1,0 +1,10 @@
+namespace Pribevel.Cameras.Mobile.Views
+{
+    public enum CameraOptions
+    {
+        Default,
+        Back,
+        Front,
+        External
+    }
+}
