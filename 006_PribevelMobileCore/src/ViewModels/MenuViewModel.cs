@@ -69,7 +69,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             _eventService = eventService;
             _alertService = alertService;
 
-            SyncCommand = new MvxAsyncCommand(Sync, () => !SyncInProgress);
+            SyncCommand = new MvxAsyncCommand(Sync);
             GoToProfilesCommand = new MvxAsyncCommand(() => NavigationService.Navigate<ProfilesViewModel>());
             GoToSettingsCommand = new MvxAsyncCommand(() => NavigationService.Navigate<SettingsViewModel>());
             GoToImageBackupCommand = new MvxAsyncCommand(() => NavigationService.Navigate<ImageBackupViewModel>());

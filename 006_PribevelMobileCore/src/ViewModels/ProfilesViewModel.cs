@@ -12,7 +12,7 @@ using MvvmCross.ViewModels;
 namespace Pribevel.Mobile.Core.ViewModels
 {
     /// <summary>
-    /// Lists the stored profiles; tapping a valid one makes it the active profile.
+    /// Lists the stored profiles; tapping one makes it the active profile.
     /// </summary>
     public class ProfilesViewModel : MvxNavigationViewModel
     {
@@ -55,12 +55,6 @@ namespace Pribevel.Mobile.Core.ViewModels
 
         private async Task SelectProfile(Guid id)
         {
-            var profile = Profiles.FirstOrDefault(p => p.Id == id);
-            if (profile == null || !profile.IsValid)
-            {
-                return;
-            }
-
             await _profileService.ChangeActiveProfile(id);
 
             foreach (var item in Profiles)

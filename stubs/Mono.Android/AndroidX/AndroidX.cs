@@ -242,6 +242,11 @@ namespace AndroidX.DrawerLayout.Widget
 
         public bool IsDrawerOpen(int drawerGravity) => open;
 
+        /// <summary>
+        /// The layout takes every touch that reaches it (to drag or close its drawer).
+        /// </summary>
+        public override bool OnTouchEvent(MotionEvent e) => true;
+
         public void OpenDrawer(int gravity) => SetOpen(true);
 
         public void CloseDrawer(int gravity) => SetOpen(false);

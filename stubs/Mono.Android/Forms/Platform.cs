@@ -97,7 +97,7 @@ namespace Xamarin.Forms.Platform.Android
             shown.Platform = this;
             shown.DescendantAdded += OnDescendantAdded;
             shown.DescendantRemoved += OnDescendantRemoved;
-            Attach(shown, root);
+            Attach(shown, root, context);
             var metrics = context.Resources.DisplayMetrics;
             LayoutPage(shown, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
             shown.SendAppearing();
@@ -127,7 +127,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (e.Element.Parent == null)
                 return;
-            Attach(e.Element, ParentView(e.Element));
+            Attach(e.Element, ParentView(e.Element), context);
             if (e.Element is Page added && added.Parent is Page container && container.Width >= 0)
                 LayoutPage(added, container.Width, container.Height);
         });
@@ -142,7 +142,7 @@ namespace Xamarin.Forms.Platform.Android
                 Looper.MainLooper.Post(action);
         }
 
-        static AViewGroup ParentView(Element element)
+        internal static AViewGroup ParentView(Element element)
         {
             for (var parent = element.Parent; parent != null; parent = parent.Parent)
                 if (parent is VisualElement visual && GetRenderer(visual)?.View is AViewGroup group)
@@ -153,7 +153,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>
         /// Gives the element and its logical children renderers, each view inside its parent's view.
         /// </summary>
-        void Attach(Element element, AViewGroup parentView)
+        internal static void Attach(Element element, AViewGroup parentView, Context context)
         {
             if (element is VisualElement visual)
             {
@@ -168,13 +168,13 @@ namespace Xamarin.Forms.Platform.Android
                 parentView = renderer.View as AViewGroup ?? parentView;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
-                Attach(child, parentView);
+                Attach(child, parentView, context);
         }
 
         /// <summary>
         /// Takes the renderers of the element and its children away: effects are detached, views removed.
         /// </summary>
-        static void Detach(Element element)
+        internal static void Detach(Element element)
         {
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Detach(child);

@@ -10,6 +10,10 @@ using Xunit;
 
 namespace Pribevel.Tests.CamerasMobile
 {
+    /// <summary>
+    /// The device (ActivityHost's folders) is one per process: tests that use it run one at a time.
+    /// </summary>
+    [Collection("Android device")]
     public class InternalDeviceManagerTests
     {
         [Fact]

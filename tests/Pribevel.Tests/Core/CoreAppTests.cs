@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross;
@@ -94,6 +96,21 @@ namespace Pribevel.Tests.Core
 
             var stored = await profileService.Manager.GetProfileByIdAsync(id, MobileProfileSerializer.Current);
             Assert.Equal(1234, stored.KeepSyncedPhotoCount);
+        }
+
+        /// <summary>
+        /// The stored password is kept encrypted and reads back as typed.
+        /// </summary>
+        [Fact]
+        public void DataProtection_ProtectedPasswordReadsBack()
+        {
+            var protection = Mvx.IoCProvider.Resolve<IDataProtectionService>();
+            var password = new NetworkCredential("", "pässwörd 123").SecurePassword;
+
+            var stored = protection.Protect(password);
+
+            Assert.DoesNotContain("pässwörd", Encoding.UTF8.GetString(stored));
+            Assert.Equal("pässwörd 123", new NetworkCredential("", protection.Unprotect(stored)).Password);
         }
     }
 }

@@ -16,12 +16,15 @@ namespace Pribevel.Tests.Core
     /// </summary>
     public class MockPlatformServices : IPlatformServices
     {
+        private static bool _installed;
+
         public static void Install()
         {
-            if (Device.PlatformServices is MockPlatformServices)
+            if (_installed)
             {
                 return;
             }
+            _installed = true;
             Device.PlatformServices = new MockPlatformServices();
             Device.Info = new MockDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, MockResourcesProvider>();

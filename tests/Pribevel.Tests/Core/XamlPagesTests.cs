@@ -13,10 +13,6 @@ namespace Pribevel.Tests.Core
     {
         public XamlPagesTests(CoreAppFixture fixture)
         {
-            if (!(Application.Current is App))
-            {
-                new App();
-            }
         }
 
         public static IEnumerable<object[]> Pages() => typeof(App).Assembly.GetTypes()

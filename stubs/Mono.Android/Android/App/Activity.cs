@@ -126,7 +126,7 @@ namespace Android.App
         /// <summary>
         /// The root of the activity's views (the window's content frame).
         /// </summary>
-        public View ContentView { get; private set; }
+        internal View ContentView { get; private set; }
 
         public virtual ScreenOrientation RequestedOrientation
         {

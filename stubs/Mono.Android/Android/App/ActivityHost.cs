@@ -30,8 +30,27 @@ namespace Android.App
         static readonly object imageLock = new object();
         static int nextImage;
 
-        public static string ImagesFolder { get; set; } = System.Environment.GetEnvironmentVariable("PRIBEVEL_DEVICE_IMAGES");
+        static string imagesFolder = System.Environment.GetEnvironmentVariable("PRIBEVEL_DEVICE_IMAGES");
 
+        /// <summary>
+        /// The folder the camera and the gallery serve images from; a new folder starts at its first image.
+        /// </summary>
+        public static string ImagesFolder
+        {
+            get => imagesFolder;
+            set
+            {
+                lock (imageLock)
+                {
+                    imagesFolder = value;
+                    nextImage = 0;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The folder that plays the device's storage.
+        /// </summary>
         public static string StorageFolder { get; set; } = System.Environment.GetEnvironmentVariable("PRIBEVEL_DEVICE_STORAGE")
             ?? Path.Combine(Path.GetTempPath(), "pribevel-device");
 
@@ -54,6 +73,9 @@ namespace Android.App
         public static TActivity Start<TActivity>() where TActivity : Activity
             => (TActivity)Looper.MainLooper.Send(() => Launch(new Intent(Application.Context, typeof(TActivity)), null, -1));
 
+        /// <summary>
+        /// Runs work on the main looper (the UI thread) and waits for it; its exception is thrown here.
+        /// </summary>
         public static void Run(Action action) => Looper.MainLooper.Send<object>(() =>
         {
             action();
@@ -119,14 +141,20 @@ namespace Android.App
         });
 
         /// <summary>
-        /// Taps an element as a finger would: a button (or any view with a click listener) is clicked, an
-        /// element with a tap gesture gets it, anything else gets a touch down and up at its centre.
+        /// Taps an element as a finger would: its tap gestures fire; else a view with a click listener
+        /// (a button, a list item) is clicked; anything else gets a touch down and up at its centre.
         /// </summary>
         public static void Tap(VisualElement element) => Run(() =>
         {
             var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(element);
             var control = (renderer as IControlRenderer)?.NativeControl;
-            if (control != null && control.HasClickListener)
+            var taps = (element as Xamarin.Forms.View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+            if (taps?.Count > 0)
+            {
+                foreach (var tap in taps)
+                    tap.SendTapped((Xamarin.Forms.View)element);
+            }
+            else if (control != null && control.HasClickListener)
             {
                 control.PerformClick();
             }
@@ -138,16 +166,23 @@ namespace Android.App
             {
                 button.SendClicked();
             }
-            else if (element is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-            {
-                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-                    tap.SendTapped(view);
-            }
             else
             {
                 Touch(element, MotionEventActions.Down, element.Width / 2, element.Height / 2);
                 Touch(element, MotionEventActions.Up, element.Width / 2, element.Height / 2);
             }
+        });
+
+        /// <summary>
+        /// What is shown under an element, for a host that lists the screen: its logical children, and
+        /// for a list view the views of its rows.
+        /// </summary>
+        public static IReadOnlyList<Element> ShownChildren(Element element) => Run(() =>
+        {
+            var children = ((IElementController)element).LogicalChildren.ToList();
+            if (element is ListView listView && Xamarin.Forms.Platform.Android.Platform.GetRenderer(listView) is ListViewRenderer rows)
+                children.AddRange(rows.CellViews);
+            return (IReadOnlyList<Element>)children;
         });
 
         /// <summary>

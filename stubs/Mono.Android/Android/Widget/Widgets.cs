@@ -24,9 +24,12 @@ namespace Android.Widget
     {
         string text = string.Empty;
 
+        /// <summary>
+        /// The default text size is 14 scaled pixels.
+        /// </summary>
         public TextView(Context context) : base(context)
         {
-            Paint.TextSize = TextSize;
+            Paint.TextSize = 14 * context.Resources.DisplayMetrics.ScaledDensity;
         }
 
         public Android.Text.TextPaint Paint { get; } = new Android.Text.TextPaint();
@@ -48,7 +51,7 @@ namespace Android.Widget
         /// </summary>
         public float TextSize
         {
-            get => Paint.TextSize == 0 ? 28f : Paint.TextSize;
+            get => Paint.TextSize;
             set => Paint.TextSize = value;
         }
 
@@ -169,7 +172,7 @@ namespace Android.Widget
         /// <summary>
         /// The bitmap the view shows.
         /// </summary>
-        public Android.Graphics.Bitmap Bitmap { get; private set; }
+        internal Android.Graphics.Bitmap Bitmap { get; private set; }
 
         public void SetImageBitmap(Android.Graphics.Bitmap bitmap) => Bitmap = bitmap;
 
