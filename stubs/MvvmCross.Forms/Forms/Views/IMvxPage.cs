@@ -1,8 +1,6 @@
 // Stand-in for MvvmCross.Forms' page interfaces: a page that shows a view model. The presenter
 // finds the page of a view model through IMvxPage<TViewModel>.
-using System;
 using MvvmCross.ViewModels;
-using Xamarin.Forms;
 
 namespace MvvmCross.Forms.Views
 {
@@ -14,13 +12,5 @@ namespace MvvmCross.Forms.Views
     public interface IMvxPage<TViewModel> : IMvxPage where TViewModel : class, IMvxViewModel
     {
         new TViewModel ViewModel { get; set; }
-    }
-
-    public static class MvxPageExtensions
-    {
-        public static bool IsViewModelTypeOf(this Page page, Type viewModelType)
-        {
-            return (page as IMvxPage)?.ViewModel?.GetType() == viewModelType;
-        }
     }
 }
