@@ -14,6 +14,19 @@ namespace Pribevel.Mobile.Droid {
 			}
 		}
 		
+		public partial class Layout {
+			
+			// aapt resource value: 0x7f0c0000
+			public const int SplashScreen = 2131492864;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
 		public class Xml {
 			
 			// aapt resource value: 0x7f110000

@@ -52,6 +52,8 @@ namespace Pribevel.Mobile.Droid
         }
         protected override MvvmCross.ViewModels.IMvxApplication CreateApp()
         {
+            // The no-prompt internal camera's device manager; the core app registers the others.
+            Pribevel.Cameras.CameraManagerInstance.Current.RegisterDeviceManager(new InternalCameraNoPromptDeviceManager());
             return base.CreateApp();
         }
     }

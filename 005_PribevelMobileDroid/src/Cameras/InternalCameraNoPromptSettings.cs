@@ -5,6 +5,7 @@ using System.Linq;
 using Android.Util;
 using System;
 using System.Collections.Generic;
+using CameraManager = Android.Hardware.Camera2.CameraManager;
 
 namespace Pribevel.Mobile.Droid.Cameras {
     internal class InternalCameraNoPromptSettings : CameraSettings {

@@ -6,6 +6,7 @@ using System;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using Android.Views; 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Pribevel.Mobile.Core.Views.HomePage), typeof(Pribevel.Mobile.Droid.Controls.HomePageRenderer))]
 namespace Pribevel.Mobile.Droid.Controls
 {
 	public class HomePageRenderer : MasterDetailPageRenderer

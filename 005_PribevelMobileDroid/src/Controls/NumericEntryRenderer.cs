@@ -7,6 +7,7 @@ using Pribevel.Mobile.Droid.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Pribevel.Mobile.Core.Controls.NumericEntry), typeof(Pribevel.Mobile.Droid.Controls.NumericEntryRenderer))]
 namespace Pribevel.Mobile.Droid.Controls
 {
 	public class NumericEntryRenderer : EntryRenderer

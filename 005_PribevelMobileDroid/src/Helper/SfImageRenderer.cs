@@ -12,6 +12,7 @@ using Bitmap = Android.Graphics.Bitmap;
 using Image = Xamarin.Forms.Image;
 using Resources = Android.Content.Res.Resources;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Pribevel.Mobile.Core.SfImage), typeof(Pribevel.Mobile.Droid.Helper.SfImageRenderer))]
 namespace Pribevel.Mobile.Droid.Helper
 {
     [Preserve(AllMembers = true)]

@@ -5,6 +5,7 @@ using Pribevel.Mobile.Core.Services;
 using Java.Lang;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.AlertMessageAndroid))]
 namespace Pribevel.Mobile.Droid.Services
 {
     public class AlertMessageAndroid : IAlertMessage

@@ -4,9 +4,9 @@ using Pribevel.Cameras.Mobile;
 using Pribevel.Imaging;
 using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Services;
-using Pribevel.Utils.Log;
 using SkiaSharp;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.AndroidBitmapService))]
 namespace Pribevel.Mobile.Droid.Services
 {
     /// <summary>
@@ -71,8 +71,8 @@ namespace Pribevel.Mobile.Droid.Services
                 // A transform is needed when the pixel shape disagrees with the camera mode, e.g.
                 // a 3000x4000 image for a landscape camera.
                 var isTransformRequired =
-                    (orientation == CameraOrientation.LandscapeCamera && skBitmap.Width < skBitmap.Height)
-                    || (orientation == CameraOrientation.PortraitCamera && skBitmap.Width > skBitmap.Height);
+                    (orientation == CameraOrientation.Landscape && skBitmap.Width < skBitmap.Height)
+                    || (orientation == CameraOrientation.Portrait && skBitmap.Width > skBitmap.Height);
 
                 if (applyingUndoTransform == false && isTransformRequired)
                 {
@@ -87,7 +87,7 @@ namespace Pribevel.Mobile.Droid.Services
 
                 // Shape already matches but EXIF asked for a turn in landscape mode: an extra 90
                 // degrees keeps a second pass from undoing the first.
-                if (isTransformRequired == false && applyingUndoTransform && orientation == CameraOrientation.LandscapeCamera)
+                if (isTransformRequired == false && applyingUndoTransform && orientation == CameraOrientation.Landscape)
                 {
                     // Ensures that we don't mess up rotation when processing previously rotated images a second time.
                     orientationRotation += 90;

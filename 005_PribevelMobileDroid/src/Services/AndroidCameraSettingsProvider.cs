@@ -2,6 +2,7 @@ using Pribevel.Cameras;
 using Pribevel.Cameras.Mobile;
 using Pribevel.Mobile.Droid.Cameras;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.AndroidCameraSettingsProvider))]
 namespace Pribevel.Mobile.Droid.Services
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Xamarin.Essentials;
 using Application = Android.App.Application;
 using Debug = System.Diagnostics.Debug;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.AndroidNativeSupport))]
 namespace Pribevel.Mobile.Droid.Services
 {
     public class AndroidNativeSupport : INativeSupport

@@ -3,6 +3,7 @@ using Pribevel.Mobile.Core;
 using Pribevel.Mobile.Core.Services;
 using MvvmCross;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.AudioServiceAndroid))]
 namespace Pribevel.Mobile.Droid.Services
 {
     public class AudioServiceAndroid : IAudioService

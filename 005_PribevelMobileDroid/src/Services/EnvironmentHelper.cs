@@ -1,5 +1,6 @@
 using Pribevel.Mobile.Core.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.EnvironmentHelper))]
 namespace Pribevel.Mobile.Droid.Services;
 
 public class EnvironmentHelper : IEnvironmentHelper

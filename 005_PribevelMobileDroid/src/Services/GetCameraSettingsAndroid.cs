@@ -3,6 +3,7 @@ using Pribevel.Mobile.Core.Services;
 using MvvmCross;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.GetCameraSettingsAndroid))]
 namespace Pribevel.Mobile.Droid.Services
 {
     /// <summary>

@@ -12,6 +12,7 @@ using Plugin.CurrentActivity;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.MobileFileSystemService))]
 namespace Pribevel.Mobile.Droid.Services
 {
     public class MobileFileSystemService : IMobileFileSystemService, IDisposable

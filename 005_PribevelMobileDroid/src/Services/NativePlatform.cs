@@ -2,6 +2,7 @@ using Android.Provider;
 using Pribevel.Mobile.Core.Services;
 using Java.Lang;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.NativePlatform))]
 namespace Pribevel.Mobile.Droid.Services;
 
 public class NativePlatform : INativePlatform

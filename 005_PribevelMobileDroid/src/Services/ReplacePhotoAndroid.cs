@@ -12,6 +12,7 @@ using Pribevel.Utils;
 using MvvmCross;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pribevel.Mobile.Droid.Services.ReplacePhotoAndroid))]
 namespace Pribevel.Mobile.Droid.Services
 {
     public class ReplacePhotoAndroid : IReplacePhoto
@@ -21,10 +22,10 @@ namespace Pribevel.Mobile.Droid.Services
             if (imageryTarget == null)
                 return false;
 
-            // The camera factory returns null, so PhotoTaker is driven without a live camera for
-            // the replacement.
+            // The replacement is taken with the internal camera (forced), so the no-prompt camera
+            // needs no initialising here.
             var replaceResult = await new PhotoTaker(
-                    getCameraMethod: () => Task.FromResult<ICamera>(null), storeProvider, profileService).TakePhotoAndSave(true,
+                    initializeNoPromptCamera: () => Task.FromResult<ICamera>(null), storeProvider, profileService).TakePhotoAndSave(true,
                         imageryTarget);
             return replaceResult;
         }
