@@ -62,6 +62,23 @@ while ((line = Console.ReadLine()) != null)
                     ActivityHost.Touch(element, MotionEventActions.Move, points[i], points[i + 1]);
                 ActivityHost.Touch(element, MotionEventActions.Up, points[^2], points[^1]);
                 break;
+            case "pinch":
+                var q = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var pinched = Find(q[0]);
+                var at = q.Skip(1).Select(double.Parse).ToArray();
+                ActivityHost.Touch(pinched, MotionEventActions.Down, at[0], at[1], 0);
+                ActivityHost.Touch(pinched, MotionEventActions.PointerDown, at[2], at[3], 1);
+                for (var i = 4; i + 3 < at.Length; i += 4)
+                {
+                    ActivityHost.Touch(pinched, MotionEventActions.Move, at[i], at[i + 1], 0);
+                    ActivityHost.Touch(pinched, MotionEventActions.Move, at[i + 2], at[i + 3], 1);
+                }
+                ActivityHost.Touch(pinched, MotionEventActions.PointerUp, at[^2], at[^1], 1);
+                ActivityHost.Touch(pinched, MotionEventActions.Up, at[^4], at[^3], 0);
+                break;
+            case "menu":
+                ActivityHost.Run(() => { if (ActivityHost.CurrentPage is FlyoutPage flyout) flyout.IsPresented = true; });
+                break;
             case "back":
                 ActivityHost.Back();
                 break;
@@ -72,7 +89,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, pinch <n> <ax> <ay> <bx> <by> .. (two fingers, a point pair a step), menu, back, volup, voldown, show, quit");
                 continue;
         }
     }

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace Pribevel.Mobile.Core.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [MvxMasterDetailPagePresentation(MasterDetailPosition.Detail)]
+    [MvxMasterDetailPagePresentation(MasterDetailPosition.Master)]
     public partial class ImageMenuDetailsPage : BaseContentPage<ImageMenuDetailsViewModel>
     {
         public ImageMenuDetailsPage()

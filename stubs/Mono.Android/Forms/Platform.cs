@@ -116,6 +116,9 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         static void LayoutPage(Page page, double width, double height)
         {
+            // A flyout page lays its panes out in the bounds its renderer gives them: each fills the area.
+            if (page is IFlyoutPageController flyout)
+                flyout.FlyoutBounds = flyout.DetailBounds = new Rectangle(0, 0, width, height);
             page.Layout(new Rectangle(0, 0, width, height));
             ((IPageController)page).ContainerArea = new Rectangle(0, 0, width, height);
             // A container page (navigation stack, flyout and detail, tabs) has its pages fill it.

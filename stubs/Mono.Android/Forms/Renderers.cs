@@ -158,6 +158,11 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
+        readonly GestureManager gestures = new GestureManager();
+
+        public override bool OnTouchEvent(global::Android.Views.MotionEvent e)
+            => gestures.OnTouchEvent(Element as Xamarin.Forms.View, e, Context.Resources.DisplayMetrics.Density) || base.OnTouchEvent(e);
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && Element != null)

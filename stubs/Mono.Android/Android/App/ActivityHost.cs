@@ -174,12 +174,14 @@ namespace Android.App
         });
 
         /// <summary>
-        /// What is shown under an element, for a host that lists the screen: its logical children, and
+        /// What is shown under an element, for a host that lists the screen: a page's title view, its logical children, and
         /// for a list view the views of its rows.
         /// </summary>
         public static IReadOnlyList<Element> ShownChildren(Element element) => Run(() =>
         {
             var children = ((IElementController)element).LogicalChildren.ToList();
+            if (element is Page page && NavigationPage.GetTitleView(page) is Xamarin.Forms.View titleView)
+                children.Insert(0, titleView);
             if (element is ListView listView && Xamarin.Forms.Platform.Android.Platform.GetRenderer(listView) is ListViewRenderer rows)
                 children.AddRange(rows.CellViews);
             return (IReadOnlyList<Element>)children;
