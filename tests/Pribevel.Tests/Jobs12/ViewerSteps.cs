@@ -4,6 +4,7 @@ using System.Linq;
 using Android.App;
 using MvvmCross;
 using Pribevel.Mobile.Core.Controls;
+using Pribevel.Mobile.Core.Services;
 using Pribevel.Mobile.Core.ViewModels;
 using Pribevel.Mobile.Core.Views;
 using Pribevel.Store;
@@ -36,6 +37,8 @@ namespace Pribevel.Tests.Jobs12
             app.Tap(row);
         }
 
+        public static ISelectedImageService SelectedImage => Mvx.IoCProvider.Resolve<ISelectedImageService>();
+
         public static T Shown<T>(this AppDriver app, Func<T, bool> match = null) where T : Element
         {
             T found = null;
@@ -49,23 +52,27 @@ namespace Pribevel.Tests.Jobs12
         /// <summary>
         /// Takes a new photo (imagery type Core Photos / Dry) and opens it; returns the viewer.
         /// </summary>
-        public static ImagePage OpenNewImage(this AppDriver app, string imageType = "Dry")
+        public static ImagePage OpenNewImage(this AppDriver app, string imageType = "Dry", string profile = "Core logging")
         {
             if (app.ShownPage is LoginPage)
                 app.SignIn(CloudFixture.UserName, CloudFixture.Password);
             app.OpenMenu();
-            if (app.TryFind("Local Settings") != null)
+            if (app.TryFind(profile) == null)
             {
-                app.Tap("Local Settings");
-                app.TapRow("Core logging");
+                app.Tap(app.Shown<Button>(b => b.Text == "Local Settings" || b.Text == "Core logging"));
+                app.TapRow(profile);
                 app.Back();
             }
             ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = false);
 
             app.Tap(app.ImageButton("folder_white_med.png"));
             app.Tap(app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToCollectionsCommand));
-            app.Tap("Choose Workspace and Dataset");
-            app.TapRow("Exploration");
+            app.Find("New");
+            if (app.TryFind("Choose Workspace and Dataset") != null)
+            {
+                app.Tap("Choose Workspace and Dataset");
+                app.TapRow("Exploration");
+            }
             app.Tap("New");
             var name = "J12-" + ++_collections;
             app.Type("Name", name);
@@ -86,7 +93,7 @@ namespace Pribevel.Tests.Jobs12
         /// </summary>
         public static ImagePage TakeAndOpen(this AppDriver app)
         {
-            app.WaitUntil(() => app.AtHomePage);
+            app.WaitUntil(() => app.ShownPage is MainDetailPage);
             var before = Rows(app).Select(r => r.Id).ToList();
             app.Tap(app.Shown<TakePhotoButton>());
             app.WaitUntil(() => app.ShownPage is EmbededCameraPage);
@@ -96,6 +103,10 @@ namespace Pribevel.Tests.Jobs12
             app.WaitUntil(() => (row = Rows(app).FirstOrDefault(r => !before.Contains(r.Id))) != null);
             app.Tap(app.Shown<Grid>(g => g.BindingContext == row && g.GestureRecognizers.Any()));
             app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
+            // Once it has appeared the viewer puts the side menu back in the master pane, off the UI
+            // thread; a menu opened before that is replaced by it.
+            System.Threading.Thread.Sleep(1500);
+            app.Settle();
             return (ImagePage)app.ShownPage;
         }
 
@@ -104,7 +115,7 @@ namespace Pribevel.Tests.Jobs12
 
         public static void CloseViewer(this AppDriver app)
         {
-            while (!app.AtHomePage)
+            while (!(app.ShownPage is MainDetailPage))
                 app.Back();
         }
     }
