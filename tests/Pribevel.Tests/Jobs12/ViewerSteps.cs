@@ -110,6 +110,25 @@ namespace Pribevel.Tests.Jobs12
             return (ImagePage)app.ShownPage;
         }
 
+        /// <summary>
+        /// Opens the image from the home page's list again.
+        /// </summary>
+        public static ImagePage OpenAgain(this AppDriver app, Guid imageId)
+        {
+            app.CloseViewer();
+            app.Tap(app.Shown<Grid>(g => (g.BindingContext as ImageItemViewModel)?.Id == imageId && g.GestureRecognizers.Any()));
+            app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
+            System.Threading.Thread.Sleep(1500);
+            app.Settle();
+            return (ImagePage)app.ShownPage;
+        }
+
+        public static void TouchCentre(this AppDriver app)
+        {
+            var view = app.Shown<SKRenderView>();
+            app.Touch(view, (view.Width / 2, view.Height / 2));
+        }
+
         public static IReadOnlyList<ImageItemViewModel> Rows(AppDriver app) =>
             ActivityHost.Run(() => app.Shown().Select(e => e.BindingContext).OfType<ImageItemViewModel>().Distinct().ToList());
 
