@@ -63,7 +63,7 @@ namespace Pribevel.Tests.Jobs12
                 app.TapRow(profile);
                 app.Back();
             }
-            ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = false);
+            CloseMenu();
 
             app.Tap(app.ImageButton("folder_white_med.png"));
             app.Tap(app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToCollectionsCommand));
@@ -122,6 +122,8 @@ namespace Pribevel.Tests.Jobs12
             app.Settle();
             return (ImagePage)app.ShownPage;
         }
+
+        public static void CloseMenu() => ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = false);
 
         public static void TouchCentre(this AppDriver app)
         {
