@@ -485,8 +485,9 @@ namespace Pribevel.Mobile.Core
         private void CompleteTask(bool result)
         {
             _isBusy = false;
-            // SetResult throws when the task is already completed. A sensor event followed by a
-            // trigger result for the same capture would complete it twice.
+            // The handlers are detached here too, so after a failing sensor event a later trigger
+            // result (of this or another taker's capture) cannot complete the task again.
+            UnsubscribeFromCameraManagerEvents();
             _completionSource?.SetResult(result);
         }
     }

@@ -178,7 +178,8 @@ namespace Pribevel.Mobile.Core.ViewModels
 
             UpdateTitle();
 
-            // The camera factory passed here always yields a null camera.
+            // The no-prompt camera initialiser does nothing here: this taker uses the embedded
+            // camera, whose live view is this page.
             photoTaker = new PhotoTaker(
                 () => Task.FromResult<ICamera>(null),
                 storeProvider,
@@ -329,8 +330,11 @@ namespace Pribevel.Mobile.Core.ViewModels
         {
             if (!IsNavigating)
             {
-                // A volume key acts as the shutter. With no action set it does nothing.
-                await (TakePhotoAction?.Invoke() ?? Task.CompletedTask);
+                // A volume key acts as the shutter.
+                if (TakePhotoCommand.CanExecute(null))
+                {
+                    TakePhotoCommand.Execute(null);
+                }
             }
         }
 

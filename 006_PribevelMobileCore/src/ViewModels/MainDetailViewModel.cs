@@ -264,8 +264,8 @@ namespace Pribevel.Mobile.Core.ViewModels
             _eventService = eventService;
             _dialogService = dialogService;
 
-			// The camera factory always yields null here, so this taker gets no camera object of
-			// its own from this screen.
+			// The no-prompt camera initialiser does nothing here: this taker is only used for the
+			// camera and gallery modes, which need no live camera view.
 			_photoTaker = new PhotoTaker(() => Task.FromResult<Cameras.ICamera>(null), _storeProvider, _profileService);
 
 			// ImageItems shares the service's collection instance, so adds and removes made by the
@@ -818,7 +818,9 @@ namespace Pribevel.Mobile.Core.ViewModels
                     break;
 			}
 
-			await _photoTaker.TakePhotoAndSave(false, null);
+			// The internal camera takes this photo in place with the phone's camera (the embedded
+			// camera needs its own page to be shown).
+			await _photoTaker.TakePhotoAndSave(cameraMode == "internalCamera", null);
 		}
 
 		private async Task ChangeImageType(Guid imageTypeId)

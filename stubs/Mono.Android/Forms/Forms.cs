@@ -86,6 +86,8 @@ namespace Xamarin.Forms.Platform.Android
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+            // A page's DisplayAlert is shown as the system's alert dialog, which the host answers.
+            MessagingCenter.Subscribe<Page, AlertArguments>(Device.PlatformServices, Page.AlertSignalName, (page, arguments) => global::Android.App.ActivityHost.ShowAlert(arguments));
             IsInitialized = true;
         }
 
