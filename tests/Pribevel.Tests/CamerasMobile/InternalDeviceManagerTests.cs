@@ -5,27 +5,29 @@ using System.Threading.Tasks;
 using Android.App;
 using Pribevel.Cameras;
 using Pribevel.Cameras.Mobile;
-using Pribevel.Telemetry;
+using Pribevel.Tests.App;
 using Xunit;
 
 namespace Pribevel.Tests.CamerasMobile
 {
     /// <summary>
-    /// The device (ActivityHost's folders) is one per process: tests that use it run one at a time.
+    /// The device (ActivityHost's folders) is one per process: it is the started app's device.
     /// </summary>
-    [Collection("Android device")]
+    [Collection(AppCollection.Name)]
     public class InternalDeviceManagerTests
     {
+        private readonly AppDriver _app;
+
+        public InternalDeviceManagerTests(AppDriver app)
+        {
+            _app = app;
+        }
+
         [Fact]
         public async Task CaptureThroughTheSystemCameraYieldsTheDevicesNextImage()
         {
-            TelemetryLogger.Instance = new DoNothingTelemetry();
-            var root = Path.Combine(Path.GetTempPath(), "pribevel-tests", Path.GetRandomFileName());
-            var images = Directory.CreateDirectory(Path.Combine(root, "images")).FullName;
-            File.WriteAllBytes(Path.Combine(images, "a.jpg"), new byte[] { 0xFF, 0xD8, 1, 0xFF, 0xD9 });
-            File.WriteAllBytes(Path.Combine(images, "b.jpg"), new byte[] { 0xFF, 0xD8, 2, 0xFF, 0xD9 });
-            ActivityHost.ImagesFolder = images;
-            ActivityHost.StorageFolder = Path.Combine(root, "device");
+            // Setting the folder again starts it at its first image.
+            ActivityHost.ImagesFolder = ActivityHost.ImagesFolder;
 
             var manager = new CameraManager();
             manager.RegisterDeviceManager(new InternalDeviceManager());
@@ -42,8 +44,8 @@ namespace Pribevel.Tests.CamerasMobile
             var result = (await results.Task.WaitAsync(System.TimeSpan.FromSeconds(10))).Single();
             Assert.True(result.Success);
             Assert.True(result.HasImages);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(images, "a.jpg")), File.ReadAllBytes(result.Images[0].Filename));
-            Assert.StartsWith(Path.Combine(root, "device"), result.Images[0].Filename);
+            Assert.Equal(File.ReadAllBytes(_app.DeviceImages[0]), File.ReadAllBytes(result.Images[0].Filename));
+            Assert.StartsWith(ActivityHost.StorageFolder, result.Images[0].Filename);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.App;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using Pribevel.Mobile.Core.Profiles;
@@ -17,16 +18,18 @@ using Pribevel.Sync;
 using Pribevel.Utils;
 using Pribevel.Utils.Services;
 using Pribevel.Utils.Support;
+using Pribevel.Tests.App;
+using Pribevel.Tests.Cloud;
 using Xunit;
 
 namespace Pribevel.Tests.Core
 {
-    [Collection(CoreCollection.Name)]
+    [Collection(AppCollection.Name)]
     public class CoreAppTests
     {
-        private readonly CoreAppFixture _fixture;
+        private readonly AppDriver _fixture;
 
-        public CoreAppTests(CoreAppFixture fixture)
+        public CoreAppTests(AppDriver fixture)
         {
             _fixture = fixture;
         }
@@ -83,19 +86,28 @@ namespace Pribevel.Tests.Core
         [Fact]
         public void Initialize_KeepsTheDataInTheGivenFolder()
         {
-            Assert.StartsWith(_fixture.Folder, Mvx.IoCProvider.Resolve<IAppConfiguration>().DataFolder);
+            Assert.StartsWith(_fixture.DataFolder, Mvx.IoCProvider.Resolve<IAppConfiguration>().DataFolder);
         }
 
         [Fact]
         public async Task ProfileService_SavedProfileComesBack()
         {
-            var profileService = Mvx.IoCProvider.Resolve<IProfileService>();
-            var id = profileService.ActiveProfile.Id;
+            await _fixture.SignIn(CloudFixture.UserName, CloudFixture.Password);
+            try
+            {
+                var profileService = Mvx.IoCProvider.Resolve<IProfileService>();
+                var id = profileService.ActiveProfile.Id;
 
-            await profileService.UpdateActiveProfile(profile => profile.KeepSyncedPhotoCount = 1234);
+                // On the UI thread, where the app uses its services.
+                await ActivityHost.Run(() => profileService.UpdateActiveProfile(profile => profile.KeepSyncedPhotoCount = 1234));
 
-            var stored = await profileService.Manager.GetProfileByIdAsync(id, MobileProfileSerializer.Current);
-            Assert.Equal(1234, stored.KeepSyncedPhotoCount);
+                var stored = await ActivityHost.Run(() => profileService.Manager.GetProfileByIdAsync(id, MobileProfileSerializer.Current));
+                Assert.Equal(1234, stored.KeepSyncedPhotoCount);
+            }
+            finally
+            {
+                await _fixture.SignOut();
+            }
         }
 
         /// <summary>

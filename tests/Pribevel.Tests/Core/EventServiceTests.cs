@@ -1,9 +1,10 @@
 using Pribevel.Mobile.Core.Services;
+using Pribevel.Tests.App;
 using Xunit;
 
 namespace Pribevel.Tests.Core
 {
-    [Collection(CoreCollection.Name)]
+    [Collection(AppCollection.Name)]
     public class EventServiceTests
     {
         private class Ping

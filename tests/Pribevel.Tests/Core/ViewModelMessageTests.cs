@@ -5,11 +5,12 @@ using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.ViewModels;
 using Pribevel.Store.Models;
 using Pribevel.Utils;
+using Pribevel.Tests.App;
 using Xunit;
 
 namespace Pribevel.Tests.Core
 {
-    [Collection(CoreCollection.Name)]
+    [Collection(AppCollection.Name)]
     public class ViewModelMessageTests
     {
         /// <summary>

@@ -1,21 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pribevel.Mobile.Core;
 using Pribevel.Mobile.Core.Views;
 using Xamarin.Forms;
+using Pribevel.Tests.App;
 using Xunit;
 
 namespace Pribevel.Tests.Core
 {
-    [Collection(CoreCollection.Name)]
+    [Collection(AppCollection.Name)]
     public class XamlPagesTests
     {
-        public XamlPagesTests(CoreAppFixture fixture)
+        public XamlPagesTests(AppDriver fixture)
         {
         }
 
-        public static IEnumerable<object[]> Pages() => typeof(App).Assembly.GetTypes()
+        public static IEnumerable<object[]> Pages() => typeof(Pribevel.Mobile.Core.App).Assembly.GetTypes()
             .Where(t => t.Namespace == typeof(LoginPage).Namespace && typeof(Page).IsAssignableFrom(t) && !t.IsAbstract)
             .Select(t => new object[] { t.Name });
 
@@ -27,7 +27,7 @@ namespace Pribevel.Tests.Core
         [MemberData(nameof(Pages))]
         public void Page_LoadsAgainstTheAppResources(string pageName)
         {
-            var pageType = typeof(App).Assembly.GetType(typeof(LoginPage).Namespace + "." + pageName);
+            var pageType = typeof(Pribevel.Mobile.Core.App).Assembly.GetType(typeof(LoginPage).Namespace + "." + pageName);
 
             var page = (Page)Activator.CreateInstance(pageType);
 
