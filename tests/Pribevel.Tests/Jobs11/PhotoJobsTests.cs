@@ -31,10 +31,10 @@ namespace Pribevel.Tests.Jobs11
     /// service, as the target screen and the settings screen save them.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class PhotoJobsTests : IDisposable
+    public class PhotoJobsTests : IAsyncLifetime
     {
         private readonly AppDriver _app;
-        private readonly string _profileBefore;
+        private string _profileBefore;
         private Guid _collectionId;
 
         public PhotoJobsTests(AppDriver app)
@@ -42,24 +42,31 @@ namespace Pribevel.Tests.Jobs11
             _app = app;
             Environment.SetEnvironmentVariable("PRIBEVEL_GPS", "-31.95,115.86,20");
             Environment.SetEnvironmentVariable("PRIBEVEL_COMPASS", "123.5");
-            _app.SignIn(CloudFixture.UserName, CloudFixture.Password);
-            _profileBefore = Newtonsoft.Json.JsonConvert.SerializeObject(Profiles.ActiveProfile);
         }
 
-        public void Dispose()
+        public async Task InitializeAsync()
+        {
+            await _app.SignIn(CloudFixture.UserName, CloudFixture.Password);
+            _profileBefore = ActivityHost.Run(() => Newtonsoft.Json.JsonConvert.SerializeObject(Profiles.ActiveProfile));
+        }
+
+        public async Task DisposeAsync()
         {
             while (!_app.AtHomePage && !(_app.ShownPage is LoginPage))
-                _app.Back();
+                await _app.Back();
+            // The home page shows its menu pane again once it reappears; the menu is opened after that.
+            await Task.Delay(1000);
+            await _app.Settle();
             // The camera mode and the other profile values set here are put back for the tests after.
-            Task.Run(() => Profiles.UpdateActiveProfile(profile => Newtonsoft.Json.JsonConvert.PopulateObject(_profileBefore, profile, new Newtonsoft.Json.JsonSerializerSettings { ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace }))).Wait();
-            _app.SignOut();
+            await ActivityHost.Run(() => Profiles.UpdateActiveProfile(profile => Newtonsoft.Json.JsonConvert.PopulateObject(_profileBefore, profile, new Newtonsoft.Json.JsonSerializerSettings { ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace })));
+            await _app.SignOut();
         }
 
         private static IStoreManager Store => Mvx.IoCProvider.Resolve<IStoreProvider>().Store;
 
         private static IProfileService Profiles => Mvx.IoCProvider.Resolve<IProfileService>();
 
-        private void SetTargetAndMode(Action<MobileProfile> mode) => Task.Run(async () =>
+        private Task SetTargetAndMode(Action<MobileProfile> mode) => ActivityHost.Run(async () =>
         {
             var workspace = (await Store.GetLocalWorkspacesAsync()).First(w => w.Name == "Exploration");
             var dataset = (await Store.GetLocalDatasetsAsync(workspace.Id)).First(d => d.Name == "Drilling");
@@ -82,35 +89,48 @@ namespace Pribevel.Tests.Jobs11
                 StartDepth = 0,
                 EndDepth = 1.5
             });
-        }).Wait();
+        });
 
-        private List<LocalImageModel> Images() => Task.Run(async () => (await Store.GetAllLocalImagesAsync())
-            .Where(i => i.Imagery?.CollectionId == _collectionId).OrderBy(i => i.Imagery.StartDepth).ToList()).Result;
+        private async Task<List<LocalImageModel>> Images() => (await ActivityHost.Run(() => Store.GetAllLocalImagesAsync()))
+            .Where(i => i.Imagery?.CollectionId == _collectionId).OrderBy(i => i.Imagery.StartDepth).ToList();
 
-        private void WaitForImages(int count) => _app.WaitUntil(() => Images().Count == count, TimeSpan.FromSeconds(30), () => $"{Images().Count} images, not {count}: {_app.Describe()}");
+        private async Task<List<LocalImageModel>> WaitForImages(Func<List<LocalImageModel>, bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(30);
+            List<LocalImageModel> images;
+            while (!condition(images = await Images()))
+            {
+                Assert.True(DateTime.UtcNow < end, $"{images.Count} images: {_app.Describe()}");
+                await _app.Settle();
+                await Task.Delay(100);
+            }
+            return images;
+        }
+
+        private Task<List<LocalImageModel>> WaitForImages(int count) => WaitForImages(images => images.Count == count);
 
         private TakePhotoButton Shutter() => ActivityHost.Run(() => _app.Shown().OfType<TakePhotoButton>().First());
 
-        private void Hold(VisualElement element)
+        private async Task Hold(VisualElement element)
         {
             var (x, y) = ActivityHost.Run(() => (element.Width / 2, element.Height / 2));
             ActivityHost.Touch(element, MotionEventActions.Down, x, y);
-            Thread.Sleep(1000);
+            await Task.Delay(1000);
             ActivityHost.Touch(element, MotionEventActions.Up, x, y);
-            _app.Settle();
+            await _app.Settle();
         }
 
         private VisualElement ImageButtonOf(string file) => ActivityHost.Run(() => _app.Shown().OfType<ImageButton>().First(b => (b.Source as FileImageSource)?.File == file));
 
         [Fact]
-        public void ShutterInGalleryModeSavesTheRotatedPhotoWithItsLocationAsTheTargetsImageAndAdvancesTheDepth()
+        public async Task ShutterInGalleryModeSavesTheRotatedPhotoWithItsLocationAsTheTargetsImageAndAdvancesTheDepth()
         {
-            SetTargetAndMode(profile => { profile.UseImageGallery = true; profile.CameraOrientation = CameraOrientation.Portrait; });
+            await SetTargetAndMode(profile => { profile.UseImageGallery = true; profile.CameraOrientation = CameraOrientation.Portrait; });
 
-            _app.Tap(Shutter());
-            WaitForImages(1);
+            await _app.Tap(Shutter());
+            await WaitForImages(1);
 
-            var image = Images().Single();
+            var image = (await Images()).Single();
             var size = SkiaSharp.SKBitmap.DecodeBounds(image.Filename);
             Assert.True(size.Width < size.Height, "the landscape photo is turned to portrait");
             Assert.Equal((0, 1.5), (image.Imagery.StartDepth, image.Imagery.EndDepth));
@@ -118,25 +138,25 @@ namespace Pribevel.Tests.Jobs11
             var exif = ImageFile.FromFile(image.Filename).Properties;
             Assert.NotNull(exif.Get(ExifTag.GPSLatitude));
             Assert.Equal(123.5, Convert.ToDouble(exif.Get(ExifTag.GPSImgDirection).Value), 1);
-            _app.WaitUntil(() => Profiles.UserSettings.Target.StartDepth == 1.5 && Profiles.UserSettings.Target.EndDepth == 3);
-            _app.Find("Pending");
+            await _app.WaitUntil(() => Profiles.UserSettings.Target.StartDepth == 1.5 && Profiles.UserSettings.Target.EndDepth == 3);
+            await _app.Find("Pending");
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void LongPressOnTheShutterSwitchesBetweenInternalCameraAndGalleryInTheProfileAndTakesThePhoto()
+        public async Task LongPressOnTheShutterSwitchesBetweenInternalCameraAndGalleryInTheProfileAndTakesThePhoto()
         {
-            SetTargetAndMode(profile => profile.UseInternalCamera = true);
+            await SetTargetAndMode(profile => profile.UseInternalCamera = true);
 
-            Hold(Shutter());
-            _app.Tap(ImageButtonOf("collections_white.png"));
-            WaitForImages(1);
+            await Hold(Shutter());
+            await _app.Tap(ImageButtonOf("collections_white.png"));
+            await WaitForImages(1);
             Assert.True(Profiles.ActiveProfile.UseImageGallery);
             Assert.False(Profiles.ActiveProfile.UseInternalCamera);
 
-            Hold(Shutter());
-            _app.Tap(ImageButtonOf("camera_white.png"));
-            WaitForImages(2);
+            await Hold(Shutter());
+            await _app.Tap(ImageButtonOf("camera_white.png"));
+            await WaitForImages(2);
             Assert.True(Profiles.ActiveProfile.UseInternalCamera);
             Assert.False(Profiles.ActiveProfile.UseImageGallery);
             Assert.Empty(_app.TakeToasts());
@@ -144,123 +164,123 @@ namespace Pribevel.Tests.Jobs11
         }
 
         [Fact]
-        public void EmbeddedCameraCyclesTheFlashAndSavesWhatIsAcceptedWithTheFieldOfViewOnlyAfterAcceptance()
+        public async Task EmbeddedCameraCyclesTheFlashAndSavesWhatIsAcceptedWithTheFieldOfViewOnlyAfterAcceptance()
         {
-            SetTargetAndMode(profile => profile.UseInternalCamera = true);
-            _app.Tap(Shutter());
-            _app.WaitUntil(() => _app.ShownPage is EmbededCameraPage);
+            await SetTargetAndMode(profile => profile.UseInternalCamera = true);
+            await _app.Tap(Shutter());
+            await _app.WaitUntil(() => _app.ShownPage is EmbededCameraPage);
 
             var camera = ActivityHost.Run(() => _app.Shown().OfType<CameraView>().Single());
             var flashModes = new List<CameraFlashMode>();
             for (var i = 0; i < 3; i++)
             {
-                _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<ImageButton>().First(b => (b.Source as FileImageSource)?.File.StartsWith("flash_") == true)));
+                await _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<ImageButton>().First(b => (b.Source as FileImageSource)?.File.StartsWith("flash_") == true)));
                 flashModes.Add(ActivityHost.Run(() => camera.FlashMode));
             }
             Assert.Equal(new[] { CameraFlashMode.Auto, CameraFlashMode.On, CameraFlashMode.Off }, flashModes);
 
             ActivityHost.SendKey(Keycode.VolumeUp);
-            _app.WaitUntil(() => _app.ShownPage is ConfirmCapturePage);
-            _app.Tap(ImageButtonOf("close_white.png"));
-            _app.WaitUntil(() => _app.ShownPage is EmbededCameraPage);
-            Thread.Sleep(500);
-            Assert.Empty(Images());
+            await _app.WaitUntil(() => _app.ShownPage is ConfirmCapturePage);
+            await _app.Tap(ImageButtonOf("close_white.png"));
+            await _app.WaitUntil(() => _app.ShownPage is EmbededCameraPage);
+            await Task.Delay(500);
+            Assert.Empty(await Images());
 
             ActivityHost.SendKey(Keycode.VolumeDown);
-            _app.WaitUntil(() => _app.ShownPage is ConfirmCapturePage);
-            _app.Tap(ImageButtonOf("check_white.png"));
-            WaitForImages(1);
-            _app.WaitUntil(() => _app.AtHomePage);
-            Assert.Contains("HorizontalFOV", Newtonsoft.Json.JsonConvert.SerializeObject(Images().Single().MetaDataValues));
+            await _app.WaitUntil(() => _app.ShownPage is ConfirmCapturePage);
+            await _app.Tap(ImageButtonOf("check_white.png"));
+            var accepted = await WaitForImages(1);
+            await _app.WaitUntil(() => _app.AtHomePage);
+            Assert.Contains("HorizontalFOV", Newtonsoft.Json.JsonConvert.SerializeObject(accepted.Single().MetaDataValues));
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void FieldModeTakesAPhotoEachTimeFollowsTheDepthAndThumbnailAndGoesBack()
+        public async Task FieldModeTakesAPhotoEachTimeFollowsTheDepthAndThumbnailAndGoesBack()
         {
-            SetTargetAndMode(profile => { profile.UseInternalCameraNoPrompt = true; profile.FieldModeShowCount = false; });
-            _app.Tap(Shutter());
-            _app.WaitUntil(() => _app.ShownPage is FieldModePage);
+            await SetTargetAndMode(profile => { profile.UseInternalCameraNoPrompt = true; profile.FieldModeShowCount = false; });
+            await _app.Tap(Shutter());
+            await _app.WaitUntil(() => _app.ShownPage is FieldModePage);
 
-            var takeNextPhoto = (VisualElement)_app.Find("Take Next Photo").Parent;
-            _app.Tap(takeNextPhoto);
-            WaitForImages(1);
-            _app.Find("1.5");
-            _app.Tap(takeNextPhoto);
-            WaitForImages(2);
-            _app.Find("3");
-            Assert.Equal(new double?[] { 0, 1.5 }, Images().Select(i => i.Imagery.StartDepth));
+            var takeNextPhoto = (VisualElement)(await _app.Find("Take Next Photo")).Parent;
+            await _app.Tap(takeNextPhoto);
+            await WaitForImages(1);
+            await _app.Find("1.5");
+            await _app.Tap(takeNextPhoto);
+            var taken = await WaitForImages(2);
+            await _app.Find("3");
+            Assert.Equal(new double?[] { 0, 1.5 }, taken.Select(i => i.Imagery.StartDepth));
             Assert.NotNull(ActivityHost.Run(() => ((FieldModeViewModel)_app.ShownPage.BindingContext).CurrentImage?.ImageData));
 
-            _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((FieldModeViewModel)_app.ShownPage.BindingContext).DoneCommand)));
-            _app.WaitUntil(() => _app.AtHomePage);
+            await _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((FieldModeViewModel)_app.ShownPage.BindingContext).DoneCommand)));
+            await _app.WaitUntil(() => _app.AtHomePage);
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void ImageListActionsViewEditDeleteAndRetake()
+        public async Task ImageListActionsViewEditDeleteAndRetake()
         {
-            SetTargetAndMode(profile => profile.UseImageGallery = true);
-            _app.Tap(Shutter());
-            WaitForImages(1);
-            _app.Tap(Shutter());
-            WaitForImages(2);
+            await SetTargetAndMode(profile => profile.UseImageGallery = true);
+            await _app.Tap(Shutter());
+            await WaitForImages(1);
+            await _app.Tap(Shutter());
+            await WaitForImages(2);
 
             var viewed = ActivityHost.Run(() => _app.Shown().OfType<View>().First(v => v.BindingContext is ImageItemViewModel && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
-            _app.Tap(viewed);
-            _app.WaitUntil(() => _app.ShownPage is ImagePage);
-            _app.Back();
-            _app.WaitUntil(() => _app.AtHomePage);
+            await _app.Tap(viewed);
+            await _app.WaitUntil(() => _app.ShownPage is ImagePage);
+            await _app.Back();
+            await _app.WaitUntil(() => _app.AtHomePage);
 
-            _app.Tap("Edit");
-            _app.WaitUntil(() => _app.ShownPage is EditPhotoPage);
-            _app.Type("Imagery Name", "box7");
-            _app.Type("End Depth", "2");
-            _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((EditPhotoViewModel)_app.ShownPage.BindingContext).SaveCommand)));
-            _app.WaitUntil(() => Images().Any(i => i.Imagery.ImageryName == "BOX7" && i.Imagery.EndDepth == 2));
+            await _app.Tap("Edit");
+            await _app.WaitUntil(() => _app.ShownPage is EditPhotoPage);
+            await _app.Type("Imagery Name", "box7");
+            await _app.Type("End Depth", "2");
+            await _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((EditPhotoViewModel)_app.ShownPage.BindingContext).SaveCommand)));
+            var edited = await WaitForImages(images => images.Any(i => i.Imagery.ImageryName == "BOX7" && i.Imagery.EndDepth == 2));
 
-            var deleted = Images().First();
-            _app.WaitUntil(() => _app.AtHomePage);
-            _app.Tap("Delete");
+            var deleted = edited.First();
+            await _app.WaitUntil(() => _app.AtHomePage);
+            await _app.Tap("Delete");
             Assert.Equal("Delete Photo?", ActivityHost.ShownAlert[0]);
             ActivityHost.AnswerAlert("Delete");
-            WaitForImages(1);
+            await WaitForImages(1);
             Assert.False(File.Exists(deleted.Filename));
 
-            var retaken = Images().Single();
-            _app.Tap("Retake");
+            var retaken = (await Images()).Single();
+            await _app.Tap("Retake");
             ActivityHost.AnswerAlert("ReTake");
-            _app.WaitUntil(() => Images().Count == 1 && Images()[0].ImageId != retaken.ImageId);
-            Assert.Equal(retaken.Imagery.StartDepth, Images()[0].Imagery.StartDepth);
+            var replaced = await WaitForImages(images => images.Count == 1 && images[0].ImageId != retaken.ImageId);
+            Assert.Equal(retaken.Imagery.StartDepth, replaced[0].Imagery.StartDepth);
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void FailedCaptureLeavesNoTakerBehindSoTheNextPhotoIsSavedOnce()
+        public async Task FailedCaptureLeavesNoTakerBehindSoTheNextPhotoIsSavedOnce()
         {
             // No camera flag set: the embedded camera, whose page is not shown, cannot take it.
-            SetTargetAndMode(profile => { });
-            _app.Tap(Shutter());
-            _app.WaitUntil(() => _app.TakeToasts().Contains("Camera is not connected"));
+            await SetTargetAndMode(profile => { });
+            await _app.Tap(Shutter());
+            await _app.WaitUntil(() => _app.TakeToasts().Contains("Camera is not connected"));
 
-            Task.Run(() => Profiles.UpdateActiveProfile(profile => profile.UseImageGallery = true)).Wait();
-            _app.Tap(Shutter());
-            WaitForImages(1);
-            Thread.Sleep(1000);
-            Assert.Single(Images());
+            await ActivityHost.Run(() => Profiles.UpdateActiveProfile(profile => profile.UseImageGallery = true));
+            await _app.Tap(Shutter());
+            await WaitForImages(1);
+            await Task.Delay(1000);
+            Assert.Single(await Images());
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void NeoSpectraProfileConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
+        public async Task NeoSpectraProfileConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
         {
             Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-J11");
-            SetTargetAndMode(profile => profile.UseNeoSpectraScanner = true);
+            await SetTargetAndMode(profile => profile.UseNeoSpectraScanner = true);
 
-            _app.Tap(Shutter());
-            WaitForImages(1);
+            await _app.Tap(Shutter());
+            await WaitForImages(1);
 
-            var image = Images().Single();
+            var image = (await Images()).Single();
             Assert.Equal("image/envi", image.MimeType);
             Assert.True(File.Exists(image.Filename));
             Assert.Equal("NS-J11", Mvx.IoCProvider.Resolve<INeoSpectraScanner>().GetConnectedDeviceName());
