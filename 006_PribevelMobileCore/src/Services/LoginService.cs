@@ -73,9 +73,9 @@ namespace Pribevel.Mobile.Core.Services
                     result.Password = new SecureString();
 
                     // Online, the stored password is filled in only when remember-login holds.
-                    // Offline, it is always unprotected when present, so OfflineSignIn can compare
-                    // against it.
-                    if ( _nativeSupport.IsOnline )
+                    // Offline, or when the last sign-in found the cloud unreachable, it is always
+                    // unprotected when present, so OfflineSignIn can compare against it.
+                    if ( _nativeSupport.IsOnline && _clientProvider.LastSignInResultCode != ResultCode.ServerUnreachable )
                     {
                         if ( result.RememberLogin )
                         {
@@ -170,7 +170,9 @@ namespace Pribevel.Mobile.Core.Services
                 };
                 var result = await _clientProvider.SignIn(cred);
                 var userId = _clientProvider.UserId;
-                if ( !result && _clientProvider.LastSignInResultCode != ResultCode.ServerUnreachable )
+                // The stored password stands in only while the cloud can't be reached (no network,
+                // or no answer); a cloud that answers decides the sign-in itself.
+                if ( !result && (_clientProvider.LastSignInResultCode == ResultCode.ServerUnreachable || _clientProvider.LastSignInResultCode == ResultCode.Offline) )
                 {
                     userId = OfflineSignIn(credentials);
                 }
