@@ -169,7 +169,8 @@ namespace Pribevel.Mobile.Core.Services
                     Version = Helper.ApplicationHelper.GetCurrentVersionString()
                 };
                 var result = await _clientProvider.SignIn(cred);
-                var userId = _clientProvider.UserId;
+                // The provider keeps the id of its last successful sign-in, so only a success gives it.
+                var userId = result ? _clientProvider.UserId : Guid.Empty;
                 // The stored password stands in only while the cloud can't be reached (no network,
                 // or no answer); a cloud that answers decides the sign-in itself.
                 if ( !result && (_clientProvider.LastSignInResultCode == ResultCode.ServerUnreachable || _clientProvider.LastSignInResultCode == ResultCode.Offline) )
