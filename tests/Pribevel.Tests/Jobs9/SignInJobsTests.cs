@@ -30,7 +30,7 @@ namespace Pribevel.Tests.Jobs9
     /// out, and the support package from the login page, each through the started app.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class SignInJobsTests : IDisposable
+    public class SignInJobsTests : IAsyncLifetime
     {
         private const string User = CloudFixture.UserName;
         private const string Password = CloudFixture.Password;
@@ -42,53 +42,55 @@ namespace Pribevel.Tests.Jobs9
             _app = app;
         }
 
+        public Task InitializeAsync() => Task.CompletedTask;
+
         /// <summary>
         /// Each test leaves the app signed out at the login page, also when it fails half way.
         /// </summary>
-        public void Dispose()
+        public async Task DisposeAsync()
         {
             if (!(_app.ShownPage is LoginPage))
-                _app.SignOut();
+                await _app.SignOut();
         }
 
         [Fact]
-        public void SignIn_ShowsTheHomeWithTheMenuAndTheDetail()
+        public async Task SignIn_ShowsTheHomeWithTheMenuAndTheDetail()
         {
-            _app.SignIn(User, Password);
+            await _app.SignIn(User, Password);
 
             Assert.IsType<MainDetailPage>(_app.ShownPage);
-            _app.OpenMenu();
+            await _app.OpenMenu();
             Assert.IsType<MenuPage>(_app.ShownPage);
-            _app.Find(User);
-            _app.Find(Mvx.IoCProvider.Resolve<IProfileService>().ActiveProfile.Name);
-            _app.Find("Version " + ApplicationHelper.GetCurrentVersionString());
+            await _app.Find(User);
+            await _app.Find(ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IProfileService>().ActiveProfile.Name));
+            await _app.Find("Version " + ApplicationHelper.GetCurrentVersionString());
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void LoginPage_SignInWaitsForBothFields_EyeShowsThePassword_WrongPasswordStays()
+        public async Task LoginPage_SignInWaitsForBothFields_EyeShowsThePassword_WrongPasswordStays()
         {
-            _app.WaitUntil(() => _app.ShownPage is LoginPage);
-            var signIn = _app.Find("Sign In");
-            var password = (Entry)_app.EntryAfter("Password");
-            _app.Type("Account Name", "");
-            _app.Type("Password", "");
+            await _app.WaitUntil(() => _app.ShownPage is LoginPage);
+            var signIn = await _app.Find("Sign In");
+            var password = (Entry)await _app.EntryAfter("Password");
+            await _app.Type("Account Name", "");
+            await _app.Type("Password", "");
             Assert.False(ActivityHost.Run(() => signIn.IsEnabled));
-            _app.Type("Account Name", User);
+            await _app.Type("Account Name", User);
             Assert.False(ActivityHost.Run(() => signIn.IsEnabled));
-            _app.Type("Password", "not-" + Password);
+            await _app.Type("Password", "not-" + Password);
             Assert.True(ActivityHost.Run(() => signIn.IsEnabled));
 
             Assert.True(ActivityHost.Run(() => password.IsPassword));
             var eye = _app.Shown().OfType<ImageButton>().Single();
-            _app.Tap(eye);
+            await _app.Tap(eye);
             Assert.False(ActivityHost.Run(() => password.IsPassword));
-            _app.Tap(eye);
+            await _app.Tap(eye);
             Assert.True(ActivityHost.Run(() => password.IsPassword));
 
             _app.TakeToasts();
-            _app.Tap(signIn);
-            _app.Find("Error Signing In.");
+            await _app.Tap(signIn);
+            await _app.Find("Error Signing In.");
             Assert.IsType<LoginPage>(_app.ShownPage);
             Assert.Contains("Error Signing In.", _app.TakeToasts());
             _app.AssertNoErrors();
@@ -97,21 +99,32 @@ namespace Pribevel.Tests.Jobs9
         [Fact]
         public async Task SignIn_MirrorsTheCloudProfilesAndTheUserContextIntoTheStore()
         {
-            _app.SignIn(User, Password);
+            await _app.SignIn(User, Password);
 
-            var profiles = await Mvx.IoCProvider.Resolve<IProfileService>().Manager.GetAllAsync(MobileProfileSerializer.Current);
-            Assert.True(profiles.Single(p => p.Name == "Core logging").ReadOnly);
+            var found = await ActivityHost.Run(async () =>
+            {
+                var names = new List<string>();
+                foreach (var profile in await Mvx.IoCProvider.Resolve<IProfileService>().Manager.GetAllAsync(MobileProfileSerializer.Current))
+                    names.Add("profile " + profile.Name + (profile.ReadOnly ? " (read-only)" : ""));
+                var store = Mvx.IoCProvider.Resolve<IStoreProvider>().Store;
+                foreach (var workspace in await store.GetLocalWorkspacesAsync())
+                {
+                    foreach (var station in await store.GetLocalSurveyStationsAsync(workspace.Id))
+                        names.Add($"station {workspace.Name}/{station.Name}");
+                    foreach (var dataset in await store.GetLocalDatasetsAsync(workspace.Id))
+                        foreach (var imageryType in await store.GetLocalImageryTypesAsync(dataset.Id))
+                            foreach (var imageType in await store.GetLocalImageTypesAsync(imageryType.Id))
+                                names.Add($"{workspace.Name}/{dataset.Name}/{imageryType.Name}/{imageType.Name}");
+                }
+                return names;
+            });
 
-            var store = Mvx.IoCProvider.Resolve<IStoreProvider>().Store;
-            var workspace = Assert.Single(await store.GetLocalWorkspacesAsync());
-            Assert.Equal("Exploration", workspace.Name);
-            var dataset = Assert.Single(await store.GetLocalDatasetsAsync(workspace.Id));
-            Assert.Equal("Drilling", dataset.Name);
-            var imageTypes = new List<string>();
-            foreach (var imageryType in await store.GetLocalImageryTypesAsync(dataset.Id))
-                imageTypes.AddRange((await store.GetLocalImageTypesAsync(imageryType.Id)).Select(t => imageryType.Name + "/" + t.Name));
-            Assert.Equal(new[] { "Core Photos/Dry", "Core Photos/Wet", "Field Photos/Outcrop" }, imageTypes.OrderBy(n => n));
-            Assert.Equal(new[] { "SS-01", "SS-02" }, (await store.GetLocalSurveyStationsAsync(workspace.Id)).Select(s => s.Name).OrderBy(n => n));
+            Assert.Contains("profile Core logging (read-only)", found);
+            Assert.Equal(new[]
+            {
+                "Exploration/Drilling/Core Photos/Dry", "Exploration/Drilling/Core Photos/Wet", "Exploration/Drilling/Field Photos/Outcrop",
+                "station Exploration/SS-01", "station Exploration/SS-02"
+            }, found.Where(n => !n.StartsWith("profile ")).OrderBy(n => n, StringComparer.Ordinal));
         }
 
         /// <summary>
@@ -119,25 +132,25 @@ namespace Pribevel.Tests.Jobs9
         /// PRIBEVEL_API_HOST fills at start and each sign-in reads) at a port nobody listens on.
         /// </summary>
         [Fact]
-        public void SignIn_WhileTheCloudCannotBeReached_UsesTheStoredPassword()
+        public async Task SignIn_WhileTheCloudCannotBeReached_UsesTheStoredPassword()
         {
-            _app.SignIn(User, Password);
-            _app.SignOut();
-            var configuration = (AppConfiguration)Mvx.IoCProvider.Resolve<IAppConfiguration>();
+            await _app.SignIn(User, Password);
+            await _app.SignOut();
+            var configuration = ActivityHost.Run(() => (AppConfiguration)Mvx.IoCProvider.Resolve<IAppConfiguration>());
             var host = configuration.ApiHost;
             configuration.ApiHost = ClosedPortUrl();
             try
             {
-                _app.Type("Account Name", User);
-                _app.Type("Password", "not-" + Password);
-                _app.Tap("Sign In");
-                _app.Find("Error Signing In.");
+                await _app.Type("Account Name", User);
+                await _app.Type("Password", "not-" + Password);
+                await _app.Tap("Sign In");
+                await _app.Find("Error Signing In.");
                 Assert.IsType<LoginPage>(_app.ShownPage);
 
-                _app.Type("Password", Password);
-                _app.Tap("Sign In");
-                _app.WaitUntil(() => _app.AtHomePage);
-                _app.SignOut();
+                await _app.Type("Password", Password);
+                await _app.Tap("Sign In");
+                await _app.WaitUntil(() => _app.AtHomePage);
+                await _app.SignOut();
             }
             finally
             {
@@ -152,18 +165,18 @@ namespace Pribevel.Tests.Jobs9
         /// ViewAppearing signs in with the last login. After a sign-out the next start stays there.
         /// </summary>
         [Fact]
-        public void NextStart_SignsInWithTheLastLogin_UnlessSignedOut()
+        public async Task NextStart_SignsInWithTheLastLogin_UnlessSignedOut()
         {
-            _app.SignIn(User, Password);
+            await _app.SignIn(User, Password);
             Restart();
-            _app.WaitUntil(() => _app.AtHomePage, TimeSpan.FromSeconds(60));
-            Assert.Equal(CloudFixture.UserId, Mvx.IoCProvider.Resolve<IProfileService>().GlobalSettings.ActiveUserId);
+            await _app.WaitUntil(() => _app.AtHomePage, TimeSpan.FromSeconds(60));
+            Assert.Equal(CloudFixture.UserId, ActiveUserId());
 
-            _app.SignOut();
+            await _app.SignOut();
             Restart();
-            _app.WaitUntil(() => _app.ShownPage is LoginPage);
-            _app.Settle();
-            System.Threading.Thread.Sleep(1000);
+            await _app.WaitUntil(() => _app.ShownPage is LoginPage);
+            await Task.Delay(1000);
+            await _app.Settle();
             Assert.IsType<LoginPage>(_app.ShownPage);
             Assert.Null(_app.TryFind("Error Signing In."));
             _app.AssertNoErrors();
@@ -176,29 +189,29 @@ namespace Pribevel.Tests.Jobs9
         [Fact]
         public async Task NextStart_WithAStoredPasswordTheCloudRefuses_StaysAtTheLoginPage()
         {
-            _app.SignIn(User, Password);
-            var profileService = Mvx.IoCProvider.Resolve<IProfileService>();
-            var old = Mvx.IoCProvider.Resolve<IDataProtectionService>().Protect(new NetworkCredential("", "old-" + Password).SecurePassword);
-            await profileService.SaveGlobalSettings(settings => settings.Users[User].Credentials = old);
+            await _app.SignIn(User, Password);
+            var old = new NetworkCredential("", "old-" + Password).SecurePassword;
+            await ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IProfileService>().SaveGlobalSettings(settings =>
+                settings.Users[User].Credentials = Mvx.IoCProvider.Resolve<IDataProtectionService>().Protect(old)));
 
             Restart();
 
-            _app.Find("Error Signing In.");
+            await _app.Find("Error Signing In.");
             Assert.IsType<LoginPage>(_app.ShownPage);
-            Assert.Equal(Guid.Empty, profileService.GlobalSettings.ActiveUserId);
+            Assert.Equal(Guid.Empty, ActiveUserId());
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void SignOut_ReturnsToTheLoginPageAndDropsTheUser()
+        public async Task SignOut_ReturnsToTheLoginPageAndDropsTheUser()
         {
-            _app.SignIn(User, Password);
-            _app.OpenMenu();
-            _app.Tap("Sign Out");
+            await _app.SignIn(User, Password);
+            await _app.OpenMenu();
+            await _app.Tap("Sign Out");
 
-            _app.WaitUntil(() => _app.ShownPage is LoginPage);
-            Assert.Equal(Guid.Empty, Mvx.IoCProvider.Resolve<IProfileService>().GlobalSettings.ActiveUserId);
-            Assert.Null(Mvx.IoCProvider.Resolve<IStoreProvider>().Store);
+            await _app.WaitUntil(() => _app.ShownPage is LoginPage);
+            Assert.Equal(Guid.Empty, ActiveUserId());
+            Assert.Null(ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IStoreProvider>().Store));
             _app.AssertNoErrors();
         }
 
@@ -207,13 +220,13 @@ namespace Pribevel.Tests.Jobs9
         /// and hand it to the share sheet; five do nothing.
         /// </summary>
         [Fact]
-        public void SixTapsOnTheLogo_WriteTheSupportPackageAndShareIt()
+        public async Task SixTapsOnTheLogo_WriteTheSupportPackageAndShareIt()
         {
-            _app.WaitUntil(() => _app.ShownPage is LoginPage);
+            await _app.WaitUntil(() => _app.ShownPage is LoginPage);
             var log = Path.Combine(_app.DataFolder, "logs", "mobile_capture-0.log");
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             File.WriteAllText(log, "capture");
-            var package = Path.Combine(Mvx.IoCProvider.Resolve<IEnvironmentHelper>().DirectoryPictures, "PribevelSupportPackage.zip");
+            var package = Path.Combine(ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IEnvironmentHelper>().DirectoryPictures), "PribevelSupportPackage.zip");
             File.Delete(package);
             var logo = _app.Shown().OfType<Image>().Single(i => ActivityHost.Run(() => i.GestureRecognizers.Any()));
             var shared = new Shared();
@@ -222,12 +235,12 @@ namespace Pribevel.Tests.Jobs9
             {
                 _app.TakeToasts();
                 for (var tap = 0; tap < 5; tap++)
-                    _app.Tap(logo);
-                _app.Settle();
+                    await _app.Tap(logo);
+                await _app.Settle();
                 Assert.False(File.Exists(package));
 
-                _app.Tap(logo);
-                _app.WaitUntil(() => shared.Lines.Any());
+                await _app.Tap(logo);
+                await _app.WaitUntil(() => shared.Lines.Any());
             }
             finally
             {
@@ -251,6 +264,8 @@ namespace Pribevel.Tests.Jobs9
             }
             _app.AssertNoErrors();
         }
+
+        private static Guid ActiveUserId() => ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IProfileService>().GlobalSettings.ActiveUserId);
 
         private void Restart()
         {
