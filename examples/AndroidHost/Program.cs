@@ -25,6 +25,8 @@ Folder("PRIBEVEL_DEVICE_IMAGES", "images");
 Folder("PRIBEVEL_PREFERENCES_FOLDER", "preferences");
 Console.WriteLine($"folders under {root}; cloud: {Environment.GetEnvironmentVariable("PRIBEVEL_API_HOST") ?? "(PRIBEVEL_API_HOST not set)"}");
 
+// What the app hands to the share sheet (the Xamarin.Essentials stand-in writes it to the trace log).
+System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 ActivityHost.Start<SplashScreen>();
 var shown = new List<VisualElement>();
 Settle();
