@@ -25,6 +25,8 @@ Folder("PRIBEVEL_DEVICE_IMAGES", "images");
 Folder("PRIBEVEL_PREFERENCES_FOLDER", "preferences");
 Console.WriteLine($"folders under {root}; cloud: {Environment.GetEnvironmentVariable("PRIBEVEL_API_HOST") ?? "(PRIBEVEL_API_HOST not set)"}");
 
+// What the app hands to the share sheet (the Xamarin.Essentials stand-in writes it to the trace log).
+System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 ActivityHost.Start<SplashScreen>();
 var shown = new List<VisualElement>();
 Settle();
@@ -76,11 +78,22 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.Touch(pinched, MotionEventActions.PointerUp, at[^2], at[^1], 1);
                 ActivityHost.Touch(pinched, MotionEventActions.Up, at[^4], at[^3], 0);
                 break;
-            case "menu":
-                ActivityHost.Run(() => { if (ActivityHost.CurrentPage is FlyoutPage flyout) flyout.IsPresented = true; });
+            case "hold":
+                var held = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var pressed = Find(held[0]);
+                var (x, y) = ActivityHost.Run(() => (pressed.Width / 2, pressed.Height / 2));
+                ActivityHost.Touch(pressed, MotionEventActions.Down, x, y);
+                System.Threading.Thread.Sleep(held.Length > 1 ? int.Parse(held[1]) : 1000);
+                ActivityHost.Touch(pressed, MotionEventActions.Up, x, y);
+                break;
+            case "answer":
+                ActivityHost.AnswerAlert(rest);
                 break;
             case "back":
                 ActivityHost.Back();
+                break;
+            case "menu":
+                ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = true);
                 break;
             case "volup":
                 ActivityHost.SendKey(Keycode.VolumeUp);
@@ -89,7 +102,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, pinch <n> <ax> <ay> <bx> <by> .. (two fingers, a point pair a step), menu, back, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, hold <n> [ms], answer <button>, pinch <n> <ax> <ay> <bx> <by> .. (two fingers, a point pair a step), back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -138,6 +151,8 @@ void Show()
 {
     shown = new List<VisualElement>();
     Console.WriteLine(ActivityHost.Run(() => Describe(shown)));
+    if (ActivityHost.ShownAlert is string[] alert)
+        Console.WriteLine("alert: " + string.Join(" | ", alert.Select(Quote)) + "   (answer <button>)");
     foreach (var toast in ActivityHost.TakeToasts())
         Console.WriteLine("toast: " + toast);
     foreach (var error in ActivityHost.TakeErrors())
@@ -220,6 +235,7 @@ string Line(Element element) => element switch
     Label label => string.IsNullOrEmpty(TextOf(label)) ? null : Quote(TextOf(label)),
     Entry entry => $"entry {Quote(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text ?? "")}" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})"),
     Editor editor => $"editor {Quote(editor.Text ?? "")}",
+    SearchBar search => $"search {Quote(search.Text ?? "")}" + (string.IsNullOrEmpty(search.Placeholder) ? "" : $" ({search.Placeholder})"),
     Button button => $"button {Quote(button.Text ?? "")}",
     ImageButton image => $"image button {Name(image.Source)}",
     Switch toggle => "switch " + (toggle.IsToggled ? "on" : "off"),
