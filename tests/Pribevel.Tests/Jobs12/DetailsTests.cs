@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Globalization;
 using Android.App;
 using Pribevel.Mobile.Core.Views;
@@ -16,38 +17,40 @@ namespace Pribevel.Tests.Jobs12
         public DetailsTests(AppDriver app) { _app = app; }
 
         [Fact]
-        public void DetailsEditsAreSavedToTheImagery()
+        public async Task DetailsEditsAreSavedToTheImagery()
         {
-            _app.OpenNewImage();
+            await _app.OpenNewImage();
             var imageryId = ViewerSteps.SelectedImage.ImageryId;
-            _app.Tap(_app.ImageButton("description_white.png"));
-            _app.WaitUntil(() => _app.ShownPage is ImageMenuDetailsPage);
+            await _app.Tap(await _app.ImageButton("description_white.png"));
+            await _app.WaitUntil(() => _app.ShownPage is ImageMenuDetailsPage);
 
-            _app.Type("Imagery Name", "CORE-7");
-            _app.Type("End Depth", "2.5");
-            _app.WaitUntil(() =>
+            await _app.Type("Imagery Name", "CORE-7");
+            await _app.Type("End Depth", "2.5");
+            await _app.WaitUntil(() =>
             {
                 var imagery = ViewerSteps.Store.GetLocalImageryByIdAsync(imageryId).Result;
                 return imagery.ImageryName == "CORE-7" && imagery.EndDepth == 2.5;
             });
 
-            _app.CloseViewer();
+            await _app.CloseViewer();
             _app.AssertNoErrors();
         }
 
         [Fact]
-        public void LatitudeAndLongitudeShowWhatTheCaptureStored()
+        public async Task LatitudeAndLongitudeShowWhatTheCaptureStored()
         {
-            _app.OpenNewImage("Outcrop", "Local Settings");
+            await _app.OpenNewImage("Outcrop", "Local Settings");
             var imagery = ViewerSteps.Store.GetLocalImageryByIdAsync(ViewerSteps.SelectedImage.ImageryId).Result;
-            _app.Tap(_app.ImageButton("description_white.png"));
-            _app.WaitUntil(() => _app.ShownPage is ImageMenuDetailsPage);
+            await _app.Tap(await _app.ImageButton("description_white.png"));
+            await _app.WaitUntil(() => _app.ShownPage is ImageMenuDetailsPage);
 
             // The capture stores X = longitude, Y = latitude.
-            _app.WaitUntil(() => ActivityHost.Run(() => _app.EntryAfter("Latitude").Text) == imagery.Y.Value.ToString(CultureInfo.CurrentCulture));
-            Assert.Equal(imagery.X.Value.ToString(CultureInfo.CurrentCulture), ActivityHost.Run(() => _app.EntryAfter("Longitude").Text));
+            var latitude = await _app.EntryAfter("Latitude");
+            var longitude = await _app.EntryAfter("Longitude");
+            await _app.WaitUntil(() => ActivityHost.Run(() => latitude.Text) == imagery.Y.Value.ToString(CultureInfo.CurrentCulture));
+            Assert.Equal(imagery.X.Value.ToString(CultureInfo.CurrentCulture), ActivityHost.Run(() => longitude.Text));
 
-            _app.CloseViewer();
+            await _app.CloseViewer();
             _app.AssertNoErrors();
         }
     }

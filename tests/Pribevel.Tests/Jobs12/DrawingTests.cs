@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Linq;
 using Android.App;
 using Pribevel.Mobile.Core.Controls;
@@ -16,39 +17,39 @@ namespace Pribevel.Tests.Jobs12
         public DrawingTests(AppDriver app) { _app = app; }
 
         [Fact]
-        public void DrawnFeaturesAreSavedComeBackAndTheSelectedOneIsDeleted()
+        public async Task DrawnFeaturesAreSavedComeBackAndTheSelectedOneIsDeleted()
         {
-            var page = _app.OpenNewImage();
+            var page = await _app.OpenNewImage();
             var imageId = ViewerSteps.SelectedImage.ImageId;
             var imageryId = ViewerSteps.SelectedImage.ImageryId;
-            OpenStructures();
-            _app.TapRow("Vein");
+            await OpenStructures();
+            await _app.TapRow("Vein");
 
-            var view = _app.Shown<SKRenderView>();
-            _app.Touch(view, (view.Width * 0.3, view.Height / 2), (view.Width * 0.4, view.Height / 2), (view.Width * 0.55, view.Height / 2), (view.Width * 0.7, view.Height / 2));
-            _app.WaitUntil(() => ViewerSteps.Store.GetLocalFeaturesByImageryAsync(imageryId).Result.Count() == 1);
+            var view = await _app.Shown<SKRenderView>();
+            await _app.Touch(view, (view.Width * 0.3, view.Height / 2), (view.Width * 0.4, view.Height / 2), (view.Width * 0.55, view.Height / 2), (view.Width * 0.7, view.Height / 2));
+            await _app.WaitUntil(() => ViewerSteps.Store.GetLocalFeaturesByImageryAsync(imageryId).Result.Count() == 1);
 
             // Opened again, the feature is drawn; with no feature type chosen a long press selects it.
-            page = _app.OpenAgain(imageId);
-            OpenStructures();
-            _app.WaitUntil(() => page.ViewModel.Drawable.Features?.Count() == 1);
-            ViewerSteps.CloseMenu();
-            view = _app.Shown<SKRenderView>();
+            page = await _app.OpenAgain(imageId);
+            await OpenStructures();
+            await _app.WaitUntil(() => page.ViewModel.Drawable.Features?.Count() == 1);
+            await ViewerSteps.CloseMenu();
+            view = await _app.Shown<SKRenderView>();
             ActivityHost.Touch(view, MotionEventActions.Down, view.Width / 2, view.Height / 2);
-            _app.WaitUntil(() => page.ViewModel.CanDelete);
+            await _app.WaitUntil(() => page.ViewModel.CanDelete);
             ActivityHost.Touch(view, MotionEventActions.Up, view.Width / 2, view.Height / 2);
-            _app.Tap(_app.ImageButton("delete_white.png"));
-            _app.WaitUntil(() => !ViewerSteps.Store.GetLocalFeaturesByImageryAsync(imageryId).Result.Any());
+            await _app.Tap(await _app.ImageButton("delete_white.png"));
+            await _app.WaitUntil(() => !ViewerSteps.Store.GetLocalFeaturesByImageryAsync(imageryId).Result.Any());
 
-            _app.CloseViewer();
+            await _app.CloseViewer();
             _app.AssertNoErrors();
         }
 
-        private void OpenStructures()
+        private async Task OpenStructures()
         {
-            _app.Tap(_app.ImageButton("layers_white.png"));
-            _app.WaitUntil(() => _app.ShownPage is ImageMenuMappingPage);
-            _app.Tap("Structures");
+            await _app.Tap(await _app.ImageButton("layers_white.png"));
+            await _app.WaitUntil(() => _app.ShownPage is ImageMenuMappingPage);
+            await _app.Tap("Structures");
         }
     }
 }

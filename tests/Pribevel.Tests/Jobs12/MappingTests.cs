@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Linq;
 using Android.App;
 using Pribevel.Imaging;
@@ -19,51 +20,51 @@ namespace Pribevel.Tests.Jobs12
         public MappingTests(AppDriver app) { _app = app; }
 
         [Fact]
-        public void MappingPaintsCellsWithUndoRedoEraserAndClearAndComesBack()
+        public async Task MappingPaintsCellsWithUndoRedoEraserAndClearAndComesBack()
         {
-            var page = _app.OpenNewImage();
+            var page = await _app.OpenNewImage();
             var imageId = ViewerSteps.SelectedImage.ImageId;
-            ChooseGranite();
+            await ChooseGranite();
 
             // A touch paints the centre cell green; undo takes it away, redo puts it back.
-            _app.TouchCentre();
-            _app.WaitUntil(() => Centre(page) == SKColors.Lime);
-            _app.Tap(_app.ImageButton("undo_white.png"));
-            _app.WaitUntil(() => Centre(page).Alpha == 0);
-            _app.OpenMenu();
-            _app.Tap(_app.ImageButton("redo_black.png"));
-            _app.WaitUntil(() => Centre(page) == SKColors.Lime);
+            await _app.TouchCentre();
+            await _app.WaitUntil(() => Centre(page) == SKColors.Lime);
+            await _app.Tap(await _app.ImageButton("undo_white.png"));
+            await _app.WaitUntil(() => Centre(page).Alpha == 0);
+            await _app.OpenMenu();
+            await _app.Tap(await _app.ImageButton("redo_black.png"));
+            await _app.WaitUntil(() => Centre(page) == SKColors.Lime);
 
             // The mapping is a child image with its metadata, and shows again when the image is reopened.
             var child = ViewerSteps.Store.GetImageChildrenAsync(imageId).Result.Single();
             Assert.True(child.MetaDataValues.HasMetaData(MappingMetadataSerializer.Current.DefinitionKey));
-            page = _app.OpenAgain(imageId);
-            _app.Tap(_app.ImageButton("layers_white.png"));
-            _app.Tap("Lithology");
-            _app.WaitUntil(() => page.ViewModel.Drawable.LayerImage != null && Centre(page) == SKColors.Lime);
+            page = await _app.OpenAgain(imageId);
+            await _app.Tap(await _app.ImageButton("layers_white.png"));
+            await _app.Tap("Lithology");
+            await _app.WaitUntil(() => page.ViewModel.Drawable.LayerImage != null && Centre(page) == SKColors.Lime);
 
             // The eraser clears a cell; Clear All clears every cell.
-            _app.Tap(_app.ImageButton("eraser.png"));
-            _app.TouchCentre();
-            _app.WaitUntil(() => Centre(page).Alpha == 0);
-            _app.OpenMenu();
-            _app.TapRow("Granite");
-            _app.TouchCentre();
-            _app.WaitUntil(() => Centre(page) == SKColors.Lime);
-            _app.OpenMenu();
-            _app.Tap("Clear All");
-            _app.WaitUntil(() => Centre(page).Alpha == 0);
+            await _app.Tap(await _app.ImageButton("eraser.png"));
+            await _app.TouchCentre();
+            await _app.WaitUntil(() => Centre(page).Alpha == 0);
+            await _app.OpenMenu();
+            await _app.TapRow("Granite");
+            await _app.TouchCentre();
+            await _app.WaitUntil(() => Centre(page) == SKColors.Lime);
+            await _app.OpenMenu();
+            await _app.Tap("Clear All");
+            await _app.WaitUntil(() => Centre(page).Alpha == 0);
 
-            _app.CloseViewer();
+            await _app.CloseViewer();
             _app.AssertNoErrors();
         }
 
-        private void ChooseGranite()
+        private async Task ChooseGranite()
         {
-            _app.Tap(_app.ImageButton("layers_white.png"));
-            _app.WaitUntil(() => _app.ShownPage is ImageMenuMappingPage);
-            _app.Tap("Lithology");
-            _app.TapRow("Granite");
+            await _app.Tap(await _app.ImageButton("layers_white.png"));
+            await _app.WaitUntil(() => _app.ShownPage is ImageMenuMappingPage);
+            await _app.Tap("Lithology");
+            await _app.TapRow("Granite");
         }
 
         // The colour of the mapping cell under the centre of the image.

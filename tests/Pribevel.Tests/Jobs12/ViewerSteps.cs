@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
@@ -28,116 +29,120 @@ namespace Pribevel.Tests.Jobs12
         /// <summary>
         /// Taps the row (the nearest view with a gesture) that shows this text.
         /// </summary>
-        public static void TapRow(this AppDriver app, string text)
+        public static async Task TapRow(this AppDriver app, string text)
         {
             View row = null;
-            app.WaitUntil(() => (row = ActivityHost.Run(() => app.Shown().OfType<Label>().Where(l => AppDriver.TextOf(l) == text)
+            await app.WaitUntil(() => (row = ActivityHost.Run(() => app.Shown().OfType<Label>().Where(l => AppDriver.TextOf(l) == text)
                 .Select(l => l.Parent as View).Select(v => { while (v != null && !v.GestureRecognizers.Any()) v = v.Parent as View; return v; })
                 .FirstOrDefault(v => v != null))) != null);
-            app.Tap(row);
+            await app.Tap(row);
         }
 
         public static ISelectedImageService SelectedImage => Mvx.IoCProvider.Resolve<ISelectedImageService>();
 
-        public static T Shown<T>(this AppDriver app, Func<T, bool> match = null) where T : Element
+        public static async Task<T> Shown<T>(this AppDriver app, Func<T, bool> match = null) where T : Element
         {
             T found = null;
-            app.WaitUntil(() => (found = app.Shown().OfType<T>().FirstOrDefault(e => match?.Invoke(e) ?? true)) != null);
+            await app.WaitUntil(() => (found = app.Shown().OfType<T>().FirstOrDefault(e => match?.Invoke(e) ?? true)) != null);
             return found;
         }
 
-        public static ImageButton ImageButton(this AppDriver app, string file) =>
-            app.Shown<ImageButton>(b => (b.Source as FileImageSource)?.File == file);
+        public static async Task<ImageButton> ImageButton(this AppDriver app, string file) =>
+            await app.Shown<ImageButton>(b => (b.Source as FileImageSource)?.File == file);
 
         /// <summary>
         /// Takes a new photo (imagery type Core Photos / Dry) and opens it; returns the viewer.
         /// </summary>
-        public static ImagePage OpenNewImage(this AppDriver app, string imageType = "Dry", string profile = "Core logging")
+        public static async Task<ImagePage> OpenNewImage(this AppDriver app, string imageType = "Dry", string profile = "Core logging")
         {
             if (app.ShownPage is LoginPage)
-                app.SignIn(CloudFixture.UserName, CloudFixture.Password);
-            app.OpenMenu();
+                await app.SignIn(CloudFixture.UserName, CloudFixture.Password);
+            await app.OpenMenu();
             if (app.TryFind(profile) == null)
             {
-                app.Tap(app.Shown<Button>(b => b.Text == "Local Settings" || b.Text == "Core logging"));
-                app.TapRow(profile);
-                app.Back();
+                await app.Tap(await app.Shown<Button>(b => b.Text == "Local Settings" || b.Text == "Core logging"));
+                await app.TapRow(profile);
+                await app.Back();
             }
-            CloseMenu();
+            await CloseMenu();
 
-            app.Tap(app.ImageButton("folder_white_med.png"));
-            app.Tap(app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToCollectionsCommand));
-            app.Find("New");
+            await app.Tap(await app.ImageButton("folder_white_med.png"));
+            await app.Tap(await app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToCollectionsCommand));
+            await app.Find("New");
             if (app.TryFind("Choose Workspace and Dataset") != null)
             {
-                app.Tap("Choose Workspace and Dataset");
-                app.TapRow("Exploration");
+                await app.Tap("Choose Workspace and Dataset");
+                await app.TapRow("Exploration");
             }
-            app.Tap("New");
+            await app.Tap("New");
             var name = "J12-" + ++_collections;
-            app.Type("Name", name);
-            app.Tap(app.Shown<Button>());
-            app.TapRow(name);
-            app.Tap(app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToImageryTypesCommand));
-            app.TapRow(imageType);
-            app.Type("Identifier", "ID1");
+            await app.Type("Name", name);
+            await app.Tap(await app.Shown<Button>());
+            await app.TapRow(name);
+            await app.Tap(await app.Shown<Button>(b => b.Command != null && b.Command == (app.ShownPage.BindingContext as SelectedTargetViewModel)?.GoToImageryTypesCommand));
+            await app.TapRow(imageType);
+            await app.Type("Identifier", "ID1");
             if (app.TryFind("End Depth") != null)
-                app.Type("End Depth", "1.5");
-            app.Back();
+                await app.Type("End Depth", "1.5");
+            await app.Back();
 
-            return app.TakeAndOpen();
+            return await app.TakeAndOpen();
         }
 
         /// <summary>
         /// Takes a photo for the current target through the shutter and opens it from the list.
         /// </summary>
-        public static ImagePage TakeAndOpen(this AppDriver app)
+        public static async Task<ImagePage> TakeAndOpen(this AppDriver app)
         {
-            app.WaitUntil(() => app.ShownPage is MainDetailPage);
+            await app.WaitUntil(() => app.ShownPage is MainDetailPage);
             var before = Rows(app).Select(r => r.Id).ToList();
-            app.Tap(app.Shown<TakePhotoButton>());
-            app.WaitUntil(() => app.ShownPage is EmbededCameraPage);
-            app.Tap(app.Shown<Grid>(g => g.GestureRecognizers.Any()));
-            app.Tap(app.ImageButton("check_white.png"));
+            await app.Tap(await app.Shown<TakePhotoButton>());
+            await app.WaitUntil(() => app.ShownPage is EmbededCameraPage);
+            await app.Tap(await app.Shown<Grid>(g => g.GestureRecognizers.Any()));
+            await app.Tap(await app.ImageButton("check_white.png"));
             ImageItemViewModel row = null;
-            app.WaitUntil(() => (row = Rows(app).FirstOrDefault(r => !before.Contains(r.Id))) != null);
-            app.Tap(app.Shown<Grid>(g => g.BindingContext == row && g.GestureRecognizers.Any()));
-            app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
+            await app.WaitUntil(() => (row = Rows(app).FirstOrDefault(r => !before.Contains(r.Id))) != null);
+            await app.Tap(await app.Shown<Grid>(g => g.BindingContext == row && g.GestureRecognizers.Any()));
+            await app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
             // Once it has appeared the viewer puts the side menu back in the master pane, off the UI
             // thread; a menu opened before that is replaced by it.
-            System.Threading.Thread.Sleep(1500);
-            app.Settle();
+            await Task.Delay(1500);
+            await app.Settle();
             return (ImagePage)app.ShownPage;
         }
 
         /// <summary>
         /// Opens the image from the home page's list again.
         /// </summary>
-        public static ImagePage OpenAgain(this AppDriver app, Guid imageId)
+        public static async Task<ImagePage> OpenAgain(this AppDriver app, Guid imageId)
         {
-            app.CloseViewer();
-            app.Tap(app.Shown<Grid>(g => (g.BindingContext as ImageItemViewModel)?.Id == imageId && g.GestureRecognizers.Any()));
-            app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
-            System.Threading.Thread.Sleep(1500);
-            app.Settle();
+            await app.CloseViewer();
+            await app.Tap(await app.Shown<Grid>(g => (g.BindingContext as ImageItemViewModel)?.Id == imageId && g.GestureRecognizers.Any()));
+            await app.WaitUntil(() => app.ShownPage is ImagePage page && page.ViewModel.Drawable.HasContent);
+            await Task.Delay(1500);
+            await app.Settle();
             return (ImagePage)app.ShownPage;
         }
 
-        public static void CloseMenu() => ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = false);
-
-        public static void TouchCentre(this AppDriver app)
+        public static Task CloseMenu()
         {
-            var view = app.Shown<SKRenderView>();
-            app.Touch(view, (view.Width / 2, view.Height / 2));
+            ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = false);
+            return Task.CompletedTask;
+        }
+
+        public static async Task TouchCentre(this AppDriver app)
+        {
+            var view = await app.Shown<SKRenderView>();
+            await app.Touch(view, (view.Width / 2, view.Height / 2));
         }
 
         public static IReadOnlyList<ImageItemViewModel> Rows(AppDriver app) =>
             ActivityHost.Run(() => app.Shown().Select(e => e.BindingContext).OfType<ImageItemViewModel>().Distinct().ToList());
 
-        public static void CloseViewer(this AppDriver app)
+        public static async Task CloseViewer(this AppDriver app)
         {
             while (!(app.ShownPage is MainDetailPage))
-                app.Back();
+                await app.Back();
         }
     }
 }

@@ -21,10 +21,10 @@ namespace Pribevel.Tests.Jobs12
         public ViewerTests(AppDriver app) { _app = app; }
 
         [Fact]
-        public void ViewingShowsTheImageAndPinchAndDoubleTapZoomIt()
+        public async Task ViewingShowsTheImageAndPinchAndDoubleTapZoomIt()
         {
-            var page = _app.OpenNewImage();
-            var view = _app.Shown<SKRenderView>();
+            var page = await _app.OpenNewImage();
+            var view = await _app.Shown<SKRenderView>();
 
             // The canvas paints the photo: the centre pixel is the photo's colour.
             SKColor centre = default;
@@ -37,11 +37,11 @@ namespace Pribevel.Tests.Jobs12
 
             // Two fingers spread apart zoom in; one finger then pans the zoomed image; a double tap
             // zooms in further.
-            Pinch(view, (100, 200), (140, 200), (60, 200), (180, 200), (20, 200), (220, 200));
+            await Pinch(view, (100, 200), (140, 200), (60, 200), (180, 200), (20, 200), (220, 200));
             var pinched = ActivityHost.Run(() => view.Content.Scale);
             Assert.True(pinched > 1, "scale after pinch " + pinched);
 
-            _app.Touch(view, (200, 200), (150, 180), (100, 160));
+            await _app.Touch(view, (200, 200), (150, 180), (100, 160));
             Assert.True(ActivityHost.Run(() => view.Content.TranslationX) < 0);
 
             foreach (var _ in new[] { 1, 2 })
@@ -49,13 +49,13 @@ namespace Pribevel.Tests.Jobs12
                 ActivityHost.Touch(view, MotionEventActions.Down, 100, 100);
                 ActivityHost.Touch(view, MotionEventActions.Up, 100, 100);
             }
-            _app.WaitUntil(() => ActivityHost.Run(() => view.Content.Scale) > pinched);
+            await _app.WaitUntil(() => ActivityHost.Run(() => view.Content.Scale) > pinched);
 
-            _app.CloseViewer();
+            await _app.CloseViewer();
             _app.AssertNoErrors();
         }
 
-        private void Pinch(VisualElement view, params (double X, double Y)[] points)
+        private async Task Pinch(VisualElement view, params (double X, double Y)[] points)
         {
             ActivityHost.Touch(view, MotionEventActions.Down, points[0].X, points[0].Y, 0);
             ActivityHost.Touch(view, MotionEventActions.PointerDown, points[1].X, points[1].Y, 1);
@@ -66,7 +66,7 @@ namespace Pribevel.Tests.Jobs12
             }
             ActivityHost.Touch(view, MotionEventActions.PointerUp, points[^1].X, points[^1].Y, 1);
             ActivityHost.Touch(view, MotionEventActions.Up, points[^2].X, points[^2].Y, 0);
-            _app.Settle();
+            await _app.Settle();
         }
     }
 }
