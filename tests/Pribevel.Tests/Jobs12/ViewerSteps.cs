@@ -57,6 +57,7 @@ namespace Pribevel.Tests.Jobs12
         {
             if (app.ShownPage is LoginPage)
                 await app.SignIn(CloudFixture.UserName, CloudFixture.Password);
+            await app.CloseViewer();
             await app.OpenMenu();
             if (app.TryFind(profile) == null)
             {
@@ -141,6 +142,7 @@ namespace Pribevel.Tests.Jobs12
 
         public static async Task CloseViewer(this AppDriver app)
         {
+            await CloseMenu();
             while (!(app.ShownPage is MainDetailPage))
                 await app.Back();
         }
