@@ -74,8 +74,17 @@ namespace Pribevel.Store
             return collection == null ? null : Saved(collection.ToModel());
         }
 
+        /// <summary>
+        /// Returns null, saving nothing, when another collection of the dataset already has this name.
+        /// </summary>
         public async Task<LocalCollectionModel> UpdateLocalCollectionAsync(LocalCollectionModel collection)
         {
+            var sameName = await GetLocalCollectionByNameAsync(collection.DatasetId, collection.Name);
+            if (sameName != null && sameName.Id != collection.Id)
+            {
+                return null;
+            }
+
             await _database.SaveOrUpdateItemAsync(ActiveUserId, collection.ToEntity());
             return Saved(await GetLocalCollectionByIdAsync(collection.Id));
         }

@@ -62,8 +62,22 @@ while ((line = Console.ReadLine()) != null)
                     ActivityHost.Touch(element, MotionEventActions.Move, points[i], points[i + 1]);
                 ActivityHost.Touch(element, MotionEventActions.Up, points[^2], points[^1]);
                 break;
+            case "hold":
+                var held = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var pressed = Find(held[0]);
+                var (x, y) = ActivityHost.Run(() => (pressed.Width / 2, pressed.Height / 2));
+                ActivityHost.Touch(pressed, MotionEventActions.Down, x, y);
+                System.Threading.Thread.Sleep(held.Length > 1 ? int.Parse(held[1]) : 1000);
+                ActivityHost.Touch(pressed, MotionEventActions.Up, x, y);
+                break;
+            case "answer":
+                ActivityHost.AnswerAlert(rest);
+                break;
             case "back":
                 ActivityHost.Back();
+                break;
+            case "menu":
+                ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = true);
                 break;
             case "volup":
                 ActivityHost.SendKey(Keycode.VolumeUp);
@@ -72,7 +86,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, hold <n> [ms], answer <button>, back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -121,6 +135,8 @@ void Show()
 {
     shown = new List<VisualElement>();
     Console.WriteLine(ActivityHost.Run(() => Describe(shown)));
+    if (ActivityHost.ShownAlert is string[] alert)
+        Console.WriteLine("alert: " + string.Join(" | ", alert.Select(Quote)) + "   (answer <button>)");
     foreach (var toast in ActivityHost.TakeToasts())
         Console.WriteLine("toast: " + toast);
     foreach (var error in ActivityHost.TakeErrors())
@@ -203,6 +219,7 @@ string Line(Element element) => element switch
     Label label => string.IsNullOrEmpty(TextOf(label)) ? null : Quote(TextOf(label)),
     Entry entry => $"entry {Quote(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text ?? "")}" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})"),
     Editor editor => $"editor {Quote(editor.Text ?? "")}",
+    SearchBar search => $"search {Quote(search.Text ?? "")}" + (string.IsNullOrEmpty(search.Placeholder) ? "" : $" ({search.Placeholder})"),
     Button button => $"button {Quote(button.Text ?? "")}",
     ImageButton image => $"image button {Name(image.Source)}",
     Switch toggle => "switch " + (toggle.IsToggled ? "on" : "off"),

@@ -535,9 +535,11 @@ namespace Pribevel.Mobile.Core.ViewModels
 			StartDepth = activeTarget.StartDepth;
 			EndDepth = activeTarget.EndDepth;
 
-			// HasStartOrEndDepth is computed, so it needs its own notification after the depths
-			// change. MaxDepthExceeded and ShowMaxDepth are only raised from the MaxDepth setter.
+			// HasStartOrEndDepth, ShowMaxDepth and MaxDepthExceeded are computed from the depths, so
+			// they need their own notification after the depths change.
 			await RaisePropertyChanged(nameof(HasStartOrEndDepth));
+			await RaisePropertyChanged(nameof(ShowMaxDepth));
+			await RaisePropertyChanged(nameof(MaxDepthExceeded));
 			await RaisePropertyChanged(nameof(ImageCount));
 		}
 

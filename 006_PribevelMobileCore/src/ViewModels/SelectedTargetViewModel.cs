@@ -313,9 +313,9 @@ namespace Pribevel.Mobile.Core.ViewModels
 
         private void CheckImageryName()
         {
-            // A name is required only for linear imagery types; a blank or whitespace-only name
-            // shows the warning.
-            if (string.IsNullOrWhiteSpace(ImageryName) && _imageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Linear)
+            // A name is required only for point imagery types, which the name identifies; a blank
+            // or whitespace-only name shows the warning.
+            if (string.IsNullOrWhiteSpace(ImageryName) && _imageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Point)
             {
                 ShowImageryNameWarning = true;
             }

@@ -20,6 +20,7 @@ using Xamarin.Forms.Platform.Android;
 [assembly: ExportRenderer(typeof(Label), typeof(LabelRenderer))]
 [assembly: ExportRenderer(typeof(Button), typeof(ButtonRenderer))]
 [assembly: ExportRenderer(typeof(Entry), typeof(EntryRenderer))]
+[assembly: ExportRenderer(typeof(ImageButton), typeof(ImageButtonRenderer))]
 [assembly: ExportRenderer(typeof(Xamarin.Forms.RadioButton), typeof(RadioButtonRenderer))]
 [assembly: ExportRenderer(typeof(FlyoutPage), typeof(Xamarin.Forms.Platform.Android.AppCompat.FlyoutPageRenderer))]
 [assembly: ExportRenderer(typeof(NavigationPage), typeof(Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer))]
@@ -86,6 +87,8 @@ namespace Xamarin.Forms.Platform.Android
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+            // A page's DisplayAlert is shown as the system's alert dialog, which the host answers.
+            MessagingCenter.Subscribe<Page, AlertArguments>(Device.PlatformServices, Page.AlertSignalName, (page, arguments) => global::Android.App.ActivityHost.ShowAlert(arguments));
             IsInitialized = true;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android's renderer classes (VisualElementRenderer, ViewRenderer, the
-// label, button, entry, radio button and flyout renderers, PlatformEffect): each keeps a native view for
+// label, button, image button, entry, radio button and flyout renderers, PlatformEffect): each keeps a native view for
 // its element, hands effects their container and control, and follows the element's bounds.
 using System;
 using System.ComponentModel;
@@ -291,7 +291,8 @@ namespace Xamarin.Forms.Platform.Android
         protected override global::Android.Widget.Button CreateNativeControl() => new global::Android.Widget.Button(Context);
 
         /// <summary>
-        /// The native button's click is the element's click.
+        /// The native button's click is the element's click; a finger down on it presses the element and
+        /// the finger up releases it.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
         {
@@ -302,6 +303,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var button = CreateNativeControl();
                 button.SetOnClickListener(new ClickListener(this));
+                button.SetOnTouchListener(new PressListener(this));
                 SetNativeControl(button);
             }
             Control.Text = Element.Text;
@@ -324,6 +326,45 @@ namespace Xamarin.Forms.Platform.Android
             }
 
             public void OnClick(AView v) => ((IButtonController)renderer.Element)?.SendClicked();
+        }
+
+        sealed class PressListener : Java.Lang.Object, AView.IOnTouchListener
+        {
+            readonly ButtonRenderer renderer;
+
+            public PressListener(ButtonRenderer renderer)
+            {
+                this.renderer = renderer;
+            }
+
+            public bool OnTouch(AView v, global::Android.Views.MotionEvent e)
+            {
+                if (e.ActionMasked == global::Android.Views.MotionEventActions.Down)
+                    ((IButtonController)renderer.Element)?.SendPressed();
+                else if (e.ActionMasked == global::Android.Views.MotionEventActions.Up || e.ActionMasked == global::Android.Views.MotionEventActions.Cancel)
+                    ((IButtonController)renderer.Element)?.SendReleased();
+                return false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// An image button: the finger going down presses it, coming up releases and then clicks it.
+    /// </summary>
+    public class ImageButtonRenderer : VisualElementRenderer<ImageButton>
+    {
+        public ImageButtonRenderer(Context context) : base(context)
+        {
+            Click += (sender, e) => ((IButtonController)Element)?.SendClicked();
+        }
+
+        public override bool OnTouchEvent(global::Android.Views.MotionEvent e)
+        {
+            if (Enabled && e.ActionMasked == global::Android.Views.MotionEventActions.Down)
+                ((IButtonController)Element)?.SendPressed();
+            else if (Enabled && e.ActionMasked == global::Android.Views.MotionEventActions.Up)
+                ((IButtonController)Element)?.SendReleased();
+            return base.OnTouchEvent(e);
         }
     }
 

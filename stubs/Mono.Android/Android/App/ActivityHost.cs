@@ -18,6 +18,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
 namespace Android.App
@@ -174,12 +175,14 @@ namespace Android.App
         });
 
         /// <summary>
-        /// What is shown under an element, for a host that lists the screen: its logical children, and
-        /// for a list view the views of its rows.
+        /// What is shown under an element, for a host that lists the screen: its logical children (a
+        /// page in a navigation page its title view first), and for a list view the views of its rows.
         /// </summary>
         public static IReadOnlyList<Element> ShownChildren(Element element) => Run(() =>
         {
             var children = ((IElementController)element).LogicalChildren.ToList();
+            if (element is Page page && page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is Xamarin.Forms.View titleView)
+                children.Insert(0, titleView);
             if (element is ListView listView && Xamarin.Forms.Platform.Android.Platform.GetRenderer(listView) is ListViewRenderer rows)
                 children.AddRange(rows.CellViews);
             return (IReadOnlyList<Element>)children;
@@ -221,6 +224,28 @@ namespace Android.App
         }
 
         internal static void ShowToast(string text) => toasts.Enqueue(text);
+
+        static AlertArguments alert;
+
+        /// <summary>
+        /// The alert dialog shown over the current page (title, message, then its buttons: accept, cancel),
+        /// or null.
+        /// </summary>
+        public static string[] ShownAlert => Run(() => alert == null ? null : new[] { alert.Title, alert.Message, alert.Accept, alert.Cancel }.Where(t => t != null).ToArray());
+
+        /// <summary>
+        /// Presses a button of the shown alert dialog by its text; the dialog closes with the answer.
+        /// </summary>
+        public static void AnswerAlert(string button) => Run(() =>
+        {
+            var shown = alert ?? throw new ArgumentException("no alert is shown");
+            if (!string.Equals(button, shown.Accept, StringComparison.OrdinalIgnoreCase) && !string.Equals(button, shown.Cancel, StringComparison.OrdinalIgnoreCase))
+                throw new ArgumentException("the alert has no button " + button);
+            alert = null;
+            shown.SetResult(string.Equals(button, shown.Accept, StringComparison.OrdinalIgnoreCase));
+        });
+
+        internal static void ShowAlert(AlertArguments arguments) => alert = arguments;
 
         internal static void ReportError(Exception error)
         {
