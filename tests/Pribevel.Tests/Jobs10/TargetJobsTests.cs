@@ -107,6 +107,31 @@ namespace Pribevel.Tests.Jobs10
         }
 
         [Fact]
+        public async Task ProfileWithoutCollectionCreation_OffersNoNewCollection()
+        {
+            await _app.OpenMenu();
+            await _app.Tap("Settings");
+            await _app.Find("Allow collection creation when offline");
+            // The stand-in has no switch widget to tap: the switch is flipped as a finger would.
+            ActivityHost.Run(() => _app.Shown().SkipWhile(e => AppDriver.TextOf(e) != "Allow collection creation when offline").OfType<Switch>().First().IsToggled = false);
+            await _app.Back();
+            try
+            {
+                await _app.WaitUntil(() => !TargetSteps.Profiles.ActiveProfile.AllowCollectionCreation);
+                ActivityHost.Run(() => { if (ActivityHost.CurrentPage is FlyoutPage flyout) flyout.IsPresented = false; });
+                await _app.WaitUntil(() => _app.ShownPage is MainDetailPage);
+                await _app.OpenTarget();
+                await _app.Tap(await _app.ButtonAfter("Collection"));
+                await _app.Find("Select Collection");
+                Assert.False(Shows("New"));
+            }
+            finally
+            {
+                await ActivityHost.Run(() => TargetSteps.Profiles.UpdateActiveProfile(profile => profile.AllowCollectionCreation = true));
+            }
+        }
+
+        [Fact]
         public async Task ReadOnlySurveyProfile_FiltersTypes_StationsAndSurveyedLocationAreKept()
         {
             await _app.ChooseProfile("Core logging");
