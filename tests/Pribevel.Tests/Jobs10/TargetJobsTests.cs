@@ -219,6 +219,10 @@ namespace Pribevel.Tests.Jobs10
             await _app.WaitUntil(() => !Shows(_name + "C"));
             Assert.Null(await ActivityHost.Run(() => store.GetLocalCollectionByIdAsync(collectionId)));
             Assert.Empty(await ActivityHost.Run(() => store.GetAllImagesAsync(new Pribevel.Store.Models.ImageQueryModel { CollectionId = collectionId })));
+
+            // With no collection the target is incomplete: the shutter opens the target screen.
+            await _app.Tap(await _app.ImageButton("camera_white_med.png"));
+            await _app.WaitUntil(() => _app.ShownPage is SelectedTargetPage);
             _app.AssertNoErrors();
         }
 
