@@ -65,6 +65,9 @@ while ((line = Console.ReadLine()) != null)
             case "back":
                 ActivityHost.Back();
                 break;
+            case "menu":
+                ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = true);
+                break;
             case "volup":
                 ActivityHost.SendKey(Keycode.VolumeUp);
                 break;
@@ -72,7 +75,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -174,7 +177,7 @@ IEnumerable<Element> Children(Element element)
     switch (element)
     {
         case NavigationPage navigation:
-            return new Element[] { navigation.CurrentPage };
+            return new Element[] { NavigationPage.GetTitleView(navigation.CurrentPage), navigation.CurrentPage }.Where(e => e != null);
         case FlyoutPage flyout:
             return flyout.IsPresented ? new Element[] { flyout.Flyout, flyout.Detail } : new Element[] { flyout.Detail };
         case TabbedPage tabs:

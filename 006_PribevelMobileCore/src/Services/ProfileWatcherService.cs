@@ -51,7 +51,7 @@ namespace Pribevel.Mobile.Core.Services
                 {
                     store.KeepUploadedPhotoCount = profile.KeepSyncedPhotoCount;
                 }
-                _uploadService.CreateCloudCollections = !profile.UseCloudCollections;
+                _uploadService.CreateCloudCollections = !profile.OnlyUploadWhenCollectionExists;
             }
         }
 

@@ -33,11 +33,12 @@ namespace Pribevel.Store.Models
         public static bool IsUploadable(this ImageUploadingStatus value) => value.ToSyncStatus().IsUploadable();
 
         /// <summary>
-        /// Only Created, Updated, Uploading and Pending can be uploaded; Local and any other status
-        /// cannot.
+        /// Only Created, Updated, Uploading, Pending and Valid (validated) can be uploaded; Local and
+        /// any other status cannot.
         /// </summary>
         public static bool IsUploadable(this UploadingStatus value) => value switch
         {
+            UploadingStatus.Valid => true,
             UploadingStatus.Created => true,
             UploadingStatus.Updated => true,
             UploadingStatus.Uploading => true,
