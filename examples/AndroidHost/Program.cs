@@ -50,7 +50,10 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "type":
                 var typed = rest.Split(' ', 2);
-                ActivityHost.TypeText((InputView)Find(typed[0]), typed.Length > 1 ? typed[1] : "");
+                if (Find(typed[0]) is Slider slider)
+                    ActivityHost.Run(() => slider.Value = double.Parse(typed[1]));
+                else
+                    ActivityHost.TypeText((InputView)Find(typed[0]), typed.Length > 1 ? typed[1] : "");
                 break;
             case "touch":
             case "drag":
@@ -75,7 +78,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, menu, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -189,7 +192,7 @@ IEnumerable<Element> Children(Element element)
 
 bool Interactive(VisualElement element) =>
     element is InputView || element is Button || element is ImageButton || element is Switch || element is CheckBox
-    || element is Picker || element is DatePicker || element is Xamarin.Forms.RadioButton || element is Cell
+    || element is Slider || element is Picker || element is DatePicker || element is Xamarin.Forms.RadioButton || element is Cell
     || (element is View view && view.GestureRecognizers.Any());
 
 string TextOf(VisualElement element) => element switch
@@ -211,6 +214,7 @@ string Line(Element element) => element switch
     Switch toggle => "switch " + (toggle.IsToggled ? "on" : "off"),
     CheckBox box => "checkbox " + (box.IsChecked ? "on" : "off"),
     Xamarin.Forms.RadioButton radio => $"radio {Quote(radio.Content?.ToString() ?? "")}" + (radio.IsChecked ? " (chosen)" : ""),
+    Slider slider => $"slider {slider.Value} ({slider.Minimum}-{slider.Maximum})",
     Picker picker => $"picker {Quote(picker.SelectedItem?.ToString() ?? "")}" + (string.IsNullOrEmpty(picker.Title) ? "" : $" ({picker.Title})"),
     TextCell cell => $"item {Quote(cell.Text ?? "")}" + (string.IsNullOrEmpty(cell.Detail) ? "" : " " + Quote(cell.Detail)),
     Cell _ => "item",

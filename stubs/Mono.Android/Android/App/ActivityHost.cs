@@ -142,7 +142,7 @@ namespace Android.App
 
         /// <summary>
         /// Taps an element as a finger would: its tap gestures fire; else a view with a click listener
-        /// (a button, a list item) is clicked; anything else gets a touch down and up at its centre.
+        /// (a button, a list item) is clicked; a switch toggles; anything else gets a touch down and up at its centre.
         /// </summary>
         public static void Tap(VisualElement element) => Run(() =>
         {
@@ -161,6 +161,11 @@ namespace Android.App
             else if (renderer?.View != null && renderer.View.HasClickListener)
             {
                 renderer.View.PerformClick();
+            }
+            else if (element is Xamarin.Forms.Switch toggle)
+            {
+                if (toggle.IsEnabled)
+                    toggle.IsToggled = !toggle.IsToggled;
             }
             else if (element is IButtonController button)
             {

@@ -26,7 +26,26 @@ namespace MvvmCross.Forms.Bindings
             bindable.SetValue(ndProperty, value);
         }
 
+        /// <summary>
+        /// As in MvvmCross, the binding takes hold once the element has a binding context, so a value
+        /// set on the element before then gives way to it.
+        /// </summary>
         private static void OnNdChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (bindable.BindingContext == null)
+            {
+                void Bind(object sender, EventArgs e)
+                {
+                    bindable.BindingContextChanged -= Bind;
+                    Apply(bindable, newValue);
+                }
+                bindable.BindingContextChanged += Bind;
+                return;
+            }
+            Apply(bindable, newValue);
+        }
+
+        private static void Apply(BindableObject bindable, object newValue)
         {
             var text = ((string)newValue)?.Trim();
             if (string.IsNullOrEmpty(text))
