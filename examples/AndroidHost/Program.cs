@@ -65,6 +65,9 @@ while ((line = Console.ReadLine()) != null)
                     ActivityHost.Touch(element, MotionEventActions.Move, points[i], points[i + 1]);
                 ActivityHost.Touch(element, MotionEventActions.Up, points[^2], points[^1]);
                 break;
+            case "reply":
+                ActivityHost.AnswerPrompt(rest);
+                break;
             case "back":
                 ActivityHost.Back();
                 break;
@@ -78,7 +81,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, back, menu, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, reply <text>, back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -127,6 +130,8 @@ void Show()
 {
     shown = new List<VisualElement>();
     Console.WriteLine(ActivityHost.Run(() => Describe(shown)));
+    if (ActivityHost.ShownPrompt is string[] prompt)
+        Console.WriteLine("prompt: " + string.Join(" | ", prompt.Select(Quote)) + "   (reply <text>)");
     foreach (var toast in ActivityHost.TakeToasts())
         Console.WriteLine("toast: " + toast);
     foreach (var error in ActivityHost.TakeErrors())

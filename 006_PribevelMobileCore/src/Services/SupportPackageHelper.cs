@@ -60,7 +60,7 @@ namespace Pribevel.Mobile.Core.Services
                     // Gives a name such as "2024/05/01-13:45:10 - package.zip" in local time, with
                     // separators that depend on the culture; it is only used as the upload file
                     // name, never as a disk path.
-                    filename = DateTime.Now.ToString("yyyy/MM/dd'-'HH:mm:ss - package") + ".zip";
+                    filename = DateTime.Now.ToString("yyyy/MM/dd'-'HH:mm:ss' - package'") + ".zip";
                 }
                 else
                 {

@@ -86,6 +86,8 @@ namespace Xamarin.Forms.Platform.Android
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+            // A page's DisplayPromptAsync is shown as the system's dialog with a text field, which the host answers.
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.PromptArguments>(Device.PlatformServices, Page.PromptSignalName, (page, arguments) => global::Android.App.ActivityHost.ShowPrompt(arguments));
             IsInitialized = true;
         }
 

@@ -227,6 +227,26 @@ namespace Android.App
 
         internal static void ShowToast(string text) => toasts.Enqueue(text);
 
+        static Xamarin.Forms.Internals.PromptArguments prompt;
+
+        /// <summary>
+        /// The dialog with a text field shown over the current page (title, message, accept, cancel), or null.
+        /// </summary>
+        public static string[] ShownPrompt => Run(() => prompt == null ? null : new[] { prompt.Title, prompt.Message, prompt.Accept, prompt.Cancel }.Where(t => t != null).ToArray());
+
+        /// <summary>
+        /// Types the text into the shown dialog and presses its accept button, or its cancel button when
+        /// the text is null; the dialog closes with the answer.
+        /// </summary>
+        public static void AnswerPrompt(string text) => Run(() =>
+        {
+            var shown = prompt ?? throw new ArgumentException("no dialog with a text field is shown");
+            prompt = null;
+            shown.SetResult(text);
+        });
+
+        internal static void ShowPrompt(Xamarin.Forms.Internals.PromptArguments arguments) => prompt = arguments;
+
         internal static void ReportError(Exception error)
         {
             errors.Enqueue(error);
