@@ -25,6 +25,8 @@ Folder("PRIBEVEL_DEVICE_IMAGES", "images");
 Folder("PRIBEVEL_PREFERENCES_FOLDER", "preferences");
 Console.WriteLine($"folders under {root}; cloud: {Environment.GetEnvironmentVariable("PRIBEVEL_API_HOST") ?? "(PRIBEVEL_API_HOST not set)"}");
 
+// What the app hands to the share sheet (the Xamarin.Essentials stand-in writes it to the trace log).
+System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 ActivityHost.Start<SplashScreen>();
 var shown = new List<VisualElement>();
 Settle();
@@ -68,6 +70,17 @@ while ((line = Console.ReadLine()) != null)
             case "reply":
                 ActivityHost.AnswerPrompt(rest);
                 break;
+            case "hold":
+                var held = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var pressed = Find(held[0]);
+                var (x, y) = ActivityHost.Run(() => (pressed.Width / 2, pressed.Height / 2));
+                ActivityHost.Touch(pressed, MotionEventActions.Down, x, y);
+                System.Threading.Thread.Sleep(held.Length > 1 ? int.Parse(held[1]) : 1000);
+                ActivityHost.Touch(pressed, MotionEventActions.Up, x, y);
+                break;
+            case "answer":
+                ActivityHost.AnswerAlert(rest);
+                break;
             case "back":
                 ActivityHost.Back();
                 break;
@@ -81,7 +94,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.SendKey(Keycode.VolumeDown);
                 break;
             default:
-                Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, reply <text>, back, menu, volup, voldown, show, quit");
+                Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, hold <n> [ms], answer <button>, reply <text>, back, menu, volup, voldown, show, quit");
                 continue;
         }
     }
@@ -132,6 +145,8 @@ void Show()
     Console.WriteLine(ActivityHost.Run(() => Describe(shown)));
     if (ActivityHost.ShownPrompt is string[] prompt)
         Console.WriteLine("prompt: " + string.Join(" | ", prompt.Select(Quote)) + "   (reply <text>)");
+    if (ActivityHost.ShownAlert is string[] alert)
+        Console.WriteLine("alert: " + string.Join(" | ", alert.Select(Quote)) + "   (answer <button>)");
     foreach (var toast in ActivityHost.TakeToasts())
         Console.WriteLine("toast: " + toast);
     foreach (var error in ActivityHost.TakeErrors())
@@ -185,7 +200,7 @@ IEnumerable<Element> Children(Element element)
     switch (element)
     {
         case NavigationPage navigation:
-            return new Element[] { NavigationPage.GetTitleView(navigation.CurrentPage), navigation.CurrentPage }.Where(e => e != null);
+            return new Element[] { navigation.CurrentPage };
         case FlyoutPage flyout:
             return flyout.IsPresented ? new Element[] { flyout.Flyout, flyout.Detail } : new Element[] { flyout.Detail };
         case TabbedPage tabs:
@@ -214,6 +229,7 @@ string Line(Element element) => element switch
     Label label => string.IsNullOrEmpty(TextOf(label)) ? null : Quote(TextOf(label)),
     Entry entry => $"entry {Quote(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text ?? "")}" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})"),
     Editor editor => $"editor {Quote(editor.Text ?? "")}",
+    SearchBar search => $"search {Quote(search.Text ?? "")}" + (string.IsNullOrEmpty(search.Placeholder) ? "" : $" ({search.Placeholder})"),
     Button button => $"button {Quote(button.Text ?? "")}",
     ImageButton image => $"image button {Name(image.Source)}",
     Switch toggle => "switch " + (toggle.IsToggled ? "on" : "off"),

@@ -88,6 +88,8 @@ namespace Xamarin.Forms.Platform.Android
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
             // A page's DisplayPromptAsync is shown as the system's dialog with a text field, which the host answers.
             MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.PromptArguments>(Device.PlatformServices, Page.PromptSignalName, (page, arguments) => global::Android.App.ActivityHost.ShowPrompt(arguments));
+            // A page's DisplayAlert is shown as the system's alert dialog, which the host answers.
+            MessagingCenter.Subscribe<Page, AlertArguments>(Device.PlatformServices, Page.AlertSignalName, (page, arguments) => global::Android.App.ActivityHost.ShowAlert(arguments));
             IsInitialized = true;
         }
 
