@@ -191,6 +191,13 @@ namespace Pribevel.Tests.Jobs13
         {
             await SignIn();
             var image = await SavePhoto("BACKUP-1");
+            // The backup names files by JPEG, PNG or TIFF type only; a spectral (ENVI) scan that
+            // another job's test left would fail it, so such images go first.
+            await ActivityHost.Run(async () =>
+            {
+                foreach (var other in (await Store.GetAllLocalImagesAsync()).Where(i => !new[] { "image/jpeg", "image/png", "image/tiff" }.Contains(i.MimeType)))
+                    await Store.RemoveLocalImageByIdAsync(other.ImageId);
+            });
             await _app.OpenMenu();
             await _app.Tap("Image Backup");
             await _app.Find("Collections:");
