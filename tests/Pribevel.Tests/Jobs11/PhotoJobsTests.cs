@@ -275,6 +275,10 @@ namespace Pribevel.Tests.Jobs11
         public async Task NeoSpectraProfileConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
         {
             Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-J11");
+            // The adapter reads the name only when first made (another test may have made it first).
+            var adapter = (Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter;
+            adapter.DevicesInRange.Clear();
+            adapter.DevicesInRange.Add(new Plugin.BLE.NeoSpectraDevice("NS-J11"));
             await SetTargetAndMode(profile => profile.UseNeoSpectraScanner = true);
 
             await _app.Tap(Shutter());
