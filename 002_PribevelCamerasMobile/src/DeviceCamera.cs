@@ -14,23 +14,10 @@ namespace Pribevel.Cameras.Mobile
     /// file. A capture raises CaptureStarted, then one result: the image, or no image when the user
     /// cancelled.
     /// </summary>
-    abstract class DeviceCamera : ICamera
+    abstract class DeviceCamera : MobileCamera
     {
-        CameraSettings _settings = new CameraSettings();
-
-        readonly List<MobileCameraSensor> _sensors = new List<MobileCameraSensor>();
-        public IReadOnlyCollection<ICameraSensor> Sensors { get { return _sensors.AsReadOnly(); } }
-
-        public abstract string Name { get; }
-
-        public event CameraSensorEventHandler OnCameraSensorEvent;
-        public event ImageCaptureHandler OnCameraCaptureResult;
-        public event CameraStreamingResultHandler OnCameraStreamResult;
-        public event CameraStreamingEventHandler OnCameraStreamEvent;
-
-        protected DeviceCamera()
+        protected DeviceCamera() : base(null)
         {
-            _sensors.Add(new MobileCameraSensor(this));
         }
 
         /// <summary>
@@ -38,12 +25,12 @@ namespace Pribevel.Cameras.Mobile
         /// </summary>
         protected abstract Task<string> TakeFileAsync();
 
-        public Task<CameraStatus> GetStatus()
+        public override Task<CameraStatus> GetStatus()
         {
             return Task.FromResult(CameraStatus.CONNECTED);
         }
 
-        public async Task StartCaptureAsync(List<ICameraSensor> sensors = null, CancellationToken ct = default(CancellationToken))
+        public override async Task StartCaptureAsync(List<ICameraSensor> sensors = null, CancellationToken ct = default(CancellationToken))
         {
             if (sensors == null)
             {
@@ -60,7 +47,7 @@ namespace Pribevel.Cameras.Mobile
                     if (file == null)
                     {
                         LogCameraSensorEvent(CameraSensorEventName.CaptureCancelled, captureSensors, CameraSensorStatus.Waiting);
-                        OnCameraCaptureResult?.Invoke(new CameraTriggerResult(null, this, sensor, false));
+                        RaiseCameraCaptureResult(new CameraTriggerResult(null, this, sensor, false));
                         return;
                     }
 
@@ -68,73 +55,16 @@ namespace Pribevel.Cameras.Mobile
                         ? (IMultibandImage)new PNGImageFile(file, "RGB", null)
                         : new JPEGImageFile(file, "RGB", null);
 
-                    OnCameraCaptureResult?.Invoke(new CameraTriggerResult(new[] { image }, this, sensor, true));
+                    RaiseCameraCaptureResult(new CameraTriggerResult(new[] { image }, this, sensor, true));
 
                     LogCameraSensorEvent(CameraSensorEventName.CaptureCompleted, captureSensors, CameraSensorStatus.SUCCESS);
                 }
                 catch
                 {
                     LogCameraSensorEvent(CameraSensorEventName.CaptureError, captureSensors, CameraSensorStatus.CAPTURE_ERROR);
-                    OnCameraCaptureResult?.Invoke(new CameraTriggerResult(null, this, sensor, false));
+                    RaiseCameraCaptureResult(new CameraTriggerResult(null, this, sensor, false));
                 }
             }
-        }
-
-        public Task StartStreamAsync(List<ICameraSensor> sensors = null, CancellationToken ct = default(CancellationToken))
-        {
-            // Streaming is not supported.
-            LogCameraSensorEvent(CameraSensorEventName.CaptureError, sensors, CameraSensorStatus.STREAMING);
-            return Task.CompletedTask;
-        }
-
-        public Task StopStreamAsync(List<ICameraSensor> sensors = null)
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task<IMultibandImage> CaptureSinglePhoto()
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool IsStreamable()
-        {
-            return false;
-        }
-
-        public CameraSettings GetSettings()
-        {
-            return _settings;
-        }
-
-        public Task UpdateSettingsAsync(CameraSettings settings, List<ICameraSensor> sensors = null)
-        {
-            // A capture without settings keeps the current ones.
-            if (settings != null)
-            {
-                _settings = settings;
-            }
-            return Task.CompletedTask;
-        }
-
-        public Task InitializeAsync()
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task CleanupAsync()
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task ReleaseAsync()
-        {
-            return Task.CompletedTask;
-        }
-
-        void LogCameraSensorEvent(CameraSensorEventName eventName, IEnumerable<ICameraSensor> sensors, CameraSensorStatus status)
-        {
-            OnCameraSensorEvent?.Invoke(new CameraSensorEvent(eventName, this, sensors, status));
         }
     }
 }
