@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Pribevel.Shared.IO;
 using Pribevel.Telemetry;
@@ -48,10 +46,7 @@ namespace Pribevel.Tests.Cloud
         [Fact]
         public async Task SignIn_ToAHostNobodyListensOn_GivesServerUnreachable()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = CloudFixture.FreePort();
             var provider = new PribevelClientProvider(new OnlineNativeSupport());
 
             Assert.False(await provider.SignIn(Credentials($"http://127.0.0.1:{port}/", CloudFixture.Password)));
@@ -65,19 +60,5 @@ namespace Pribevel.Tests.Cloud
             Product = "imagomobile",
             HostName = host
         };
-
-        private class OnlineNativeSupport : INativeSupport
-        {
-            public bool IsOnline => true;
-            public bool IsOnlineWithWifi => true;
-            public bool ForceOffline { get; set; }
-            public void ToggleForceOffline() => throw new NotSupportedException();
-            public void DeleteFile(string filePath) => throw new NotSupportedException();
-            public Task<string> CreateThumbnailFile(string thumbNailDirectory, string filename) => throw new NotSupportedException();
-            public long EmptyTombstone() => throw new NotSupportedException();
-            public Task<bool> IsOnlineAsync() => Task.FromResult(true);
-            public Task StartOnlineTimerAsync() => Task.CompletedTask;
-            public Task StopOnlineTimerAsync() => Task.CompletedTask;
-        }
     }
 }

@@ -55,10 +55,7 @@ namespace Pribevel.Tests.Cloud
                 throw new FileNotFoundException("The stand-in cloud is not built", dll);
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
 
             BaseUrl = $"http://127.0.0.1:{port}/";
             DataFolder = Path.Combine(Path.GetTempPath(), "pribevel-cloud-test-" + Guid.NewGuid().ToString("N"));
@@ -81,6 +78,18 @@ namespace Pribevel.Tests.Cloud
             _process.BeginErrorReadLine();
 
             WaitUntilAnswering();
+        }
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nobody listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private void WaitUntilAnswering()

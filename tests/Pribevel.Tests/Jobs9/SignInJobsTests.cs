@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Android.App;
 using MvvmCross;
@@ -275,11 +274,7 @@ namespace Pribevel.Tests.Jobs9
 
         private static string ClosedPortUrl()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return $"http://127.0.0.1:{port}/";
+            return $"http://127.0.0.1:{CloudFixture.FreePort()}/";
         }
 
         /// <summary>

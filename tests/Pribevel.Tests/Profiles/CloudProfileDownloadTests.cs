@@ -73,19 +73,5 @@ namespace Pribevel.Tests.Profiles
         {
             public double IncrementLength { get; set; }
         }
-
-        class OnlineNativeSupport : INativeSupport
-        {
-            public bool IsOnline => true;
-            public bool IsOnlineWithWifi => true;
-            public bool ForceOffline { get; set; }
-            public void ToggleForceOffline() => throw new NotSupportedException();
-            public void DeleteFile(string filePath) => throw new NotSupportedException();
-            public Task<string> CreateThumbnailFile(string thumbNailDirectory, string filename) => throw new NotSupportedException();
-            public long EmptyTombstone() => throw new NotSupportedException();
-            public Task<bool> IsOnlineAsync() => Task.FromResult(true);
-            public Task StartOnlineTimerAsync() => Task.CompletedTask;
-            public Task StopOnlineTimerAsync() => Task.CompletedTask;
-        }
     }
 }

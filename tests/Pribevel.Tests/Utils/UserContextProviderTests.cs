@@ -45,19 +45,5 @@ namespace Pribevel.Tests.Utils
             Assert.Equal(new[] { "Dry", "Wet" }, core.ImageTypes.Select(x => x.Name).OrderBy(x => x));
             Assert.Same(context, await store.GetUserContext());
         }
-
-        private class OnlineNativeSupport : INativeSupport
-        {
-            public bool IsOnline => true;
-            public bool IsOnlineWithWifi => true;
-            public bool ForceOffline { get; set; }
-            public void ToggleForceOffline() => throw new NotSupportedException();
-            public void DeleteFile(string filePath) => throw new NotSupportedException();
-            public Task<string> CreateThumbnailFile(string thumbNailDirectory, string filename) => throw new NotSupportedException();
-            public long EmptyTombstone() => throw new NotSupportedException();
-            public Task<bool> IsOnlineAsync() => Task.FromResult(true);
-            public Task StartOnlineTimerAsync() => Task.CompletedTask;
-            public Task StopOnlineTimerAsync() => Task.CompletedTask;
-        }
     }
 }
