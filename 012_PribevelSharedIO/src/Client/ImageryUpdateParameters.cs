@@ -9,27 +9,11 @@ namespace Pribevel.Shared.IO.Client
     /// </summary>
     public class ImageryUpdateParameters
     {
-        public class Keys
+        /// <summary>
+        /// The same fields a search filters on, here naming the imagery to create.
+        /// </summary>
+        public class Keys : ImageryQueryParameters
         {
-            public string workspaceName { get; set; }
-
-            public string datasetName { get; set; }
-
-            public string collectionName { get; set; }
-
-            public string imageryTypeName { get; set; }
-
-            public string name { get; set; }
-
-            public double? startDepth { get; set; }
-
-            public double? endDepth { get; set; }
-
-            public double? x { get; set; }
-
-            public double? y { get; set; }
-
-            public double? z { get; set; }
         }
 
         public class AttributeDefinition
