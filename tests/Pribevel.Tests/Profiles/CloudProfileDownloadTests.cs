@@ -6,6 +6,7 @@ using Pribevel.Profiles;
 using Pribevel.Shared.IO;
 using Pribevel.Telemetry;
 using Pribevel.Tests.Cloud;
+using Pribevel.Tests.Store;
 using Pribevel.Utils;
 using Xunit;
 
@@ -37,7 +38,7 @@ namespace Pribevel.Tests.Profiles
 
         async Task<(IProfileManager<ProfileManagerTests.Global, ProfileManagerTests.User>, IClient)> SignedIn()
         {
-            var manager = ProfileManagerInstance<ProfileManagerTests.Global, ProfileManagerTests.User>.CreateDatabaseInstance(_folder, new ProfileManagerTests.Configuration(null), false);
+            var manager = ProfileManagerInstance<ProfileManagerTests.Global, ProfileManagerTests.User>.CreateDatabaseInstance(_folder, new TestAppConfiguration { BackupNumber = 3 }, false);
             await manager.SetActiveUserAsync(CloudFixture.UserId, _serializer);
             var provider = new PribevelClientProvider(new OnlineNativeSupport());
             Assert.True(await provider.SignIn(new Credentials { UserName = CloudFixture.UserName, Password = CloudFixture.Password, Product = "imagomobile", HostName = _cloud.BaseUrl }));

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Pribevel.Profiles;
 using Pribevel.Profiles.Exceptions;
 using Pribevel.Telemetry;
-using Pribevel.Utils;
+using Pribevel.Tests.Store;
 using Xunit;
 
 namespace Pribevel.Tests.Profiles
@@ -28,7 +28,7 @@ namespace Pribevel.Tests.Profiles
 
         IProfileManager<Global, User> Open()
         {
-            return ProfileManagerInstance<Global, User>.CreateDatabaseInstance(_folder, new Configuration(Path.Combine(_folder, "rolling")), true);
+            return ProfileManagerInstance<Global, User>.CreateDatabaseInstance(_folder, new TestAppConfiguration { RollingBackupsFolder = Path.Combine(_folder, "rolling"), BackupNumber = 3 }, true);
         }
 
         [Fact]
@@ -115,26 +115,6 @@ namespace Pribevel.Tests.Profiles
         public class User : BaseUserProfile
         {
             public string Note { get; set; }
-        }
-
-        internal class Configuration : IAppConfiguration
-        {
-            public Configuration(string rollingBackupsFolder)
-            {
-                RollingBackupsFolder = rollingBackupsFolder;
-            }
-
-            public string ApiHost => null;
-            public int SyncFrequencyInMinutes => 0;
-            public int MaxCleanupAttempts { get; set; }
-            public int DefaultMaxNumberOfImagesToKeep { get; set; }
-            public int DefaultNumberOfImagesIncrementSize { get; set; }
-            public string DataFolder { get; set; }
-            public string UserDataFolder { get; set; }
-            public bool UseRelativeFilePaths => false;
-            public string RollingBackupsFolder { get; }
-            public int BackupNumber => 3;
-            public bool UseImageUploadProgressEvents => false;
         }
     }
 }

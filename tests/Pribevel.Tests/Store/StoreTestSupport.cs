@@ -54,8 +54,8 @@ namespace Pribevel.Tests.Store
         public string DataFolder { get; set; }
         public string UserDataFolder { get; set; }
         public bool UseRelativeFilePaths => false;
-        public string RollingBackupsFolder => null;
-        public int BackupNumber => 0;
+        public string RollingBackupsFolder { get; set; }
+        public int BackupNumber { get; set; }
         public bool UseImageUploadProgressEvents => false;
     }
 
