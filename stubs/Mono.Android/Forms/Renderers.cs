@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Platform.Android's renderer classes (VisualElementRenderer, ViewRenderer, the
-// label, button, entry, radio button and flyout renderers, PlatformEffect): each keeps a native view for
+// label, button, image button, entry, radio button and flyout renderers, PlatformEffect): each keeps a native view for
 // its element, hands effects their container and control, and follows the element's bounds.
 using System;
 using System.ComponentModel;
@@ -350,6 +350,26 @@ namespace Xamarin.Forms.Platform.Android
                     ((IButtonController)renderer.Element)?.SendReleased();
                 return false;
             }
+        }
+    }
+
+    /// <summary>
+    /// An image button: the finger going down presses it, coming up releases and then clicks it.
+    /// </summary>
+    public class ImageButtonRenderer : VisualElementRenderer<ImageButton>
+    {
+        public ImageButtonRenderer(Context context) : base(context)
+        {
+            Click += (sender, e) => ((IButtonController)Element)?.SendClicked();
+        }
+
+        public override bool OnTouchEvent(global::Android.Views.MotionEvent e)
+        {
+            if (Enabled && e.ActionMasked == global::Android.Views.MotionEventActions.Down)
+                ((IButtonController)Element)?.SendPressed();
+            else if (Enabled && e.ActionMasked == global::Android.Views.MotionEventActions.Up)
+                ((IButtonController)Element)?.SendReleased();
+            return base.OnTouchEvent(e);
         }
     }
 

@@ -6,6 +6,7 @@ using Pribevel.Profiles;
 using Pribevel.Shared.IO;
 using Pribevel.Telemetry;
 using Pribevel.Tests.Cloud;
+using Pribevel.Tests.Store;
 using Pribevel.Utils;
 using Xunit;
 
@@ -37,7 +38,7 @@ namespace Pribevel.Tests.Profiles
 
         async Task<(IProfileManager<ProfileManagerTests.Global, ProfileManagerTests.User>, IClient)> SignedIn()
         {
-            var manager = ProfileManagerInstance<ProfileManagerTests.Global, ProfileManagerTests.User>.CreateDatabaseInstance(_folder, new ProfileManagerTests.Configuration(null), false);
+            var manager = ProfileManagerInstance<ProfileManagerTests.Global, ProfileManagerTests.User>.CreateDatabaseInstance(_folder, new TestAppConfiguration { BackupNumber = 3 }, false);
             await manager.SetActiveUserAsync(CloudFixture.UserId, _serializer);
             var provider = new PribevelClientProvider(new OnlineNativeSupport());
             Assert.True(await provider.SignIn(new Credentials { UserName = CloudFixture.UserName, Password = CloudFixture.Password, Product = "imagomobile", HostName = _cloud.BaseUrl }));
@@ -72,20 +73,6 @@ namespace Pribevel.Tests.Profiles
         public class CloudProfile : BaseProfile
         {
             public double IncrementLength { get; set; }
-        }
-
-        class OnlineNativeSupport : INativeSupport
-        {
-            public bool IsOnline => true;
-            public bool IsOnlineWithWifi => true;
-            public bool ForceOffline { get; set; }
-            public void ToggleForceOffline() => throw new NotSupportedException();
-            public void DeleteFile(string filePath) => throw new NotSupportedException();
-            public Task<string> CreateThumbnailFile(string thumbNailDirectory, string filename) => throw new NotSupportedException();
-            public long EmptyTombstone() => throw new NotSupportedException();
-            public Task<bool> IsOnlineAsync() => Task.FromResult(true);
-            public Task StartOnlineTimerAsync() => Task.CompletedTask;
-            public Task StopOnlineTimerAsync() => Task.CompletedTask;
         }
     }
 }

@@ -143,7 +143,7 @@ namespace Android.App
 
         /// <summary>
         /// Taps an element as a finger would: its tap gestures fire; else a view with a click listener
-        /// (a button, a list item) is clicked; anything else gets a touch down and up at its centre.
+        /// (a button, a list item) is clicked; a switch toggles; anything else gets a touch down and up at its centre.
         /// </summary>
         public static void Tap(VisualElement element) => Run(() =>
         {
@@ -162,6 +162,11 @@ namespace Android.App
             else if (renderer?.View != null && renderer.View.HasClickListener)
             {
                 renderer.View.PerformClick();
+            }
+            else if (element is Xamarin.Forms.Switch toggle)
+            {
+                if (toggle.IsEnabled)
+                    toggle.IsToggled = !toggle.IsToggled;
             }
             else if (element is IButtonController button)
             {
@@ -224,6 +229,26 @@ namespace Android.App
         }
 
         internal static void ShowToast(string text) => toasts.Enqueue(text);
+
+        static Xamarin.Forms.Internals.PromptArguments prompt;
+
+        /// <summary>
+        /// The dialog with a text field shown over the current page (title, message, accept, cancel), or null.
+        /// </summary>
+        public static string[] ShownPrompt => Run(() => prompt == null ? null : new[] { prompt.Title, prompt.Message, prompt.Accept, prompt.Cancel }.Where(t => t != null).ToArray());
+
+        /// <summary>
+        /// Types the text into the shown dialog and presses its accept button, or its cancel button when
+        /// the text is null; the dialog closes with the answer.
+        /// </summary>
+        public static void AnswerPrompt(string text) => Run(() =>
+        {
+            var shown = prompt ?? throw new ArgumentException("no dialog with a text field is shown");
+            prompt = null;
+            shown.SetResult(text);
+        });
+
+        internal static void ShowPrompt(Xamarin.Forms.Internals.PromptArguments arguments) => prompt = arguments;
 
         static AlertArguments alert;
 
