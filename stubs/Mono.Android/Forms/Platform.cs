@@ -337,6 +337,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (application != null)
                 application.PropertyChanged -= OnApplicationPropertyChanged;
+            // The page leaves the screen with the activity: it disappears and its renderers go.
+            platform?.SetPage(null);
             base.OnDestroy();
         }
 

@@ -9,11 +9,9 @@ using Xunit;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class DeleteRetakeTests
+    public class DeleteRetakeTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public DeleteRetakeTests(AppDriver app) { _app = app; }
+        public DeleteRetakeTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task DeleteAndRetakeFromTheViewersMenu()

@@ -10,11 +10,9 @@ using Xunit;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class DetailsTests
+    public class DetailsTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public DetailsTests(AppDriver app) { _app = app; }
+        public DetailsTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task DetailsEditsAreSavedToTheImagery()

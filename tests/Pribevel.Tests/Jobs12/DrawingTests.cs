@@ -10,11 +10,9 @@ using MotionEventActions = Android.Views.MotionEventActions;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class DrawingTests
+    public class DrawingTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public DrawingTests(AppDriver app) { _app = app; }
+        public DrawingTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task DrawnFeaturesAreSavedComeBackAndTheSelectedOneIsDeleted()

@@ -21,11 +21,9 @@ using Xunit;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class EnviTests
+    public class EnviTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public EnviTests(AppDriver app) { _app = app; }
+        public EnviTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task SpectralImageOpensAsItsPlotShowsDetailsAndDeletes()

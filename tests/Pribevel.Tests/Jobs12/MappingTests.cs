@@ -13,11 +13,9 @@ using Xunit;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class MappingTests
+    public class MappingTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public MappingTests(AppDriver app) { _app = app; }
+        public MappingTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task MappingPaintsCellsWithUndoRedoEraserAndClearAndComesBack()

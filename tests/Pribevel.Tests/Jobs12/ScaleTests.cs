@@ -13,11 +13,9 @@ using Xunit;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class ScaleTests
+    public class ScaleTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public ScaleTests(AppDriver app) { _app = app; }
+        public ScaleTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task ScaleRulerIsDraggedMeasuredCalibratedAndComesBack()

@@ -12,9 +12,35 @@ using Pribevel.Store;
 using Pribevel.Tests.App;
 using Pribevel.Tests.Cloud;
 using Xamarin.Forms;
+using Xunit;
 
 namespace Pribevel.Tests.Jobs12
 {
+    /// <summary>
+    /// Each viewer test leaves the app signed out at the login page, for the tests after it.
+    /// </summary>
+    public abstract class ViewerTest : IAsyncLifetime
+    {
+        protected readonly AppDriver _app;
+
+        protected ViewerTest(AppDriver app) { _app = app; }
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        public async Task DisposeAsync()
+        {
+            if (ActivityHost.ShownAlert != null)
+                ActivityHost.AnswerAlert("Cancel");
+            if (_app.ShownPage is LoginPage)
+                return;
+            await _app.CloseViewer();
+            // The home page puts its side menu back once it reappears; the menu is opened after that.
+            await Task.Delay(1000);
+            await _app.Settle();
+            await _app.SignOut();
+        }
+    }
+
     /// <summary>
     /// The steps the viewer jobs share, taken through the UI: sign in, pick the seed's "Core logging"
     /// profile (it maps Core Photos / Dry), set a target, take a photo with the embedded camera and

@@ -14,11 +14,9 @@ using MotionEventActions = Android.Views.MotionEventActions;
 namespace Pribevel.Tests.Jobs12
 {
     [Collection(AppCollection.Name)]
-    public class ViewerTests
+    public class ViewerTests : ViewerTest
     {
-        private readonly AppDriver _app;
-
-        public ViewerTests(AppDriver app) { _app = app; }
+        public ViewerTests(AppDriver app) : base(app) { }
 
         [Fact]
         public async Task ViewingShowsTheImageAndPinchAndDoubleTapZoomIt()
