@@ -121,7 +121,7 @@ namespace Pribevel.Tests.Jobs9
             Assert.Contains("profile Core logging (read-only)", found);
             Assert.Equal(new[]
             {
-                "Exploration/Drilling/Core Photos/Dry", "Exploration/Drilling/Core Photos/Wet", "Exploration/Drilling/Field Photos/Outcrop",
+                "Exploration/Drilling/Core Photos/Dry", "Exploration/Drilling/Core Photos/Lithology Map", "Exploration/Drilling/Core Photos/Wet", "Exploration/Drilling/Field Photos/Outcrop",
                 "station Exploration/SS-01", "station Exploration/SS-02"
             }, found.Where(n => !n.StartsWith("profile ")).OrderBy(n => n, StringComparer.Ordinal));
         }

@@ -42,7 +42,7 @@ namespace Pribevel.Tests.Utils
             Assert.Equal(new[] { "Core Photos", "Field Photos" }, dataset.ImageryTypes.Select(x => x.Name).OrderBy(x => x));
             var core = dataset.ImageryTypes.Single(x => x.Name == "Core Photos");
             Assert.Equal(new Guid("dddcf792-4dd4-4a57-b81c-92389aec8cec"), core.Id);
-            Assert.Equal(new[] { "Dry", "Wet" }, core.ImageTypes.Select(x => x.Name).OrderBy(x => x));
+            Assert.Equal(new[] { "Dry", "Lithology Map", "Wet" }, core.ImageTypes.Select(x => x.Name).OrderBy(x => x));
             Assert.Same(context, await store.GetUserContext());
         }
     }
