@@ -47,11 +47,12 @@ namespace Pribevel.Utils
 					throw new Exception("No Credentials to sign in with");
                 }
 
-                // Blocks on the async sign-in; a failed attempt leaves LastSignIn unchanged, so
+                // Blocks on the async sign-in, run off the caller's thread so that a UI-thread
+                // caller does not wait on itself; a failed attempt leaves LastSignIn unchanged, so
                 // every later access retries.
                 if (DateTime.Now.Subtract(LastSignIn) > new TimeSpan(22, 0, 0))
                 {
-                    SignIn(_credentials).Wait();
+                    Task.Run(() => SignIn(_credentials)).Wait();
                 }
 
                 return _Client;

@@ -149,6 +149,8 @@ namespace Pribevel.Tests.Jobs9
                 await _app.Type("Password", Password);
                 await _app.Tap("Sign In");
                 await _app.WaitUntil(() => _app.AtHomePage);
+                // The user context stored with the user validates the profiles as online.
+                Assert.All(await ActivityHost.Run(() => Mvx.IoCProvider.Resolve<IProfileService>().Manager.GetAllAsync(MobileProfileSerializer.Current)), profile => Assert.True(profile.IsValid));
                 await _app.SignOut();
             }
             finally
@@ -216,12 +218,17 @@ namespace Pribevel.Tests.Jobs9
 
         /// <summary>
         /// Six taps on the logo, each within 1.5 s of the last, write the package to the pictures folder
-        /// and hand it to the share sheet; five do nothing.
+        /// and hand it to the share sheet; five do nothing. A failed sign-in before leaves credentials
+        /// the package's details sign in with again.
         /// </summary>
         [Fact]
         public async Task SixTapsOnTheLogo_WriteTheSupportPackageAndShareIt()
         {
             await _app.WaitUntil(() => _app.ShownPage is LoginPage);
+            await _app.Type("Account Name", User);
+            await _app.Type("Password", "not-" + Password);
+            await _app.Tap("Sign In");
+            await _app.Find("Error Signing In.");
             var log = Path.Combine(_app.DataFolder, "logs", "mobile_capture-0.log");
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             File.WriteAllText(log, "capture");
