@@ -93,6 +93,7 @@ namespace Pribevel.Store.Models
         /// </summary>
         public static bool AwaitingValidation(this UploadingStatus status) => status switch
         {
+            UploadingStatus.Pending => true,
             UploadingStatus.Local => true,
             UploadingStatus.UploadFailed => true,
             UploadingStatus.Invalid => true,

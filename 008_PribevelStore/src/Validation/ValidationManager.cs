@@ -129,11 +129,11 @@ namespace Pribevel.Store.Validation
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                // AllowCollectionUpload also counts as a force, so a collection missing online is
-                // marked valid instead of failing.
+                // Only AllowCollectionUpload forces a collection valid, so a collection missing
+                // online fails unless the upload may create it.
                 var validator = new CloudCollectionExistsValidationJob(_clientProvider, _cacheProvider, _storeProvider)
                 {
-                    ForceAsValid = options.ForceAsValid || options.AllowCollectionUpload,
+                    ForceAsValid = options.AllowCollectionUpload,
                     CollectionId = collection.Id
                 };
 

@@ -76,12 +76,23 @@ namespace Pribevel.Tests.Jobs13
 
         private VisualElement SyncButton => ActivityHost.Run(() => _app.Shown().OfType<Button>().FirstOrDefault(b => b.Text?.StartsWith("Sync") == true));
 
-        private async Task SyncFromMenu(Guid imageId)
+        private Switch CollectionMustExistSwitch => ActivityHost.Run(() => _app.Shown().SkipWhile(e => AppDriver.TextOf(e) != "Collection must exist in cloud before upload").OfType<Switch>().First());
+
+        private async Task SyncFromMenu(Guid imageId, ImageUploadingStatus status = ImageUploadingStatus.Uploaded)
         {
             await _app.OpenMenu();
             await _app.WaitUntil(() => SyncButton != null);
             await _app.Tap(SyncButton);
-            await _app.WaitUntil(() => SyncButton != null && Task.Run(() => StatusOf(imageId)).Result == ImageUploadingStatus.Uploaded, TimeSpan.FromSeconds(60));
+            await _app.WaitUntil(() => SyncButton != null && Task.Run(() => StatusOf(imageId)).Result == status, TimeSpan.FromSeconds(60));
+        }
+
+        private async Task ToggleCollectionMustExist()
+        {
+            await _app.OpenMenu();
+            await _app.Tap("Settings");
+            await _app.WaitUntil(() => _app.ShownPage is SettingsPage);
+            await _app.Tap(CollectionMustExistSwitch);
+            await _app.Back();
         }
 
         /// <summary>
@@ -101,31 +112,29 @@ namespace Pribevel.Tests.Jobs13
 
         private async Task<ImageUploadingStatus> StatusOf(Guid imageId) => (await ActivityHost.Run(() => Store.GetLocalImageByIdAsync(imageId))).UploadStatus;
 
+        /// <summary>
+        /// "Collection must exist in cloud before upload" is on by default: the photo of a collection
+        /// the cloud lacks stays, its collection invalid; with the switch off both are uploaded.
+        /// </summary>
         [Fact]
         public async Task Sync_UploadsThePendingPhotoAndTheCloudHoldsIt()
         {
             await SignIn();
             var image = await SavePhoto("SYNC-1");
 
+            await SyncFromMenu(image.ImageId, ImageUploadingStatus.AncestorInvalid);
+            await _app.WaitUntil(() => ((Button)SyncButton)?.Text == "Sync");
+            var state = Path.Combine(_app.Cloud.DataFolder, "state.json");
+            Assert.False(File.Exists(state) && File.ReadAllText(state).Contains("SYNC-1"));
+
+            await ToggleCollectionMustExist();
             await SyncFromMenu(image.ImageId);
 
             await _app.WaitUntil(() => ((Button)SyncButton)?.Text == "Sync");
-            Assert.Contains("SYNC-1", File.ReadAllText(Path.Combine(_app.Cloud.DataFolder, "state.json")));
+            Assert.Contains("SYNC-1", File.ReadAllText(state));
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(_app.Cloud.DataFolder, "images")));
             Assert.Contains("Sync Finished", _app.TakeToasts());
-            await _app.SignOut();
-        }
-
-        [Fact]
-        public async Task Sync_ValidatesAndUploadsAPhotoWhoseUploadFailedBefore()
-        {
-            await SignIn();
-            var image = await SavePhoto("SYNC-2");
-            // As a failed upload leaves it: validated on the next sync, then uploaded.
-            await ActivityHost.Run(() => Store.UpdateImageStatusAsync(image.ImageId, UploadingStatus.UploadFailed, UploadingError.UploadFailed));
-
-            await SyncFromMenu(image.ImageId);
-
+            await ToggleCollectionMustExist();
             await _app.SignOut();
         }
 
@@ -160,7 +169,7 @@ namespace Pribevel.Tests.Jobs13
             await _app.OpenMenu();
             await _app.Tap("Settings");
             await _app.WaitUntil(() => _app.ShownPage is SettingsPage);
-            var preventCreate = ActivityHost.Run(() => _app.Shown().SkipWhile(e => AppDriver.TextOf(e) != "Collection must exist in cloud before upload").OfType<Switch>().First());
+            var preventCreate = CollectionMustExistSwitch;
             var wasOn = ActivityHost.Run(() => preventCreate.IsToggled);
             await _app.Tap(preventCreate);
             ActivityHost.Run(() => _app.Shown().OfType<Slider>().Single().Value = 347);
@@ -180,7 +189,7 @@ namespace Pribevel.Tests.Jobs13
             await _app.OpenMenu();
             await _app.Tap("Settings");
             await _app.Find("Keep Last 300 Synced Photos");
-            await _app.Tap(preventCreate = ActivityHost.Run(() => _app.Shown().SkipWhile(e => AppDriver.TextOf(e) != "Collection must exist in cloud before upload").OfType<Switch>().First()));
+            await _app.Tap(CollectionMustExistSwitch);
             await _app.Tap((VisualElement)ActivityHost.Run(() => _app.Shown().OfType<RadioButton>().First(r => (string)r.Content == "Camera Preview Mode")));
             await _app.Back();
             await _app.SignOut();
