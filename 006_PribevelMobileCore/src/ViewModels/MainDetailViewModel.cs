@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using Pribevel.Imaging;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Models;
+using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Mobile.Core.Util;
 using Pribevel.Store;
@@ -56,6 +57,7 @@ namespace Pribevel.Mobile.Core.ViewModels
 
 		private LocalCollectionModel _collection;
 		private LocalImageryTypeModel _imageryType;
+		private MobileProfile _imageTypesProfile;
 
 		/// <summary>
 		/// The options commands set these flags so that the tap that opened a popup, which also
@@ -487,8 +489,9 @@ namespace Pribevel.Mobile.Core.ViewModels
 		
         /// <summary>
         /// Pulls the active target into the bound properties. Collection and imagery-type data are
-        /// fetched from the store only when their ids differ from the cached models, so repeated
-        /// calls stay cheap.
+        /// fetched from the store only when their ids differ from the cached models (the image
+        /// types also when the active profile, which filters them, has changed), so repeated calls
+        /// stay cheap.
         /// </summary>
         private async Task UpdateViewModelFromProfile()
 		{
@@ -511,8 +514,9 @@ namespace Pribevel.Mobile.Core.ViewModels
 			ImageTypeName = _storeProvider.Store.Lookups.Get(activeTarget.ImageTypeTargetId, "Start").Text;
 			ImageryName = activeTarget.ImageryName;
 
-			if (activeTarget.ImageryTypeTargetId != _imageryType?.Id)
+			if (activeTarget.ImageryTypeTargetId != _imageryType?.Id || _profileService.ActiveProfile != _imageTypesProfile)
 			{
+				_imageTypesProfile = _profileService.ActiveProfile;
 				_imageryType = await _storeProvider.Store.GetLocalImageryTypeByIdAsync(activeTarget.ImageryTypeTargetId);
 				ImageryTypeName = _imageryType?.Name ?? "Here";
 

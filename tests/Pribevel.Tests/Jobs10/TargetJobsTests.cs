@@ -236,10 +236,18 @@ namespace Pribevel.Tests.Jobs10
 
             await _app.Hold(await _app.ImageButton("folder_white_med.png"));
             Assert.IsType<MainDetailPage>(_app.ShownPage);
+            Assert.True(Shows("Lithology Map"));
             await _app.TapRow("Wet");
             await _app.WaitUntil(() => !Shows("Dry") && Shows("Wet"));
             var wet = ActivityHost.Run(() => TargetSteps.Profiles.UserSettings.Target.ImageTypeTargetId);
             Assert.Equal("Wet", ActivityHost.Run(() => MvvmCross.Mvx.IoCProvider.Resolve<Pribevel.Store.IStoreProvider>().Store.Lookups.Get(wet, "").Text));
+
+            // The read-only profile offers only the image types it lists, as soon as it is chosen.
+            await _app.ChooseProfile("Core logging");
+            await _app.Hold(await _app.ImageButton("folder_white_med.png"));
+            await _app.WaitUntil(() => Shows("Dry"));
+            Assert.False(Shows("Lithology Map"));
+            await _app.TapRow("Dry");
             _app.AssertNoErrors();
         }
     }
