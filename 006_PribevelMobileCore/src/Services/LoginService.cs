@@ -135,7 +135,8 @@ namespace Pribevel.Mobile.Core.Services
                         settings.LastRememberLogin = rememberlogin;
                     });
                     //// Need to set up the UserContext after updating the LastLogin so that we can store it with the user.
-                    await _userContextProvider.GetUserContext();
+                    var userContext = await _userContextProvider.GetUserContext();
+                    await _profileService.SaveGlobalSettings(settings => settings.Users[credentials.UserName].UserContext = userContext);
                 }
                 catch ( Exception e )
                 {
