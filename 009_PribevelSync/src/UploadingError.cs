@@ -7,6 +7,12 @@ namespace Pribevel.Sync {
 	/// </summary>
 	public enum UploadingError {
 		None,
+
+		/// <summary>
+		/// The jobs' other name for no error.
+		/// </summary>
+		NoError = None,
+
 		TargetNotFullySpecified,
 		NoCollectionFound,
 		NoImageryFound,
@@ -69,7 +75,6 @@ namespace Pribevel.Sync {
 		MissingRequiredCoreBoundary,
 		MissingRequiredCoreRow,
 		MissingRequiredImages,
-		NoError,
 		NotAuthorised,
 		NotPermitted,
 		Other,
