@@ -99,7 +99,7 @@ while ((line = Console.ReadLine()) != null)
                 ActivityHost.Back();
                 break;
             case "menu":
-                ActivityHost.Run(() => ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = true);
+                ActivityHost.Run(() => { if (ActivityHost.CurrentPage != null) ((FlyoutPage)ActivityHost.CurrentPage).IsPresented = true; });
                 break;
             case "volup":
                 ActivityHost.SendKey(Keycode.VolumeUp);
@@ -197,9 +197,9 @@ string Describe(List<VisualElement> numbered)
             {
                 numbered.Add(target);
                 line = $"[{numbered.Count}] {line}";
-                if (!target.IsEnabled)
-                    line += " (disabled)";
             }
+            if (element is VisualElement { IsEnabled: false })
+                line += " (disabled)";
             text.AppendLine(indent + line);
             depth++;
         }
