@@ -72,6 +72,13 @@ namespace Pribevel.Mobile.Core.Views
             var fieldCameraButton = CreateRadioButton("UseInternalCameraNoPrompt", BindingMode.TwoWay, "CameraMode", "Field Camera Mode");
             fieldCameraButton.SetBinding(IsVisibleProperty, new Binding("ShowFieldMode"));
             settingsLayout.Children.Add(fieldCameraButton);
+            settingsLayout.Children.Add(CreateRadioButton("UseNeoSpectraScanner", BindingMode.TwoWay, "CameraMode", "NeoSpectra Scanner"));
+            var scannerNameLabel = new Label();
+            scannerNameLabel.SetBinding(Label.TextProperty, new Binding("NeoSpectraScannerName"));
+            settingsLayout.Children.Add(scannerNameLabel);
+            var connectButton = new Button { Text = "Connect" };
+            connectButton.SetBinding(Button.CommandProperty, new Binding("BluetoothCommand"));
+            settingsLayout.Children.Add(connectButton);
 
             AddHeader("Field Mode Options");
             var autoExposureSwitch = CreateSwitch("FieldModeAutoExposureOn", BindingMode.TwoWay);

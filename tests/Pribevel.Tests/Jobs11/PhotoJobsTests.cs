@@ -272,14 +272,22 @@ namespace Pribevel.Tests.Jobs11
         }
 
         [Fact]
-        public async Task NeoSpectraProfileConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
+        public async Task NeoSpectraChosenInSettingsConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
         {
             Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-J11");
             // The adapter reads the name only when first made (another test may have made it first).
             var adapter = (Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter;
             adapter.DevicesInRange.Clear();
             adapter.DevicesInRange.Add(new Plugin.BLE.NeoSpectraDevice("NS-J11"));
-            await SetTargetAndMode(profile => profile.UseNeoSpectraScanner = true);
+            await SetTargetAndMode(profile => { });
+            await _app.OpenMenu();
+            await _app.Tap("Settings");
+            await _app.Tap((VisualElement)ActivityHost.Run(() => _app.Shown().OfType<RadioButton>().First(r => (string)r.Content == "NeoSpectra Scanner")));
+            await _app.Tap("Connect");
+            await _app.Find("NS-J11");
+            await _app.Back();
+            // The choice is read back from the stored profile, as after a restart.
+            await _app.WaitUntil(() => Profiles.Manager.GetProfileByIdAsync(Profiles.ActiveProfile.Id, MobileProfileSerializer.Current).Result.UseNeoSpectraScanner);
 
             await _app.Tap(Shutter());
             await WaitForImages(1);

@@ -81,11 +81,12 @@ namespace Pribevel.Mobile.Core.Profiles.Serializers
 				{
 					// On iOS a "field" camera is treated as the internal camera with a prompt;
 					// elsewhere it sets the no-prompt flag instead. An unrecognised camera string
-					// leaves all three flags false.
+					// leaves all four flags false.
 					profile.UseInternalCamera = dto.imageCaptures[0].camera == MobileProfileDefinitionv1.CameraTypeInternal || (isIOS && dto.imageCaptures[0].camera == MobileProfileDefinitionv1.CameraTypeField);
 					profile.UseGoProCamera = false;
 					profile.UseImageGallery = dto.imageCaptures[0].camera == MobileProfileDefinitionv1.CameraTypeGallery;
 					profile.UseInternalCameraNoPrompt = !isIOS && dto.imageCaptures[0].camera == MobileProfileDefinitionv1.CameraTypeField;
+					profile.UseNeoSpectraScanner = dto.imageCaptures[0].camera == MobileProfileDefinitionv1.CameraTypeNeoSpectra;
 
 					// jpgQuality defaults to 100 when omitted; the setting is replaced or added
 					// with that value as its only choice.
@@ -211,9 +212,9 @@ namespace Pribevel.Mobile.Core.Profiles.Serializers
 			// Camera settings
 			dto.imageCaptures = new[]{ new MobileProfileDefinitionv1.ImageCapture
 			{
-				// Gallery wins over no-prompt, which wins over internal. A profile loaded on iOS
+				// Gallery wins over no-prompt, then the scanner, then internal. A profile loaded on iOS
 				// from "field" saves back as "internal", since only UseInternalCamera was set.
-				camera = (profile.UseImageGallery ? MobileProfileDefinitionv1.CameraTypeGallery : (profile.UseInternalCameraNoPrompt ? MobileProfileDefinitionv1.CameraTypeField : MobileProfileDefinitionv1.CameraTypeInternal)),
+				camera = (profile.UseImageGallery ? MobileProfileDefinitionv1.CameraTypeGallery : (profile.UseInternalCameraNoPrompt ? MobileProfileDefinitionv1.CameraTypeField : (profile.UseNeoSpectraScanner ? MobileProfileDefinitionv1.CameraTypeNeoSpectra : MobileProfileDefinitionv1.CameraTypeInternal))),
 				orientation = profile.CameraOrientation == CameraOrientation.Landscape ? MobileProfileDefinitionv1.CameraOrientationLandscape : (profile.CameraOrientation == CameraOrientation.Portrait ? MobileProfileDefinitionv1.CameraOrientationPortrait : MobileProfileDefinitionv1.CameraOrientationDefault)
 			} };
 
@@ -322,6 +323,7 @@ namespace Pribevel.Mobile.Core.Profiles.Serializers
 		public const string CameraTypeInternal = "internal";
 		public const string CameraTypeGallery = "gallery";
 		public const string CameraTypeField = "field";
+		public const string CameraTypeNeoSpectra = CommonCameras.NeoSpectraScanner;
 
 		public const string CameraOrientationDefault = "default";
 		public const string CameraOrientationLandscape = "landscape";
