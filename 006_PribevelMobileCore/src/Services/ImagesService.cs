@@ -204,6 +204,7 @@ namespace Pribevel.Mobile.Core.Services
                     _images.Remove(existingImage);
                     ClearSelectedImageForId(existingImage.Id);
                     ClearLastImageAddedForId(existingImage.Id);
+                    ImagesChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
             else

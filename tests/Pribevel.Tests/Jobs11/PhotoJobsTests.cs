@@ -17,6 +17,7 @@ using Pribevel.Store;
 using Pribevel.Store.Models;
 using Pribevel.Tests.App;
 using Pribevel.Tests.Cloud;
+using Pribevel.Tests.Jobs10;
 using Pribevel.Utils;
 using Xamarin.Forms;
 using Xunit;
@@ -252,6 +253,13 @@ namespace Pribevel.Tests.Jobs11
             ActivityHost.AnswerAlert("ReTake");
             var replaced = await WaitForImages(images => images.Count == 1 && images[0].ImageId != retaken.ImageId);
             Assert.Equal(retaken.Imagery.StartDepth, replaced[0].Imagery.StartDepth);
+
+            // Given another image type, the photo leaves the list and the count follows at once.
+            await _app.Tap("Edit");
+            await _app.Tap(await _app.ButtonAfter("Imagery Type"));
+            await _app.TapRow("Wet");
+            await _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((EditPhotoViewModel)_app.ShownPage.BindingContext).SaveCommand)));
+            await _app.WaitUntil(() => ActivityHost.Run(() => (_app.ShownPage.BindingContext as MainDetailViewModel)?.ImageCount) == 0);
             _app.AssertNoErrors();
         }
 
