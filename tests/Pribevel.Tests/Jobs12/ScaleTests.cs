@@ -28,6 +28,8 @@ namespace Pribevel.Tests.Jobs12
             await _app.WaitUntil(() => page.ViewModel.Drawable.Scale != null);
             await _app.OpenMenu();
             await _app.WaitUntil(() => _app.ShownPage is ImageMenuScalePage);
+            // The ruler as first shown is stored, so Calibrate and Calculate can use it undragged.
+            await _app.WaitUntil(() => Scale()?.References?.Count == 2);
 
             // The first ruler point (a quarter across, half down) is dragged left.
             var (x, y) = ViewPoint(page, view, 0.25, 0.5);
