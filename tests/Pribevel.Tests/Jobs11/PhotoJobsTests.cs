@@ -17,6 +17,7 @@ using Pribevel.Store;
 using Pribevel.Store.Models;
 using Pribevel.Tests.App;
 using Pribevel.Tests.Cloud;
+using Pribevel.Tests.Jobs10;
 using Pribevel.Utils;
 using Xamarin.Forms;
 using Xunit;
@@ -252,6 +253,13 @@ namespace Pribevel.Tests.Jobs11
             ActivityHost.AnswerAlert("ReTake");
             var replaced = await WaitForImages(images => images.Count == 1 && images[0].ImageId != retaken.ImageId);
             Assert.Equal(retaken.Imagery.StartDepth, replaced[0].Imagery.StartDepth);
+
+            // Given another image type, the photo leaves the list and the count follows at once.
+            await _app.Tap("Edit");
+            await _app.Tap(await _app.ButtonAfter("Imagery Type"));
+            await _app.TapRow("Wet");
+            await _app.Tap(ActivityHost.Run(() => _app.Shown().OfType<Button>().First(b => b.Command == ((EditPhotoViewModel)_app.ShownPage.BindingContext).SaveCommand)));
+            await _app.WaitUntil(() => ActivityHost.Run(() => (_app.ShownPage.BindingContext as MainDetailViewModel)?.ImageCount) == 0);
             _app.AssertNoErrors();
         }
 
@@ -272,14 +280,22 @@ namespace Pribevel.Tests.Jobs11
         }
 
         [Fact]
-        public async Task NeoSpectraProfileConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
+        public async Task NeoSpectraChosenInSettingsConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
         {
             Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-J11");
             // The adapter reads the name only when first made (another test may have made it first).
             var adapter = (Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter;
             adapter.DevicesInRange.Clear();
             adapter.DevicesInRange.Add(new Plugin.BLE.NeoSpectraDevice("NS-J11"));
-            await SetTargetAndMode(profile => profile.UseNeoSpectraScanner = true);
+            await SetTargetAndMode(profile => { });
+            await _app.OpenMenu();
+            await _app.Tap("Settings");
+            await _app.Tap((VisualElement)ActivityHost.Run(() => _app.Shown().OfType<RadioButton>().First(r => (string)r.Content == "NeoSpectra Scanner")));
+            await _app.Tap("Connect");
+            await _app.Find("NS-J11");
+            await _app.Back();
+            // The choice is read back from the stored profile, as after a restart.
+            await _app.WaitUntil(() => Profiles.Manager.GetProfileByIdAsync(Profiles.ActiveProfile.Id, MobileProfileSerializer.Current).Result.UseNeoSpectraScanner);
 
             await _app.Tap(Shutter());
             await WaitForImages(1);
