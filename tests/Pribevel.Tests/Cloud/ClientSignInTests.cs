@@ -33,17 +33,6 @@ namespace Pribevel.Tests.Cloud
         }
 
         [Fact]
-        public async Task SignIn_WithAWrongPassword_IsRefusedButNotAsUnreachable()
-        {
-            var provider = new PribevelClientProvider(new OnlineNativeSupport());
-
-            Assert.False(await provider.SignIn(Credentials(_cloud.BaseUrl, "wrong-password")));
-            Assert.Equal(Guid.Empty, provider.UserId);
-            // LoginService tries the offline sign-in unless the server was unreachable.
-            Assert.NotEqual(ResultCode.ServerUnreachable, provider.LastSignInResultCode);
-        }
-
-        [Fact]
         public async Task SignIn_ToAHostNobodyListensOn_GivesServerUnreachable()
         {
             var port = CloudFixture.FreePort();

@@ -21,6 +21,8 @@ namespace Pribevel.Tests.Jobs12
         [Fact]
         public async Task ViewingShowsTheImageAndPinchAndDoubleTapZoomIt()
         {
+            // The camera serves the device's images in turn: setting the folder again starts it at the first (red).
+            ActivityHost.ImagesFolder = ActivityHost.ImagesFolder;
             var page = await _app.OpenNewImage();
             var view = await _app.Shown<SKRenderView>();
 

@@ -126,6 +126,8 @@ namespace Pribevel.Tests.Jobs13
 
             await SyncFromMenu(image.ImageId);
 
+            await _app.WaitUntil(() => ((Button)SyncButton)?.Text == "Sync");
+            Assert.Contains("SYNC-2", File.ReadAllText(Path.Combine(_app.Cloud.DataFolder, "state.json")));
             await _app.SignOut();
         }
 

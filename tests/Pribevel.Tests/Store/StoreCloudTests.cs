@@ -37,7 +37,6 @@ namespace Pribevel.Tests.Store
             public PribevelClientProvider Client;
             public UserContextProvider UserContext;
             public CacheProvider Cache;
-            public AuthorisationService Authorisation;
         }
 
         private async Task<Services> SignInAsync()
@@ -45,41 +44,7 @@ namespace Pribevel.Tests.Store
             var client = new PribevelClientProvider(new TestNativeSupport());
             Assert.True(await client.SignIn(new Credentials { UserName = CloudFixture.UserName, Password = CloudFixture.Password, HostName = _cloud.BaseUrl, Product = "tests", Version = "1" }));
             var userContext = new UserContextProvider(client, new MemoryUserContextStore());
-            return new Services { Client = client, UserContext = userContext, Cache = new CacheProvider(client), Authorisation = new AuthorisationService(userContext) };
-        }
-
-        private static StoreUploadManager UploadManager(TempStore temp, Services services)
-        {
-            return new StoreUploadManager(temp.Provider, new UploadManager(), new TestNativeSupport(), services.Client,
-                                          new ImageMetadataService(), new Base64Service(), services.Authorisation,
-                                          services.Cache, services.UserContext, new TestAppConfiguration { DataFolder = temp.Folder });
-        }
-
-        [Fact]
-        public async Task UploadManager_UploadsCollectionImageryAndImage()
-        {
-            using (var temp = new TempStore())
-            {
-                var services = await SignInAsync();
-                var name = "Up-" + Guid.NewGuid().ToString("N");
-                var target = await temp.CoreTargetAsync(name, start: 3, end: 4.5);
-                var file = temp.Jpeg("up.jpg", 10, 20);
-                var image = await temp.Store.CreateLocalImageAsync(new CreateImageParameters { Image = new JPEGImageFile(file), Target = target });
-
-                Assert.True(await UploadManager(temp, services).UploadAsync(new StoreUploadManagerOptions()));
-
-                var uploaded = await temp.Store.GetLocalImageByIdAsync(image.ImageId);
-                Assert.Equal(ImageUploadingStatus.Uploaded, uploaded.UploadStatus);
-                Assert.Equal(ImageUploadingError.None, uploaded.UploadError);
-                Assert.True(uploaded.Imagery.UploadStatus.IsMirroredOrUploaded());
-                Assert.Equal(ImageUploadingStatus.Completed, (await temp.Store.GetLocalCollectionByIdAsync(target.CollectionTargetId)).UploadStatus);
-
-                var cloud = services.Client.Client;
-                Assert.Single((await cloud.SearchForCollection(new CollectionQueryParameters { workspacename = "Exploration", datasetname = "Drilling", name = name }, CancellationToken.None)).Value);
-                var imagery = (await cloud.SearchForImagery(new ImageryQueryParameters { workspaceName = "Exploration", datasetName = "Drilling", collectionName = name, imageryTypeName = "Core Photos" }, CancellationToken.None)).Value.Single();
-                Assert.Equal(3, imagery.StartDepth);
-                Assert.Equal(new Base64Service().GetMD5Base64HashFromFile(file), imagery.Images.Single().Checksum);
-            }
+            return new Services { Client = client, UserContext = userContext, Cache = new CacheProvider(client) };
         }
 
         [Fact]

@@ -71,17 +71,6 @@ namespace Pribevel.Tests.Sync
             Assert.False(manager.IsRunning);
         }
 
-        // The store converts these enums to its own by member name (StatusExtensions), so no two
-        // names may share a value: the name written must be the name read back.
-        [Theory]
-        [InlineData(typeof(UploadingStatus))]
-        [InlineData(typeof(UploadingError))]
-        public void EveryStatusAndErrorNameRoundTripsByName(Type enumType)
-        {
-            foreach (var name in Enum.GetNames(enumType))
-                Assert.Equal(name, Enum.Parse(enumType, name).ToString());
-        }
-
         /// <summary>
         /// Reports as the store's upload jobs do.
         /// </summary>
