@@ -6,9 +6,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Pribevel.Shared.Profiles;
+using Xamarin.CommunityToolkit.UI.Views;
 
 namespace Pribevel.Mobile.Core.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [MvxMasterDetailPagePresentation(MasterDetailPosition.Detail, NoHistory = true)]
     public partial class MainDetailPage : BaseContentPage<MainDetailViewModel>
     {
         #region - UI Element Handlers -

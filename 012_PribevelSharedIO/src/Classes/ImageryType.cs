@@ -19,9 +19,6 @@ namespace Pribevel.Shared.IO.Classes
             point,
             trace,
             Scalar,
-            Pillar,
-            Borehole,
-            Box,
             Point = point
         }
 
