@@ -70,10 +70,6 @@ namespace Plugin.CurrentActivity
         {
         }
 
-        public void OnActivitySaveInstanceState(Activity activity, Bundle outState)
-        {
-        }
-
         public void OnActivityDestroyed(Activity activity)
         {
             if (Activity == activity)

@@ -16,13 +16,7 @@ namespace AndroidX.Fragment.App
 
         public View View { get; internal set; }
 
-        public bool IsAdded => Activity != null;
-
         public bool IsResumed { get; internal set; }
-
-        public Context RequireContext() => Context ?? throw new InvalidOperationException("Fragment " + this + " not attached to a context.");
-
-        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException("Fragment " + this + " not attached to an activity.");
 
         public virtual void OnAttach(Context context)
         {
@@ -91,8 +85,6 @@ namespace AndroidX.Fragment.App
         public IList<Fragment> Fragments => fragments.AsReadOnly();
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-        public Fragment FindFragmentByTag(string tag) => fragments.Find(f => tags.TryGetValue(f, out var t) && t == tag);
 
         readonly Dictionary<Fragment, string> tags = new Dictionary<Fragment, string>();
 
@@ -196,13 +188,6 @@ namespace AndroidX.Fragment.App
             return ++lastCommit;
         }
 
-        public int CommitAllowingStateLoss() => Commit();
-
-        public void CommitNow()
-        {
-            foreach (var op in operations)
-                op();
-        }
     }
 }
 

@@ -268,10 +268,6 @@ namespace Xamarin.Forms.Platform.Android
         bool started;
         bool sleeping;
 
-        public static int ToolbarResource { get; set; }
-
-        public static int TabLayoutResource { get; set; }
-
         internal Page ShownPage => platform?.ShownPage;
 
         /// <summary>

@@ -46,8 +46,6 @@ namespace Xamarin.Forms.Platform.Android
         SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint);
 
         void SetElement(VisualElement element);
-
-        void UpdateLayout();
     }
 
     /// <summary>
@@ -143,8 +141,6 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         double FromPixels(int value) => value == int.MaxValue ? double.PositiveInfinity : Context.FromPixels(value);
-
-        public void UpdateLayout() => PlatformLayout.UpdateNativeBounds(Element, this);
 
         void IEffectControlProvider.RegisterEffect(Effect effect)
         {
@@ -517,8 +513,6 @@ namespace Xamarin.Forms.Platform.Android
             return new SizeRequest(new Size(Context.ToPixels(request.Request.Width), Context.ToPixels(request.Request.Height)));
         }
 
-        public void UpdateLayout() => PlatformLayout.UpdateNativeBounds(Element, this);
-
         void IEffectControlProvider.RegisterEffect(Effect effect)
         {
             if (effect is PlatformEffect platformEffect)
@@ -637,8 +631,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
         }
 
         public SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint) => new SizeRequest(new Size(widthConstraint, heightConstraint));
-
-        public void UpdateLayout() => PlatformLayout.UpdateNativeBounds(Element, this);
 
         void IEffectControlProvider.RegisterEffect(Effect effect)
         {

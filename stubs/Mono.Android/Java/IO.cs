@@ -25,21 +25,9 @@ namespace Java.IO
 
         public string Name => System.IO.Path.GetFileName(Path);
 
-        public File ParentFile => new File(System.IO.Path.GetDirectoryName(AbsolutePath));
-
-        public bool IsDirectory => Directory.Exists(Path);
-
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
 
         public long Length() => System.IO.File.Exists(Path) ? new FileInfo(Path).Length : 0;
-
-        public bool Mkdirs()
-        {
-            if (Directory.Exists(Path))
-                return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
 
         public bool Delete()
         {
@@ -88,8 +76,6 @@ namespace Java.Nio
         {
             this.data = data;
         }
-
-        public int Capacity() => data.Length;
 
         public int Remaining() => data.Length - position;
 

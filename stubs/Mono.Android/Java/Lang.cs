@@ -123,8 +123,6 @@ namespace Java.Lang
             var available = info?.GetType().GetProperty("TotalAvailableMemoryBytes")?.GetValue(info);
             return available != null ? (long)available : TotalMemory();
         }
-
-        public int AvailableProcessors() => Environment.ProcessorCount;
     }
 
     public static class JavaSystem

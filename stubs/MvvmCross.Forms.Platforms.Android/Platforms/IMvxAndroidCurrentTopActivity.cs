@@ -33,10 +33,6 @@ namespace MvvmCross.Platforms.Android
         {
         }
 
-        public void OnActivitySaveInstanceState(Activity activity, Bundle outState)
-        {
-        }
-
         public void OnActivityDestroyed(Activity activity)
         {
             if (Activity == activity)

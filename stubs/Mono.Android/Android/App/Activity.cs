@@ -12,7 +12,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -26,8 +25,6 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public bool Exported { get; set; }
         public string Name { get; set; }
     }
 
@@ -87,7 +84,6 @@ namespace Android.App
             void OnActivityDestroyed(Activity activity);
             void OnActivityPaused(Activity activity);
             void OnActivityResumed(Activity activity);
-            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
             void OnActivityStarted(Activity activity);
             void OnActivityStopped(Activity activity);
         }
@@ -118,8 +114,6 @@ namespace Android.App
         public Application Application => (Application)Application.Context;
 
         public bool IsFinishing { get; internal set; }
-
-        public bool IsDestroyed => LifecycleState == State.Destroyed;
 
         public string Title { get; set; }
 
@@ -163,10 +157,6 @@ namespace Android.App
         }
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
-        {
-        }
-
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
         }
 

@@ -24,8 +24,6 @@ namespace Android.Content
 
         public virtual Java.IO.File FilesDir => Folder("data", "files", null);
 
-        public virtual Java.IO.File CacheDir => Folder("data", "cache", null);
-
         public virtual Java.Lang.Object GetSystemService(string name) =>
             name == CameraService ? Android.Hardware.Camera2.CameraManager.Instance : null;
 
@@ -48,12 +46,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
-        SingleTop = 0x20000000,
-        NewTask = 0x10000000,
-        ClearTop = 0x04000000,
-        GrantReadUriPermission = 1,
-        GrantWriteUriPermission = 2
+        NoHistory = 0x40000000
     }
 
     public class Intent : Java.Lang.Object, Android.OS.IParcelable
@@ -63,13 +56,9 @@ namespace Android.Content
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionPick = "android.intent.action.PICK";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionMain = "android.intent.action.MAIN";
-        public const string CategoryOpenable = "android.intent.category.OPENABLE";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
 
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
-        readonly List<string> categories = new List<string>();
 
         public Intent()
         {
@@ -103,35 +92,15 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
-        public ICollection<string> Categories => categories;
-
         public Intent SetType(string type)
         {
             Type = type;
             return this;
         }
 
-        public Intent SetAction(string action)
-        {
-            Action = action;
-            return this;
-        }
-
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
-            return this;
-        }
-
-        public Intent AddCategory(string category)
-        {
-            categories.Add(category);
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
             return this;
         }
 
@@ -148,17 +117,11 @@ namespace Android.Content
         public Intent PutExtra(string name, string[] value) => Put(name, value);
         public Intent PutExtra(string name, Android.OS.IParcelable value) => Put(name, value);
 
-        public bool HasExtra(string name) => extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value as string : null;
-
-        public string[] GetStringArrayExtra(string name) => extras.TryGetValue(name, out var value) ? value as string[] : null;
 
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var value) && value is bool b ? b : defaultValue;
 
         public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var value) && value is int i ? i : defaultValue;
-
-        public long GetLongExtra(string name, long defaultValue) => extras.TryGetValue(name, out var value) && value is long l ? l : defaultValue;
 
         public Java.Lang.Object GetParcelableExtra(string name) => extras.TryGetValue(name, out var value) ? value as Java.Lang.Object : null;
 
@@ -191,8 +154,6 @@ namespace Android.Content.Res
         internal static readonly Resources System = new Resources();
 
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
-
-        public static Resources GetSystem() => System;
     }
 }
 
@@ -204,48 +165,17 @@ namespace Android.Content.PM
         Landscape = 0,
         Portrait = 1,
         User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
-        SensorLandscape = 6,
-        SensorPortrait = 7,
-        ReverseLandscape = 8,
-        ReversePortrait = 9,
-        FullSensor = 10,
-        Locked = 14
+        Sensor = 4
     }
 
     [Flags]
     public enum ConfigChanges
     {
-        Mcc = 1,
-        Mnc = 2,
         Locale = 4,
-        Touchscreen = 8,
         Keyboard = 16,
-        KeyboardHidden = 32,
         Navigation = 64,
         Orientation = 128,
-        ScreenLayout = 256,
-        UiMode = 512,
         ScreenSize = 1024,
-        SmallestScreenSize = 2048,
-        Density = 4096,
-        LayoutDirection = 8192,
-        FontScale = 1073741824
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
-    }
-
-    public enum Permission
-    {
-        Denied = -1,
-        Granted = 0
+        Density = 4096
     }
 }

@@ -26,9 +26,6 @@ namespace Android.Hardware.Camera2
 
     public enum CameraError
     {
-        CameraInUse = 1,
-        MaxCamerasInUse = 2,
-        CameraDisabled = 3,
         CameraDevice = 4,
         CameraService = 5
     }
@@ -37,8 +34,6 @@ namespace Android.Hardware.Camera2
     {
         Off = 0,
         Auto = 1,
-        Macro = 2,
-        ContinuousVideo = 3,
         ContinuousPicture = 4
     }
 
@@ -46,25 +41,12 @@ namespace Android.Hardware.Camera2
     {
         Off = 0,
         On = 1,
-        OnAutoFlash = 2,
-        OnAlwaysFlash = 3
-    }
-
-    public enum ControlAFTrigger
-    {
-        Idle = 0,
-        Start = 1,
-        Cancel = 2
+        OnAutoFlash = 2
     }
 
     public enum ControlAFState
     {
-        Inactive = 0,
-        PassiveScan = 1,
-        PassiveFocused = 2,
-        ActiveScan = 3,
-        FocusedLocked = 4,
-        NotFocusedLocked = 5
+        FocusedLocked = 4
     }
 
     public enum FlashMode
@@ -181,10 +163,6 @@ namespace Android.Hardware.Camera2
             public abstract void OnDisconnected(CameraDevice camera);
 
             public abstract void OnError(CameraDevice camera, CameraError error);
-
-            public virtual void OnClosed(CameraDevice camera)
-            {
-            }
         }
     }
 
@@ -236,14 +214,6 @@ namespace Android.Hardware.Camera2
         /// </summary>
         public int SetRepeatingRequest(CaptureRequest request, CaptureCallback listener, Handler handler) => ++sequence;
 
-        public void StopRepeating()
-        {
-        }
-
-        public void AbortCaptures()
-        {
-        }
-
         public void Close()
         {
         }
@@ -257,14 +227,6 @@ namespace Android.Hardware.Camera2
 
         public abstract class CaptureCallback : Java.Lang.Object
         {
-            public virtual void OnCaptureStarted(CameraCaptureSession session, CaptureRequest request, long timestamp, long frameNumber)
-            {
-            }
-
-            public virtual void OnCaptureProgressed(CameraCaptureSession session, CaptureRequest request, CaptureResult partialResult)
-            {
-            }
-
             public virtual void OnCaptureCompleted(CameraCaptureSession session, CaptureRequest request, TotalCaptureResult result)
             {
             }
@@ -290,13 +252,9 @@ namespace Android.Hardware.Camera2
 
         public static Key ControlAfMode { get; } = new Key("android.control.afMode");
         public static Key ControlAeMode { get; } = new Key("android.control.aeMode");
-        public static Key ControlAfTrigger { get; } = new Key("android.control.afTrigger");
-        public static Key ControlAePrecaptureTrigger { get; } = new Key("android.control.aePrecaptureTrigger");
         public static Key FlashMode { get; } = new Key("android.flash.mode");
         public static Key LensAperture { get; } = new Key("android.lens.aperture");
         public static Key LensFocusDistance { get; } = new Key("android.lens.focusDistance");
-        public static Key JpegOrientation { get; } = new Key("android.jpeg.orientation");
-        public static Key JpegQuality { get; } = new Key("android.jpeg.quality");
 
         public Java.Lang.Object Get(Key key) => Values.TryGetValue(key.Name, out var value) ? value : null;
 
@@ -323,8 +281,6 @@ namespace Android.Hardware.Camera2
 
             public void AddTarget(Surface outputTarget) => targets.Add(outputTarget);
 
-            public void RemoveTarget(Surface outputTarget) => targets.Remove(outputTarget);
-
             public void Set(Key key, Java.Lang.Object value) => values[key.Name] = value;
 
             public Java.Lang.Object Get(Key key) => values.TryGetValue(key.Name, out var value) ? value : null;
@@ -343,7 +299,6 @@ namespace Android.Hardware.Camera2
         }
 
         public static Key ControlAfState { get; } = new Key("android.control.afState");
-        public static Key ControlAeState { get; } = new Key("android.control.aeState");
 
         public CaptureRequest Request => request;
 

@@ -7,10 +7,7 @@ namespace Android.Media
 {
     public enum MediaActionSoundType
     {
-        ShutterClick = 0,
-        FocusComplete = 1,
-        StartVideoRecording = 2,
-        StopVideoRecording = 3
+        ShutterClick = 0
     }
 
     public class MediaActionSound : Java.Lang.Object
@@ -124,7 +121,6 @@ namespace Android.Media.Session
     {
         None = 0,
         Stopped = 1,
-        Paused = 2,
-        Playing = 3
+        Paused = 2
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Android.Net.Uri, Android.Provider (Settings.Secure, MediaStore), Android.Webkit.MimeTypeMap,
-// Android.Util, Android.Manifest and AndroidX.DocumentFile (Mono.Android, AndroidX) over the file system.
+// Android.Util and AndroidX.DocumentFile (Mono.Android, AndroidX) over the file system.
 using System;
 using System.IO;
 
@@ -21,21 +21,10 @@ namespace Android.Net
 
         public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
 
-        public string Scheme
-        {
-            get
-            {
-                var colon = text.IndexOf(':');
-                return colon > 0 ? text.Substring(0, colon) : null;
-            }
-        }
-
         /// <summary>
         /// The local path of a file uri; the text itself for a plain path.
         /// </summary>
         public string Path => System.Uri.TryCreate(text, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : text;
-
-        public string LastPathSegment => System.IO.Path.GetFileName(Path);
 
         public override string ToString() => text;
     }
@@ -119,7 +108,6 @@ namespace Android.Util
     {
         public float Density { get; set; } = 2f;
         public float ScaledDensity { get; set; } = 2f;
-        public int DensityDpi { get; set; } = 320;
         public int WidthPixels { get; set; } = 720;
         public int HeightPixels { get; set; } = 1280;
     }
@@ -152,29 +140,12 @@ namespace Android.Util
     {
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
 
         static int Write(string level, string tag, string msg)
         {
             System.Diagnostics.Debug.WriteLine($"{level}/{tag}: {msg}");
             return msg?.Length ?? 0;
-        }
-    }
-}
-
-namespace Android
-{
-    public static class Manifest
-    {
-        public static class Permission
-        {
-            public const string Camera = "android.permission.CAMERA";
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
-            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string Bluetooth = "android.permission.BLUETOOTH";
         }
     }
 }

@@ -144,14 +144,5 @@ namespace Android.OS
             Looper.Post(action);
             return true;
         }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => Looper.Post(action));
-            return true;
-        }
-
-        public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
     }
 }
-

@@ -16,34 +16,18 @@ namespace Android.OS
 
         public bool ContainsKey(string key) => values.ContainsKey(key);
 
-        public void PutString(string key, string value) => values[key] = value;
-
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
 
-        public void PutInt(string key, int value) => values[key] = value;
-
-        public int GetInt(string key) => values.TryGetValue(key, out var value) && value is int i ? i : 0;
-
-        public void PutBoolean(string key, bool value) => values[key] = value;
-
-        public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is bool b && b;
     }
 
     public enum BuildVersionCodes
     {
-        Kitkat = 19,
-        Lollipop = 21,
-        LollipopMr1 = 22,
         M = 23,
         N = 24,
         NMr1 = 25,
-        O = 26,
-        OMr1 = 27,
         P = 28,
-        Q = 29,
         R = 30,
         S = 31,
-        SV2 = 32,
         Tiramisu = 33
     }
 
@@ -68,11 +52,6 @@ namespace Android.OS
     {
         public static string DirectoryPictures => "Pictures";
         public static string DirectoryDownloads => "Download";
-        public static string DirectoryDocuments => "Documents";
-        public static string DirectoryDcim => "DCIM";
-        public static string DirectoryMovies => "Movies";
-
-        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Android.App.ActivityHost.StorageFolder);
     }
 
     /// <summary>

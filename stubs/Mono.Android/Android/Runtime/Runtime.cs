@@ -23,7 +23,6 @@ namespace Android.Runtime
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers;
-        public bool Conditional;
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]
@@ -43,13 +42,5 @@ namespace Android.Runtime
         public string Name { get; }
         public string Signature { get; set; }
         public string Connector { get; set; }
-        public bool DoNotGenerateAcw { get; set; }
-    }
-
-    public enum JniHandleOwnership
-    {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
     }
 }

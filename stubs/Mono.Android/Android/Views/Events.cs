@@ -10,19 +10,8 @@ namespace Android.Views
         Up = 1,
         Move = 2,
         Cancel = 3,
-        Outside = 4,
         PointerDown = 5,
-        PointerUp = 6,
-        HoverMove = 7,
-        Mask = 255,
-        PointerIndexMask = 65280,
-        PointerIndexShift = 8
-    }
-
-    [Flags]
-    public enum MetaKeyStates
-    {
-        None = 0
+        PointerUp = 6
     }
 
     public sealed class MotionEvent : Java.Lang.Object
@@ -41,9 +30,6 @@ namespace Android.Views
             DownTime = downTime;
             EventTime = eventTime;
         }
-
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState)
-            => new MotionEvent((int)action, new[] { 0 }, new[] { x }, new[] { y }, downTime, eventTime);
 
         /// <summary>
         /// A one-finger event whose pointer has the given id.
@@ -67,8 +53,6 @@ namespace Android.Views
         public float GetY() => ys[0];
         public float GetX(int pointerIndex) => xs[pointerIndex];
         public float GetY(int pointerIndex) => ys[pointerIndex];
-        public float RawX => xs[0];
-        public float RawY => ys[0];
 
         public void OffsetLocation(float deltaX, float deltaY)
         {
@@ -96,34 +80,14 @@ namespace Android.Views
         Unknown = 0,
         Home = 3,
         Back = 4,
-        Num0 = 7,
-        Num1 = 8,
-        Num2 = 9,
-        Num3 = 10,
-        Num4 = 11,
-        Num5 = 12,
-        Num6 = 13,
-        Num7 = 14,
-        Num8 = 15,
-        Num9 = 16,
-        DpadUp = 19,
-        DpadDown = 20,
-        DpadLeft = 21,
-        DpadRight = 22,
-        DpadCenter = 23,
         VolumeUp = 24,
         VolumeDown = 25,
-        Power = 26,
         Camera = 27,
-        Tab = 61,
-        Space = 62,
         Enter = 66,
-        Del = 67,
         Focus = 80,
         Menu = 82,
         Search = 84,
-        Escape = 111,
-        VolumeMute = 164
+        Escape = 111
     }
 
     public class KeyEvent : Java.Lang.Object
@@ -136,8 +100,6 @@ namespace Android.Views
 
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
-        public int RepeatCount => 0;
-        public bool IsLongPress => false;
         public bool IsTracking { get; private set; } = true;
 
         public void StartTracking() => IsTracking = true;
@@ -146,11 +108,8 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
         Left = 3,
         Right = 5,
-        CenterVertical = 16,
         Center = 17,
         Top = 48,
         Bottom = 80,
@@ -188,7 +147,6 @@ namespace Android.Views.InputMethods
     {
         Unspecified = 0,
         None = 1,
-        Go = 2,
         Search = 3,
         Send = 4,
         Next = 5,

@@ -10,9 +10,7 @@ namespace Android.Views
 {
     public enum ViewStates
     {
-        Visible = 0,
-        Invisible = 4,
-        Gone = 8
+        Visible = 0
     }
 
     public interface IViewParent : IJavaObject
@@ -93,10 +91,6 @@ namespace Android.Views
         {
         }
 
-        public virtual void Invalidate()
-        {
-        }
-
         /// <summary>
         /// Screen position of the top-left corner: the sum of the offsets up to the root view.
         /// </summary>
@@ -111,8 +105,6 @@ namespace Android.Views
             location[0] = x;
             location[1] = y;
         }
-
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
 
         public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
 
@@ -194,19 +186,8 @@ namespace Android.Views
         {
             const int ModeMask = 0x3 << 30;
 
-            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & ~ModeMask) | ((int)mode & ModeMask);
-
             public static int GetSize(int measureSpec) => measureSpec & ~ModeMask;
-
-            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & ModeMask);
         }
-    }
-
-    public enum MeasureSpecMode
-    {
-        Unspecified = 0,
-        Exactly = 1073741824,
-        AtMost = -2147483648
     }
 
     public class ViewGroup : View, IViewParent
@@ -246,12 +227,6 @@ namespace Android.Views
                 view.Parent = null;
             if (touchTarget == view)
                 touchTarget = null;
-        }
-
-        public virtual void RemoveAllViews()
-        {
-            foreach (var child in children.ToArray())
-                RemoveView(child);
         }
 
         internal override View FindViewTraversal(int id)
@@ -316,9 +291,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
-            public const int WrapContent = -2;
-
             public LayoutParams(int width, int height)
             {
                 Width = width;

@@ -57,24 +57,11 @@ namespace Android.Widget
 
         public Android.Text.InputTypes InputType { get; set; }
 
-        public string Hint { get; set; }
-
-        public GravityFlags Gravity { get; set; }
-
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
-
-        public void SetText(string value, BufferType type) => Text = value;
 
         public Android.Graphics.Typeface Typeface => Paint.Typeface;
 
         public void SetTypeface(Android.Graphics.Typeface typeface, Android.Graphics.TypefaceStyle style) => Paint.SetTypeface(typeface);
-
-        public enum BufferType
-        {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2
-        }
     }
 
     public class EditText : TextView
@@ -189,14 +176,10 @@ namespace Android.Widget
                 this.name = name;
             }
 
-            public static ScaleType Matrix { get; } = new ScaleType("MATRIX");
             public static ScaleType FitXy { get; } = new ScaleType("FIT_XY");
-            public static ScaleType FitStart { get; } = new ScaleType("FIT_START");
             public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
-            public static ScaleType FitEnd { get; } = new ScaleType("FIT_END");
             public static ScaleType Center { get; } = new ScaleType("CENTER");
             public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
-            public static ScaleType CenterInside { get; } = new ScaleType("CENTER_INSIDE");
 
             public override string ToString() => name;
         }
@@ -231,15 +214,9 @@ namespace Android.Text
         Null = 0,
         ClassText = 1,
         ClassNumber = 2,
-        ClassPhone = 3,
-        ClassDatetime = 4,
-        TextVariationEmailAddress = 32,
         TextVariationPassword = 128,
-        TextFlagCapSentences = 16384,
-        TextFlagNoSuggestions = 524288,
         NumberFlagSigned = 4096,
-        NumberFlagDecimal = 8192,
-        NumberVariationPassword = 16
+        NumberFlagDecimal = 8192
     }
 
     public class TextPaint : Android.Graphics.Paint
