@@ -93,8 +93,6 @@ namespace ExifLibrary
 
         public bool IsReadOnly => false;
 
-        public ExifProperty this[ExifTag tag] => Get(tag);
-
         public ExifProperty Get(ExifTag tag) => _items.FirstOrDefault(x => x.Tag == tag);
 
         /// <summary>

@@ -1,8 +1,11 @@
 // Stand-in for ExifLib's ExifLib.ExifReader.ReadJpeg: the GPS position of a JPEG stream, read
-// through this assembly's EXIF parser.
+// by the served MetadataExtractor.
 
-using ExifLibrary;
+using MetadataExtractor;
+using MetadataExtractor.Formats.Exif;
+using MetadataExtractor.Formats.Jpeg;
 using System.IO;
+using System.Linq;
 
 namespace ExifLib
 {
@@ -37,21 +40,21 @@ namespace ExifLib
     public static class ExifReader
     {
         /// <summary>
-        /// Reads from the stream's current position; throws NotValidJPEGFileException for data that
+        /// Reads from the stream's current position; throws JpegProcessingException for data that
         /// is not a JPEG.
         /// </summary>
         public static JpegInfo ReadJpeg(Stream stream)
         {
-            var properties = ImageFile.FromStream(stream).Properties;
+            var gps = JpegMetadataReader.ReadMetadata(stream).OfType<GpsDirectory>().FirstOrDefault();
 
-            string latitudeRef = properties.Get(ExifTag.GPSLatitudeRef)?.Value as string;
-            string longitudeRef = properties.Get(ExifTag.GPSLongitudeRef)?.Value as string;
+            string latitudeRef = gps?.GetString(GpsDirectory.TagLatitudeRef);
+            string longitudeRef = gps?.GetString(GpsDirectory.TagLongitudeRef);
 
             return new JpegInfo
             {
-                GpsLatitude = properties.Get(ExifTag.GPSLatitude)?.Value as double[],
+                GpsLatitude = gps?.GetRationalArray(GpsDirectory.TagLatitude)?.Select(x => x.ToDouble()).ToArray(),
                 GpsLatitudeRef = latitudeRef == "N" ? ExifGpsLatitudeRef.North : latitudeRef == "S" ? ExifGpsLatitudeRef.South : ExifGpsLatitudeRef.Unknown,
-                GpsLongitude = properties.Get(ExifTag.GPSLongitude)?.Value as double[],
+                GpsLongitude = gps?.GetRationalArray(GpsDirectory.TagLongitude)?.Select(x => x.ToDouble()).ToArray(),
                 GpsLongitudeRef = longitudeRef == "E" ? ExifGpsLongitudeRef.East : longitudeRef == "W" ? ExifGpsLongitudeRef.West : ExifGpsLongitudeRef.Unknown
             };
         }

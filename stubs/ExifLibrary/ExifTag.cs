@@ -18,36 +18,18 @@ namespace ExifLibrary
     /// </summary>
     public enum ExifTag
     {
-        ImageWidth = 0x0100,
-        ImageLength = 0x0101,
-        Make = 0x010F,
-        Model = 0x0110,
         Orientation = 0x0112,
-        XResolution = 0x011A,
-        YResolution = 0x011B,
-        ResolutionUnit = 0x0128,
-        Software = 0x0131,
-        DateTime = 0x0132,
 
-        ExposureTime = 0x1_0000 + 0x829A,
-        FNumber = 0x1_0000 + 0x829D,
-        ISOSpeedRatings = 0x1_0000 + 0x8827,
-        DateTimeOriginal = 0x1_0000 + 0x9003,
-        DateTimeDigitized = 0x1_0000 + 0x9004,
-        FocalLength = 0x1_0000 + 0x920A,
         PixelXDimension = 0x1_0000 + 0xA002,
         PixelYDimension = 0x1_0000 + 0xA003,
 
-        GPSVersionID = 0x2_0000 + 0x00,
         GPSLatitudeRef = 0x2_0000 + 0x01,
         GPSLatitude = 0x2_0000 + 0x02,
         GPSLongitudeRef = 0x2_0000 + 0x03,
         GPSLongitude = 0x2_0000 + 0x04,
         GPSAltitudeRef = 0x2_0000 + 0x05,
         GPSAltitude = 0x2_0000 + 0x06,
-        GPSTimeStamp = 0x2_0000 + 0x07,
         GPSImgDirectionRef = 0x2_0000 + 0x10,
-        GPSImgDirection = 0x2_0000 + 0x11,
-        GPSDateStamp = 0x2_0000 + 0x1D
+        GPSImgDirection = 0x2_0000 + 0x11
     }
 }
