@@ -29,7 +29,8 @@ namespace Pribevel.Tests.Jobs11
     /// <summary>
     /// Taking photos and the image list's actions, through the started app. The target (a new
     /// collection, Core Photos / Dry, 0 → 1.5) and the camera mode are set through the profile
-    /// service, as the target screen and the settings screen save them.
+    /// service, as the target screen and the settings screen save them; the NeoSpectra scanner is
+    /// chosen on the settings screen itself.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class PhotoJobsTests : IAsyncLifetime
