@@ -1034,7 +1034,10 @@ namespace Pribevel.Mobile.Core.ViewModels
                 _Scale.LoadData(scale, _profileService?.ActiveProfile?.DefaultRulerLength ?? 1D, Drawable.ImagePixelWidth, Drawable.ImagePixelHeight, Drawable.AspectRatio);
                 Drawable.Scale = _Scale.Scale;
                 // A ruler never moved is stored at the points it is shown at, as a drag stores it.
-                if (scale?.References?.Count != 2) { await _Scale.SaveAsync(); }
+                if (scale?.References?.Count != 2)
+                {
+                    await _Scale.SaveAsync();
+                }
 
                 await this.NavigationService.Navigate<ImageMenuScaleViewModel, ImageMenuScaleViewModelConfig>(new ImageMenuScaleViewModelConfig
                 {
