@@ -109,12 +109,14 @@ while ((line = Console.ReadLine()) != null)
                 break;
             default:
                 Console.WriteLine("commands: tap <n|text>, type <n> <text|slider value>, touch <n> <x> <y>, drag <n> <x1> <y1> .. <xn> <yn>, hold <n> [ms], answer <button>, reply <text>, pinch <n> <ax> <ay> <bx> <by> .. (two fingers, a point pair a step), back, menu, volup, voldown, show, quit");
+                Console.Write("> ");
                 continue;
         }
     }
     catch (Exception e) when (e is FormatException || e is InvalidCastException || e is IndexOutOfRangeException || e is ArgumentException)
     {
         Console.WriteLine("? " + e.Message);
+        Console.Write("> ");
         continue;
     }
     Settle();
@@ -253,10 +255,23 @@ string Line(Element element) => element switch
     Picker picker => $"picker {Quote(picker.SelectedItem?.ToString() ?? "")}" + (string.IsNullOrEmpty(picker.Title) ? "" : $" ({picker.Title})"),
     TextCell cell => $"item {Quote(cell.Text ?? "")}" + (string.IsNullOrEmpty(cell.Detail) ? "" : " " + Quote(cell.Detail)),
     Cell _ => "item",
+    OxyPlot.Xamarin.Forms.PlotView plot => $"plot {Quote(plot.Model?.Title ?? "")} [{string.Join("; ", plot.Model?.Axes.Select(axis => $"{axis.Position} {Quote(axis.Title ?? "")}") ?? [])}] "
+        + string.Join("; ", plot.Model?.Series.Select(Plotted) ?? []),
     Image image when image.GestureRecognizers.Any() => $"image {Name(image.Source)}",
     View view when view.GestureRecognizers.Any() => "tappable " + view.GetType().Name,
     _ => null
 };
+
+// A series as drawn: its kind and title, its number of points, and its lowest and highest value with where each lies.
+string Plotted(OxyPlot.Series.Series series)
+{
+    var points = (series as OxyPlot.Series.DataPointSeries)?.Points ?? [];
+    var named = series.GetType().Name.Replace("Series", "").ToLowerInvariant() + " " + Quote(series.Title ?? "");
+    if (points.Count == 0)
+        return named + " 0 points";
+    var (lowest, highest) = (points.MinBy(p => p.Y), points.MaxBy(p => p.Y));
+    return $"{named} {points.Count} points, min {lowest.Y} at {lowest.X}, max {highest.Y} at {highest.X}";
+}
 
 string Name(ImageSource source) => source is FileImageSource file ? file.File : source?.GetType().Name ?? "";
 
