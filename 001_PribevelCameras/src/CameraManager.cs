@@ -167,8 +167,8 @@ namespace Pribevel.Cameras
             if (removed != null)
             {
                 connectedCameras.Remove(removed);
-                camera.OnCameraSensorEvent -= Camera_OnCameraSensorEvent;
-                camera.OnCameraCaptureResult -= Camera_OnCameraCaptureResult;
+                removed.OnCameraSensorEvent -= Camera_OnCameraSensorEvent;
+                removed.OnCameraCaptureResult -= Camera_OnCameraCaptureResult;
                 OnCameraDisconnected?.Invoke(removed);
                 ValidateDefaultAgainstAttachedSensors();
             }
@@ -242,6 +242,7 @@ namespace Pribevel.Cameras
         /// </summary>
         public async Task StartCaptureAsync(CancellationToken ct = default)
         {
+            List<KeyValuePair<ICamera, ICameraTrigger>> toStart = new List<KeyValuePair<ICamera, ICameraTrigger>>();
             foreach (var trigger in _NextCaptureArray.Triggers)
             {
                 ICamera camera = connectedCameras.FirstOrDefault(c => string.Equals(c.Name, trigger.Camera.Name, StringComparison.InvariantCultureIgnoreCase));
@@ -249,10 +250,27 @@ namespace Pribevel.Cameras
                 {
                     if (!trigger.TargetSensors.Where(x => !camera.Sensors.Any(y => string.Equals(y.Name, x.Name, StringComparison.InvariantCultureIgnoreCase) && string.Equals(y.SensorType, x.SensorType, StringComparison.InvariantCultureIgnoreCase))).Any())
                     {
-                        _NextCaptureSensors.AddRange(trigger.TargetSensors);
-                        await trigger.Camera.StartCaptureAsync(trigger.TargetSensors, ct);
+                        toStart.Add(new KeyValuePair<ICamera, ICameraTrigger>(camera, trigger));
                     }
                 }
+            }
+
+            _Semaphore.WaitOne();
+            try
+            {
+                foreach (var item in toStart)
+                {
+                    _NextCaptureSensors.AddRange(item.Value.TargetSensors);
+                }
+            }
+            finally
+            {
+                _Semaphore.Release();
+            }
+
+            foreach (var item in toStart)
+            {
+                await item.Key.StartCaptureAsync(item.Value.TargetSensors, ct);
             }
         }
 
@@ -309,22 +327,24 @@ namespace Pribevel.Cameras
 
         public Task CleanupCaptureAsync()
         {
+            List<Task> tasks = new List<Task>();
             foreach (var trigger in connectedCameras)
             {
-                trigger.CleanupAsync();
+                tasks.Add(trigger.CleanupAsync());
             }
 
-            return Task.CompletedTask;
+            return Task.WhenAll(tasks);
         }
 
         public Task ReleaseCleanupCaptureAsync()
         {
+            List<Task> tasks = new List<Task>();
             foreach (var trigger in connectedCameras)
             {
-                trigger.ReleaseAsync();
+                tasks.Add(trigger.ReleaseAsync());
             }
 
-            return Task.CompletedTask;
+            return Task.WhenAll(tasks);
         }
 
         /// <summary>
