@@ -39,8 +39,9 @@ namespace Pribevel.Cameras
         public CameraSettingValue(string identifier, bool value, IEnumerable<string> permittedValues = null, CameraSettingValueMode mode = CameraSettingValueMode.Specified)
         {
             Identifier = identifier;
-            // Enable runs before Mode is assigned, so the Specified mode it sets is then replaced
-            // by the mode argument.
+            // Enable runs before Mode takes the mode argument, so the Specified mode it sets is then
+            // replaced by the mode argument.
+            Mode = CameraSettingValueMode.Specified;
             Enable(value);
             Mode = mode;
             this.permittedValues = permittedValues;
