@@ -426,6 +426,7 @@ namespace Pribevel.Cameras.Capture
         private async Task DoCaptureOperationAsync(ICaptureOperation operation = null, bool isStart = false)
         {
             bool cancelOnCompletion = false;
+            bool continueOnCompletion = false;
 
             try
             {
@@ -569,7 +570,7 @@ namespace Pribevel.Cameras.Capture
                         }
 
                         // Retrieve the image results of interest
-                        List<CaptureImageResult> currentImageResults = _WorkingOperationResults.Results.Where((r) => processingOperation.InputTargets.Exists((it) => string.Equals(r.CaptureTarget.ImageTypeName, it.ImageTypeName, StringComparison.InvariantCultureIgnoreCase))).ToList();
+                        List<CaptureImageResult> currentImageResults = _WorkingOperationResults.Results.Where((r) => processingOperation.InputTargets.Exists((it) => string.Equals(r.CaptureTarget?.ImageTypeName, it.ImageTypeName, StringComparison.InvariantCultureIgnoreCase))).ToList();
 
                         // Clear the current working targets
                         _WorkingTargets.Clear();
@@ -592,7 +593,7 @@ namespace Pribevel.Cameras.Capture
                             _WorkingOperationResults.Results.AddRange(operationImageResults);
 
                             // Continue the Process Operation
-                            await ContinueWork();
+                            continueOnCompletion = true;
                         }
                         else
                         {
@@ -607,6 +608,11 @@ namespace Pribevel.Cameras.Capture
                 // _SemaphoreOperation itself. Cancelling while still holding it would block
                 // forever.
                 _SemaphoreOperation.Release();
+
+                if (continueOnCompletion)
+                {
+                    await ContinueWork();
+                }
 
                 // Set only when a processing operation returns no images. The whole sequence is
                 // then torn down rather than advanced.
