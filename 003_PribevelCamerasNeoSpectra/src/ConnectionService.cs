@@ -127,7 +127,7 @@ namespace Pribevel.Cameras.NeoSpectra
         {
             var adapter = CrossBluetoothLE.Current.Adapter;
             List<IDevice> foundDevices = new List<IDevice>();
-            adapter.DeviceDiscovered += (object s, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs a) =>
+            EventHandler<Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs> handler = (object s, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs a) =>
             {
                 // Only names starting with "NS" are kept; duplicates are not filtered, so one unit
                 // can appear several times.
@@ -137,8 +137,10 @@ namespace Pribevel.Cameras.NeoSpectra
                 }
             };
             adapter.ScanMode = ScanMode.LowLatency;
+            adapter.DeviceDiscovered += handler;
             adapter.ScanTimeout = scanTime;
             await adapter.StartScanningForDevicesAsync();
+            adapter.DeviceDiscovered -= handler;
 
             return foundDevices;
         }
@@ -151,7 +153,7 @@ namespace Pribevel.Cameras.NeoSpectra
         {
             var adapter = CrossBluetoothLE.Current.Adapter;
             List<IDevice> foundDevices = new List<IDevice>();
-            adapter.DeviceDiscovered += (object s, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs a) =>
+            EventHandler<Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs> handler = (object s, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs a) =>
             {
                 if ((a.Device.Name?.StartsWith("NS") ?? false) && !foundDevices.Exists(x => x.Id.Equals(a.Device.Id)))
                 {
@@ -160,8 +162,9 @@ namespace Pribevel.Cameras.NeoSpectra
                 }
             };
             adapter.ScanMode = ScanMode.LowLatency;
+            adapter.DeviceDiscovered += handler;
             adapter.ScanTimeout = scanTimeout;
-            adapter.StartScanningForDevicesAsync(cancellationToken: cancellation);
+            adapter.StartScanningForDevicesAsync(cancellationToken: cancellation).ContinueWith(t => adapter.DeviceDiscovered -= handler);
         }
 
         /// <summary>
@@ -191,6 +194,7 @@ namespace Pribevel.Cameras.NeoSpectra
             this.LastPacket = packet;
             // The handler is attached before the command is written; the cleanup detaches it after
             // the first complete reading.
+            readCharacteristic.ValueUpdated -= ValueUpdated;
             readCharacteristic.ValueUpdated += ValueUpdated;
             DataRecievedCleanupEvent = () => 
             {
@@ -222,6 +226,7 @@ namespace Pribevel.Cameras.NeoSpectra
             packet.PreparePacketContent();
 
             this.LastPacket = packet;
+            readCharacteristic.ValueUpdated -= ValueUpdated;
             readCharacteristic.ValueUpdated += ValueUpdated;
             DataRecievedCleanupEvent = () =>
             {
