@@ -118,7 +118,7 @@ namespace Pribevel.Cameras.NeoSpectra
                 // A new file name is made for every reading, so earlier readings are never
                 // overwritten.
                 var path = Path.Combine(SaveDirectory, $"spectral-{Guid.NewGuid().ToString()}.dat");
-                File.WriteAllBytes(path, data.GetBinary());
+                if (data != null) File.WriteAllBytes(path, data.GetBinary());
                 var result = data != null ? new CameraTriggerResult(
                 new IMultibandImage[] { new ENVIImageFile(path, data.GetMetadata()) },
                 this, sensor, true) : new CameraTriggerResult(null,
