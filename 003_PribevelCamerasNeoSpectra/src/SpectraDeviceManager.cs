@@ -45,14 +45,11 @@ namespace Pribevel.Cameras.NeoSpectra
 
 
         /// <summary>
-        /// The calls are not awaited, so the reconnect may start before the disconnect finishes;
-        /// ChangeDeviceNameAsync runs them in order.
+        /// The work is not awaited; ChangeDeviceNameAsync runs the disconnect and reconnect in order.
         /// </summary>
         public void ChangeDeviceName(string name)
         {
-            DisconnectAsync();
-            CamName = name;
-            InitialiseAsync();
+            ChangeDeviceNameAsync(name);
         }
 
         public async Task ChangeDeviceNameAsync(string name)
