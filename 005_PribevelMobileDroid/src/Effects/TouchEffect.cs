@@ -87,8 +87,9 @@ namespace Pribevel.Mobile.Droid.Effects
 						}
 						else
 						{
-							// Uses screenPointerCoords worked out from ActionIndex rather than the
-							// pointer being looped over.
+							// Uses screenPointerCoords worked out for the pointer being looped over.
+							senderView.GetLocationOnScreen(twoIntArray);
+							screenPointerCoords = new Point(twoIntArray[0] + motionEvent.GetX(pointerIndex), twoIntArray[1] + motionEvent.GetY(pointerIndex));
 							CheckForBoundaryHop(id, screenPointerCoords);
 							if (idToEffectDictionary.ContainsKey(id))
 							{
