@@ -23,6 +23,7 @@ namespace Pribevel.Mobile.Droid.Helper
         /// posts are skipped.
         /// </summary>
         Handler mainHandler;
+        int loadVersion;
         #region Constructor
 
         private ImageView NativeImage { get; set; }
@@ -101,6 +102,7 @@ namespace Pribevel.Mobile.Droid.Helper
         {
             // The bitmap is loaded off the UI thread, then set on the view through the main
             // handler.
+            var version = ++loadVersion;
             Task.Run(async () =>
             {
                 var bitmapimage = await GetBitMapImageFromSource();
@@ -111,7 +113,7 @@ namespace Pribevel.Mobile.Droid.Helper
                     {
                         // The control may be gone by the time the post runs; a disposed view is
                         // ignored instead of crashing.
-                        if (Control != null)
+                        if (Control != null && version == loadVersion)
                         {
                             try
                             {
