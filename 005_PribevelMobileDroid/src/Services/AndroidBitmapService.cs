@@ -100,7 +100,8 @@ namespace Pribevel.Mobile.Droid.Services
                         // FileMode.Create truncates the source file, so the image must be fully
                         // decoded before this point.
                         using (var stream = new FileStream(filename, FileMode.Create))
-                        using (var data = SkiaSharp.SKImage.FromBitmap(finalBitmap).Encode(SKEncodedImageFormat.Jpeg, jpegCompressionQuality))
+                        using (var image = SkiaSharp.SKImage.FromBitmap(finalBitmap))
+                        using (var data = image.Encode(SKEncodedImageFormat.Jpeg, jpegCompressionQuality))
                         {
                             data.SaveTo(stream);
                         }
@@ -123,7 +124,8 @@ namespace Pribevel.Mobile.Droid.Services
             {
                 using (var skBitmap = SkiaSharp.SKBitmap.Decode(filename))
                 using (var stream = new FileStream(filename, FileMode.Create))
-                using (var data = SkiaSharp.SKImage.FromBitmap(skBitmap).Encode(SKEncodedImageFormat.Jpeg, jpegCompressionQuality))
+                using (var image = SkiaSharp.SKImage.FromBitmap(skBitmap))
+                using (var data = image.Encode(SKEncodedImageFormat.Jpeg, jpegCompressionQuality))
                 {
                     data.SaveTo(stream);
                 }
