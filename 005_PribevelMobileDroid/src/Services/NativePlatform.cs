@@ -33,8 +33,8 @@ public class NativePlatform : INativePlatform
 
     public long UsedRam
     {
-        // Reports the runtime's maximum heap size, not memory currently in use.
-        get { return Runtime.GetRuntime().MaxMemory(); }
+        // Reports heap memory currently in use: allocated heap minus its free portion.
+        get { return Runtime.GetRuntime().TotalMemory() - Runtime.GetRuntime().FreeMemory(); }
     }
 
     //manually get storage information
