@@ -18,6 +18,11 @@ namespace Pribevel.Mobile.Core.Behaviors
         {
             if (bindable is ToolBehavior behavior)
             {
+                if (oldValue is IBaseTool oldTool && behavior.AssociatedObject != null)
+                {
+                    oldTool.Deregister();
+                }
+
                 if (newValue is IBaseTool tool)
                 {
                     // Registers with the current AssociatedObject, which is assigned when the
