@@ -36,14 +36,14 @@ namespace Pribevel.Mobile.Core.Controls
             set { SetValue(MultibandProperty, value); }
         }
 
-        private void OnMultibandChanged(IMultibandImage currentDrawable, IMultibandImage newDrawable)
+        private async void OnMultibandChanged(IMultibandImage currentDrawable, IMultibandImage newDrawable)
         {
             // Clears the old chart first, so a null image or a failed build leaves the view empty
             // rather than showing the previous image.
             Content = null;
             try
             {
-                UpdateMultiband(newDrawable);
+                await UpdateMultiband(newDrawable);
             }
             catch (Exception)
             {
@@ -68,7 +68,7 @@ namespace Pribevel.Mobile.Core.Controls
                 // Swallow for now
             }
 
-            if (model == null)
+            if (model == null || !ReferenceEquals(Multiband, newDrawable))
                 return;
 
             // We don't want to see all the datapoints, allow some zoom
