@@ -62,6 +62,10 @@ namespace Pribevel.Mobile.Core.Controls
                 if(ImgSource is StoreDatabaseImageSource iSource)
                 {
                     var mb = await iSource.GetImage();
+                    if (!ReferenceEquals(ImgSource, iSource))
+                    {
+                        return;
+                    }
                     if(mb.MimeType.Equals("image/jpeg") || mb.MimeType.Equals("image/bmp") ||
                        mb.MimeType.Equals("image/png") || mb.MimeType.Equals("image/tiff") ||
                        mb.MimeType.Equals("image/cr2"))
@@ -73,6 +77,10 @@ namespace Pribevel.Mobile.Core.Controls
                     } else if (mb.MimeType.Equals("image/envi"))
                     {
                        var model = await MakePlotModel(mb);
+                       if (!ReferenceEquals(ImgSource, iSource))
+                       {
+                           return;
+                       }
 
                        
                         var plot = new OxyPlot.Xamarin.Forms.PlotView()
