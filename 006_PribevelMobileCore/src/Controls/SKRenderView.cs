@@ -45,9 +45,9 @@ namespace Pribevel.Mobile.Core.Controls
                 {
                     newDrawable.RefreshRequested += OnDrawableRefreshRequested;
                 }
-                // The canvas is redrawn, but the spinner or canvas choice is only changed by a
-                // later refresh request.
-                _CanvasView.InvalidateSurface();
+                // The spinner or canvas choice is brought in line with the new drawable, and the
+                // canvas is redrawn when there is content.
+                OnDrawableRefreshRequested(this, EventArgs.Empty);
             }
         }
 
