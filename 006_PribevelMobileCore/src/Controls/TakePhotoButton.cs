@@ -38,6 +38,7 @@ namespace Pribevel.Mobile.Core.Controls
         private readonly IStoreProvider _storeProvider;
         private readonly IProfileService _profileService;
         private readonly IMvxNavigationService _navigationService;
+        private bool _requestInProgress;
 
         public string Camera
         {
@@ -81,11 +82,14 @@ namespace Pribevel.Mobile.Core.Controls
         {
             // Blocks a second capture while one is pending. IsEnabled stays false from the request
             // until TakePhotoCompleted.
-            if (!IsEnabled)
+            if (!IsEnabled || _requestInProgress)
             {
                 return;
             }
 
+            _requestInProgress = true;
+            try
+            {
             if (AllowTakePhoto)
             {
                 if (await CheckCanTakePhotoAsync())
@@ -149,6 +153,11 @@ namespace Pribevel.Mobile.Core.Controls
                 // Reached only when AllowTakePhoto is false. If the command is null or cannot
                 // execute, the tap does nothing.
                 AlternativeCommand?.Execute(null);
+            }
+            }
+            finally
+            {
+                _requestInProgress = false;
             }
         }
 
