@@ -25,8 +25,8 @@ namespace Pribevel.Mobile.Core.Drawables
         private SKBitmap _LayerBitmap;
 
         /// <summary>
-        /// Runs one job at a time, in posting order. Each layer reload therefore finishes its
-        /// dispose-and-decode before the next one starts.
+        /// Runs one job at a time, in posting order. Each image or layer reload therefore finishes
+        /// its decode before the next one starts.
         /// </summary>
         private readonly ActionBlock<Func<Task>> _Worker;
 
@@ -175,7 +175,14 @@ namespace Pribevel.Mobile.Core.Drawables
         {
             async Task Work(Func<Task> function)
             {
-                await function();
+                try
+                {
+                    await function();
+                }
+                catch (Exception)
+                {
+                    // A failed job leaves the block running for later jobs.
+                }
             }
 
             _Worker = new ActionBlock<Func<Task>>(Work,
@@ -459,46 +466,47 @@ namespace Pribevel.Mobile.Core.Drawables
 
         private void OnImageChanged()
         {
-            Task.Run(async () =>
+            _Worker.Post(async () =>
             {
-                // The old bitmap is released before decoding, so draws in the meantime show only
-                // black.
-                if (_Bitmap != null)
-                {
-                    _Bitmap.Dispose();
-                    _Bitmap = null;
-                }
+                // The old bitmap stays until the new one is decoded; it is swapped and released
+                // on the main thread, so a running draw never sees it disposed.
+                var image = Image;
+                SKBitmap bitmap = null;
 
-                if (Image != null)
+                if (image != null)
                 {
-                    _Bitmap = await ReadImage(Image);
-                    // Set only after the bitmap is assigned.
-                    HasContent = true;
-                }
-                else
-                {
-                    HasContent = false;
+                    bitmap = await ReadImage(image);
                 }
 
                 // Event handlers touch the view, so the event is raised on the main thread.
-                Device.BeginInvokeOnMainThread(OnRefreshRequested);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    var oldBitmap = _Bitmap;
+                    _Bitmap = bitmap;
+                    // Set only after the bitmap is assigned.
+                    HasContent = image != null;
+                    oldBitmap?.Dispose();
+                    OnRefreshRequested();
+                });
             });
         }
 
         private async Task UpdateLayerBitmap()
         {
-            if (_LayerBitmap != null)
-            {
-                _LayerBitmap.Dispose();
-                _LayerBitmap = null;
-            }
+            SKBitmap layerBitmap = null;
 
             if (LayerImage != null)
             {
-                _LayerBitmap = await ReadImage(LayerImage);
+                layerBitmap = await ReadImage(LayerImage);
             }
 
-            Device.BeginInvokeOnMainThread(OnRefreshRequested);
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                var oldLayerBitmap = _LayerBitmap;
+                _LayerBitmap = layerBitmap;
+                oldLayerBitmap?.Dispose();
+                OnRefreshRequested();
+            });
         }
 
 
