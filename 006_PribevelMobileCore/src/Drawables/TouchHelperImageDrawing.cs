@@ -218,6 +218,8 @@ namespace Pribevel.Mobile.Core.Drawables
                 // Update undo history
                 await UpdateUndoHistoryAsync(true);
 
+                _WorkingFeature = null;
+
                 // The press point must have a value whenever both types are set. Otherwise .Value
                 // throws.
                 if (_DrawingImageType is not null && _DrawingFeatureType is not null)
@@ -432,6 +434,9 @@ namespace Pribevel.Mobile.Core.Drawables
 
         private async Task LoadDrawingFeatures()
         {
+            _HistoryBack.Clear();
+            _HistoryForward.Clear();
+
             if (_SelectedDrawingImageType is not null)
             {
                 var imageTypes = await _storeProvider.Store.GetLocalImageTypesAsync(_selectedImageService.ImageryType.Id);
@@ -465,8 +470,7 @@ namespace Pribevel.Mobile.Core.Drawables
 
         private async Task SaveAsync()
         {
-            // A release with no stroke in progress saves nothing. The feature stays current, so
-            // the next release saves it again.
+            // A release with no stroke in progress saves nothing.
             if (_WorkingFeature is not null)
             {
                 await _storeProvider.Store.SaveOrUpdateLocalFeature(_WorkingFeature);
