@@ -108,6 +108,8 @@ namespace Pribevel.Mobile.Core.Drawables
                 }
 
                 _SelectedMappingImageType = imageType;
+                _HistoryBack.Clear();
+                _HistoryForward.Clear();
                 Columns = imageType.Columns;
                 Rows = imageType.Rows;
             }
@@ -196,6 +198,8 @@ namespace Pribevel.Mobile.Core.Drawables
                 _swDoubleTap.Start();
             }
 
+            var pendingDoubleTap = touchActionType != TouchActionType.Released && _swDoubleTap.IsRunning && _swDoubleTap.ElapsedMilliseconds <= DOUBLETAP_MS && _LastDoubleTapX == calcX && _LastDoubleTapY == calcY;
+
             _LastDoubleTapX = calcX;
             _LastDoubleTapY = calcY;
 
@@ -237,7 +241,10 @@ namespace Pribevel.Mobile.Core.Drawables
                             var original = pixels[calcY * skBitmap.Width + calcX];
 
                             // Save the original color for later double tap comparison
-                            _previousColor = original;
+                            if (!pendingDoubleTap)
+                            {
+                                _previousColor = original;
+                            }
 
                             // Update the selected color location
                             pixels[calcY * skBitmap.Width + calcX] = _SelectedMappingFeatureType.Colour;
@@ -289,6 +296,8 @@ namespace Pribevel.Mobile.Core.Drawables
                 else
                 {
                     // Otherwise, build a new greyscale image based on the selected image type metadata
+                    _MappingImageModel = null;
+                    _MappingMetaData = null;
                     using var skBitmap = new SkiaSharp.SKBitmap(Columns.Value, Rows.Value, false);
                     using var img = skBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
 
