@@ -35,6 +35,7 @@ namespace Pribevel.Mobile.Core.Services
         private readonly ObservableCollection<ImageItemViewModel> _images = new ObservableCollection<ImageItemViewModel>();
         private bool _disposedValue;
         private bool _isLoading;
+        private bool _reloadPending;
         private bool _imageryIsTraceGeometry;
 
         public ImagesService(IProfileService profileService, IStoreProvider storeProvider, IEventService eventService, IAlertMessage alertService)
@@ -375,9 +376,10 @@ namespace Pribevel.Mobile.Core.Services
         public async Task LoadImages()
         {
             // Guards against overlapping loads. A second call while one runs returns without
-            // loading and without raising ImagesChanged.
+            // loading and without raising ImagesChanged, and a reload starts when the running load ends.
             if (_isLoading)
             {
+                _reloadPending = true;
                 return;
             }
 
@@ -424,6 +426,13 @@ namespace Pribevel.Mobile.Core.Services
             finally
             {
                 _isLoading = false;
+
+                if (_reloadPending)
+                {
+                    _reloadPending = false;
+                    // Not awaited, like the call in OnUserSettingsChanged.
+                    LoadImages();
+                }
             }
 
             // Raised after the finally block, so it is skipped when loading throws.
