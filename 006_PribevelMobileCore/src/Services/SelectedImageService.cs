@@ -624,8 +624,8 @@ namespace Pribevel.Mobile.Core.Services
                     _alertService.LongAlert(exception.Message);
                     await ResetAsync();
                     await UpdateImageFromSelectedCollectionAsync();
-                    await UpdateImageFromSelectedSurveyStationAsync();
                     UpdateProperties();
+                    await UpdateImageFromSelectedSurveyStationAsync();
                 }
             }
         }
@@ -799,9 +799,12 @@ namespace Pribevel.Mobile.Core.Services
         /// </summary>
         public async Task UpdateImageFromSelectedSurveyStationAsync(bool checkSave = false)
         {
-            // Only reads the selected station. The values below come from the service's own
-            // properties.
-            _ = _selectedSurveyStationService.SelectedSurveyStation;
+            // Nothing is applied while the station service holds neither a chosen station nor
+            // manual values. The values below come from the service's own properties.
+            if (string.IsNullOrWhiteSpace(_selectedSurveyStationService.Name))
+            {
+                return;
+            }
             bool saveRequired = true;
 
             // Set the new properties
@@ -818,10 +821,10 @@ namespace Pribevel.Mobile.Core.Services
             if (checkSave && saveRequired)
             {
                 await SaveAsync();
-            }
 
-            // Update properties
-            UpdateProperties();
+                // Update properties
+                UpdateProperties();
+            }
         }
 
         // --------------------------------------------------------------------
