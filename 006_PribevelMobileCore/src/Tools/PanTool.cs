@@ -137,6 +137,7 @@ namespace Pribevel.Mobile.Core.Tools
                         break;
                     }
                 case GestureStatus.Completed:
+                case GestureStatus.Canceled:
                     {
                         if (!SharedSettings.IsPanning) { return; }
 
