@@ -232,14 +232,11 @@ namespace Pribevel.Mobile.Core.ViewModels
 
         private void CheckImageryName()
         {
-            // An empty name warns only for point imagery. For other types an empty name leaves any
-            // earlier warning value unchanged.
+            // An empty name warns only for point imagery. For other types an empty name clears any
+            // earlier warning.
             if (string.IsNullOrWhiteSpace(ImageryName))
             {
-                if (_imageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Point)
-                {
-                    ShowImageryNameWarning = true;
-                }
+                ShowImageryNameWarning = _imageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Point;
             }
             else
             {
