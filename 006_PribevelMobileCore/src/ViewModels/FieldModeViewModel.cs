@@ -52,12 +52,11 @@ namespace Pribevel.Mobile.Core.ViewModels
         }
 
         /// <summary>
-        /// Exact equality, so this is true only when the start depth lands exactly on the
-        /// collection's max depth, not when it passes it.
+        /// True when the start depth lands on or passes the collection's max depth.
         /// </summary>
         public bool MaxDepthExceeded =>
             MaxDepth != null && UserSettings?.Target?.StartDepth != null &&
-            MaxDepth == UserSettings.Target.StartDepth;
+            UserSettings.Target.StartDepth >= MaxDepth;
 
         public string TakePhotoText => MaxDepthExceeded ? "End of Hole" : "Take Next Photo";
 
