@@ -59,6 +59,7 @@ namespace Pribevel.Mobile.Core.ViewModels
                 // CanGeneratePackage is computed, so it has to be raised by hand whenever one of
                 // its inputs changes.
                 RaisePropertyChanged(() => CanGeneratePackage);
+                RaisePropertyChanged(() => BackupCompleteOrError);
             }
         }
 
@@ -89,6 +90,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             {
                 SetProperty(ref _ErrorText, value);
                 RaisePropertyChanged(() => BackupError);
+                RaisePropertyChanged(() => BackupCompleteOrError);
                 RaisePropertyChanged(() => CanGeneratePackage);
             }
         }
