@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Mobile.Core.ViewModels;
+using Pribevel.Telemetry;
 using Pribevel.Utils;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
@@ -262,16 +263,24 @@ namespace Pribevel.Mobile.Core.ViewModels
 
 			// Refresh runs off the UI thread; property changes raised from it rely on the binding
 			// layer to marshal to the UI.
+			_Loaded = false;
 			Task.Run(async () =>
 			{
-				await _selectedImageService.UpdateImageFromSelectedCollectionAsync(true);
+				try
+				{
+					await _selectedImageService.UpdateImageFromSelectedCollectionAsync(true);
 
-				LoadNumericProperties();
-				UpdateProperties();
+					LoadNumericProperties();
+					UpdateProperties();
+
+					// Set only once the background refresh has loaded the fields.
+					_Loaded = true;
+				}
+				catch (Exception ex)
+				{
+					TelemetryLogger.Instance.LogException(ex);
+				}
 			});
-
-            // Set right after the background refresh is started, not after it finishes.
-            _Loaded = true;
 		}
 
         public override void ViewAppeared()
