@@ -254,6 +254,8 @@ namespace Pribevel.Mobile.Core.ViewModels
         {
 			foreach (var smItx in MappingImageTypes)
 			{
+				smItx.EraseType.Selected = false;
+
 				foreach (var mIt in smItx.FeatureTypes)
 				{
 					mIt.Selected = false;
