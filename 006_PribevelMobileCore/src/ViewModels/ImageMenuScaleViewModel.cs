@@ -308,9 +308,9 @@ namespace Pribevel.Mobile.Core.ViewModels
             {
                 // calibrate
                 var metadata = await _selectedImageService.GetMetaDataAsync(ImageScaleMetadataSerializer.Current);
-                // Both calibration inputs must be set, valid, and changed since the last
-                // calibration. Changing only one of them does nothing.
-                if (metadata != null && !ShowCalibratedRulerLengthWarning && !ShowCalibratedFaceDistanceWarning && CalibratedRulerLength != null && CalibratedRulerLength != _TempCalibratedRulerLength && CalibratedFaceDistance != null && CalibratedFaceDistance != _TempCalibratedFaceDistance && metadata?.References?.Count() == 2)
+                // Both calibration inputs must be set and valid, and at least one of them must
+                // have changed since the last calibration.
+                if (metadata != null && !ShowCalibratedRulerLengthWarning && !ShowCalibratedFaceDistanceWarning && CalibratedRulerLength != null && CalibratedFaceDistance != null && (CalibratedRulerLength != _TempCalibratedRulerLength || CalibratedFaceDistance != _TempCalibratedFaceDistance) && metadata?.References?.Count() == 2)
                 {
                     var reference1 = metadata.References[0];
                     var reference2 = metadata.References[1];
