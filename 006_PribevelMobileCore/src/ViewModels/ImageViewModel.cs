@@ -10,6 +10,7 @@ using Pribevel.Mobile.Core.Util;
 using Pribevel.Store;
 using Pribevel.Store.Extensions;
 using Pribevel.Store.Metadata;
+using Pribevel.Telemetry;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
@@ -354,7 +355,17 @@ namespace Pribevel.Mobile.Core.ViewModels
             _Drawing = new TouchHelperImageDrawing();
 
             // Work Queue and Worker
-            Func<IEnumerable<TouchActionEventArgs>, Task> work = async (args) => { await HandleTouchAction(args); };
+            Func<IEnumerable<TouchActionEventArgs>, Task> work = async (args) =>
+            {
+                try
+                {
+                    await HandleTouchAction(args);
+                }
+                catch (Exception ex)
+                {
+                    TelemetryLogger.Instance.LogException(ex);
+                }
+            };
             // The single-consumer, ordered block makes touch batches run one at a time in arrival
             // order, so an awaited save from one batch finishes before the next batch starts.
             // Raising the parallelism would let mapping and drawing edits interleave out of order.
