@@ -113,8 +113,14 @@ namespace Pribevel.Mobile.Core.ViewModels
             _supportPackageHelper = supportPackageHelper;
 
             // The can-execute check reads CanLogin. The Username, Password and IsNavigating
-            // setters raise CanLogin changes so this check is refreshed.
+            // setters raise CanLogin changes, and each CanLogin change raises CanExecuteChanged
+            // on the command so this check is refreshed.
             LoginCommand = new MvxCommand(async () => await Login(), () => CanLogin);
+            PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(CanLogin))
+                    (LoginCommand as IMvxCommand)?.RaiseCanExecuteChanged();
+            };
             ToggleShowPasswordCommand = new MvxCommand(() => ShowPassword = !ShowPassword);
             SendSupportCommand = new MvxAsyncCommand(async () =>
             {
