@@ -193,6 +193,7 @@ namespace Pribevel.Mobile.Core.ViewModels
                 RaisePropertyChanged("LeftOfCenter");
                 RaisePropertyChanged("RightOfCenter");
                 RaisePropertyChanged("IsCenterLine");
+                RaisePropertyChanged("AllowOffsetChange");
             }
         }
 
