@@ -14,7 +14,7 @@ namespace Pribevel.Mobile.Core.Views
         {
             InitializeComponent();
 
-            takePhotoButton.Focused += TakePhotoButton_Focused;
+            takePhotoButton.Unfocused += TakePhotoButton_Focused;
             // Focus is requested right after the handler is attached, and from then on any focus
             // loss makes the handler ask for it again, so the take-photo button keeps input focus.
             takePhotoButton.Focus();
