@@ -160,7 +160,15 @@ namespace Pribevel.Profiles
                     throw new Exception("No default constructor for type: " + typeof(P).Name);
                 }
 
-                return await this.CreateInstance(id, this.m_DefaultProfileName, false, serializer);
+                var oldUserId = this.ActiveUserId;
+                this.ActiveUserId = id;
+                runningUserId = id.ToKey();
+
+                ActiveUserChanged?.Invoke(this, new ValueChangedEventArgs<Guid>(oldUserId, this.ActiveUserId));
+
+                var created = await this.CreateInstance(id, this.m_DefaultProfileName, false, serializer);
+                await this.UpdateMetabaseAsync();
+                return created;
             }
             else
             {
@@ -172,6 +180,8 @@ namespace Pribevel.Profiles
         async Task UpdateMetabaseAsync()
         {
             var metabase = await this.GetUserSettingsAsync();
+            if (metabase == null)
+                return;
             metabase.ActiveUserId = this.ActiveUserId;
             await this.SaveUserSettingsAsync(metabase);
         }
@@ -191,6 +201,12 @@ namespace Pribevel.Profiles
             }
             else
             {
+                var storedGlobalProfile = this.m_Database.Enqueue(d => d.GetSerializedProfileByIdAsync(Guid.Empty, false, Guid.Empty)).Result;
+                if (storedGlobalProfile != null && storedGlobalProfile.ReadOnly)
+                {
+                    return (G)JsonConvert.DeserializeObject(storedGlobalProfile.JsonText, _settings);
+                }
+
                 var glob = new G();
                 glob.Id = Guid.Parse(runningGlobalProfileId);
                 return glob;
@@ -226,7 +242,7 @@ namespace Pribevel.Profiles
 
                 var taskOfProfile = this.m_Database.Enqueue(d =>
                 {
-                    return d.GetSerializedProfileByIdAsync(Guid.Parse(runningUserId), false, Guid.Empty);
+                    return d.GetSerializedProfileByNameAsync(this.ActiveUserId, false, ProfileManagerConstants.DEVICE_SETTINGS);
                 });
 
                 var profile = taskOfProfile.ConfigureAwait(false).GetAwaiter().GetResult();
@@ -376,7 +392,8 @@ namespace Pribevel.Profiles
             where P : BaseProfile, new()
         {
             var profiles = new List<P>();
-            var items = await this.m_Database.Enqueue(d =>  d.GetSerializedProfilesAsync(this.ActiveUserId, this.FilterByActiveUser, ProfileManagerConstants.SHOT_PROFILE_TYPE));
+            var profileType = new P().ProfileType;
+            var items = await this.m_Database.Enqueue(d =>  d.GetSerializedProfilesAsync(this.ActiveUserId, this.FilterByActiveUser, profileType));
             foreach (var item in items)
             {
                 var profile = await serializer.Deserialize(item.JsonText);
