@@ -89,7 +89,7 @@ namespace Pribevel.Profiles
             if(item != null)
             {
                 item.Hidden = hidden;
-                return await SaveSerializedProfileAsync(userId, item.ProfileType, item) > 0;
+                return await database.UpdateAsync(item) > 0;
             }
             else
             {
