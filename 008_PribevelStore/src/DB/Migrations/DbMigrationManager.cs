@@ -31,7 +31,10 @@ namespace Pribevel.Store.DB.Migrations
             // Creates the folder holding the database file so SQLite can create the file on first
             // open. CreateDirectory does nothing if the folder already exists.
             var folder = Path.GetDirectoryName(_dbPath);
-            Directory.CreateDirectory(folder);
+            if (!string.IsNullOrEmpty(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
         }
 
 		/// <summary>
