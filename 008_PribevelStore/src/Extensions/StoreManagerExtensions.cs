@@ -330,10 +330,9 @@ namespace Pribevel.Store.Extensions
                     targ.Y = null;
                     targ.Z = null;
 
-                    // The name is kept only when it differs from the current one; an unchanged
-                    // name is set to null. For example, current "A" and estimate "A" gives null,
-                    // while current "A" and estimate "B" gives "B".
-                    targ.ImageryName = targ.ImageryName != nextDepthImageryName ? nextDepthImageryName : null;
+                    // The estimated name is always written. For example, current "A" and estimate
+                    // "A" keeps "A", while current "A" and estimate "B" gives "B".
+                    targ.ImageryName = nextDepthImageryName;
 
                     return true;
                 }
