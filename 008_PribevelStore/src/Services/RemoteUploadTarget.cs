@@ -82,7 +82,7 @@ namespace Pribevel.Store.Services
                                 ? Path.Combine(_targetDirectory?.Directory, _options.TargetName, fileName)
                                 : Path.Combine(GetOrCreateSubDirectory(subDirectoryName), fileName);
 
-                return new FileStream(fullPath, FileMode.OpenOrCreate);
+                return new FileStream(fullPath, FileMode.Create);
             }
         }
 
