@@ -75,11 +75,10 @@ namespace Pribevel.Store
             string newVersion = Path.Combine(directory, "PribevelStorage-" + (BaseName ?? DefaultBaseName) + "-v2.db3");
 
             //If the database path exists move to the new verion
-            if (File.Exists(oldVersion))
+            if (File.Exists(oldVersion) && !File.Exists(newVersion))
             {
-                // File.Move throws if the target exists, so any v2 file is deleted first; the
-                // old-format file then replaces it.
-                File.Delete(newVersion);
+                // File.Move throws if the target exists, so the old-format file is only moved
+                // when no v2 file is present yet.
                 File.Move(oldVersion, newVersion);
             }
 
