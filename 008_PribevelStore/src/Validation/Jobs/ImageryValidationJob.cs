@@ -51,8 +51,8 @@ namespace Pribevel.Store.Validation.Jobs
                 //mark all imagery as valid if we don't have any conditions or we have been told to
                 if (_options.ForceAsValid || !_options.HasValidationCondition)
                 {
-                    // Only imagery awaiting validation is marked here, unlike the update loop
-                    // further down, which touches every imagery in the collection.
+                    // Only imagery awaiting validation is marked here, as in the update loop
+                    // further down.
                     return await MarkAsValid(imagery.Where(x => x.UploadStatus.AwaitingValidation()), cancellationToken);
                 }
 
@@ -86,7 +86,7 @@ namespace Pribevel.Store.Validation.Jobs
                 }
 
                 //update all the effected imagery
-                foreach (var image in imagery)
+                foreach (var image in imagery.Where(x => imageryToValidate.Contains(x.Id)))
                 {
                     if (invalidImagery.TryGetValue(image.Id, out UploadingError error))
                     {
