@@ -122,6 +122,7 @@ namespace Pribevel.Sync
 			// started.
 			if (_queue.IsEmpty)
 			{
+				_wasStopped = true;
 				SetComplete(false);
 			}
 			else
@@ -131,10 +132,13 @@ namespace Pribevel.Sync
 					_wasStopped = false;
 					while (_queue.TryDequeue(out var job))
 					{
-						// make sure its not already in there, and then post
+						// make sure its not already in there
 						_activeJobs.GetOrAdd(job.Id, job);
-						_downloadWorker.Post(job);
 					}
+
+					// post only once every job is in the active set
+					foreach (var job in _activeJobs.Values)
+						_downloadWorker.Post(job);
 				}
 				catch (Exception e)
 				{
