@@ -106,6 +106,7 @@ namespace Pribevel.Sync
 
 			if (_queue.IsEmpty)
 			{
+				_wasStopped = true;
 				SetComplete(false);
 			}
 			else
@@ -113,12 +114,17 @@ namespace Pribevel.Sync
 				try
 				{
 					_wasStopped = false;
+					var jobs = new List<IUploadJob>();
 					while (_queue.TryDequeue(out var job))
 					{
-						// make sure its not already in there, and then post
+						// make sure its not already in there
 						_activeJobs.GetOrAdd(job.Id, job);
-						_uploadWorker.Post(job);
+						jobs.Add(job);
 					}
+
+					// post only once every job is in the active set
+					foreach (var job in jobs)
+						_uploadWorker.Post(job);
 				}
 				catch (Exception e)
 				{
