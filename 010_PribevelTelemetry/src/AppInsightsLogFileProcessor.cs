@@ -28,17 +28,23 @@ namespace Pribevel.Telemetry
                 try
                 {
                     string filename = Path.Combine(logDirectory, $"appinsights-0.log");
-                    // Rotation picks the slot after the highest existing file, wrapping at 10.
-                    // Example: files 0 to 3 exist, so slot 4 is written; if file 9 exists, slot 0
-                    // is reused.
+                    // Rotation picks the slot after the most recently written file, wrapping at 10.
+                    // Example: files 0 to 3 exist, so slot 4 is written; if file 9 is the newest,
+                    // slot 0 is reused.
                     int lastIndex = 0;
                     int limit = 10;
+                    DateTime newestWrite = DateTime.MinValue;
                     for (int i = 0; i < limit; ++i)
                     {
                         filename = Path.Combine(logDirectory, $"appinsights-{i}.log");
                         if (File.Exists(filename))
                         {
-                            lastIndex = ((i + 1) % limit);
+                            DateTime writeTime = File.GetLastWriteTimeUtc(filename);
+                            if (writeTime >= newestWrite)
+                            {
+                                newestWrite = writeTime;
+                                lastIndex = ((i + 1) % limit);
+                            }
                         }
                     }
                     filename = Path.Combine(logDirectory, $"appinsights-{lastIndex}.log");
