@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,16 +61,21 @@ namespace Pribevel.Utils.Helpers
 
             _debounceItems.ToArray();
             // Actions run in RunAt order on the polling task. An exception thrown by an action
-            // ends the loop.
+            // is ignored.
             foreach (var item in _debounceItems.OrderBy(x => x.Value.RunAt))
             {
                 if (item.Value.RunAt < now)
                 {
-                    DebounceItem _;
                     // Removes the item before invoking it, so an action that re-adds its own key
                     // schedules a new run.
-                    _debounceItems.TryRemove(item.Key, out _);
-                    item.Value.Action.Invoke();
+                    if (((ICollection<KeyValuePair<string, DebounceItem>>)_debounceItems).Remove(item))
+                    {
+                        try
+                        {
+                            item.Value.Action.Invoke();
+                        }
+                        catch { }
+                    }
                 }
             }
         }
