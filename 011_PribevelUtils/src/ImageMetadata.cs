@@ -58,8 +58,11 @@ namespace Pribevel.Utils
             var focal = subIfdDirectory?.GetRationalMaybe(ExifDirectoryBase.TagFocalLength)?.ToDouble();
             var whiteBalance = subIfdDirectory?.GetDescription(ExifDirectoryBase.TagWhiteBalance);
 
-			// TagLens is tried first, so TagLensModel is read only when the first yields null.
+			// The Sub-IFD, where EXIF keeps the lens tags, is tried before IFD0; in each, TagLens
+			// comes before TagLensModel.
 			var lens = 
+                subIfdDirectory?.GetDescription(ExifDirectoryBase.TagLens) ??
+                subIfdDirectory?.GetDescription(ExifDirectoryBase.TagLensModel) ??
                 ifd0?.GetDescription(ExifDirectoryBase.TagLens) ??
                 ifd0?.GetDescription(ExifDirectoryBase.TagLensModel);
 
