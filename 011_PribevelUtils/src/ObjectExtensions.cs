@@ -20,15 +20,13 @@ namespace Pribevel.Utils
             if (source == null || destination == null)
                 throw new Exception("Source or/and Destination Objects are null");
             var typeDest = destination.GetType();
-            // GetSetMethod() without true returns null for a protected or internal setter, and
-            // reading Attributes on that null throws NullReferenceException during enumeration.
             var q =
                 from srcProp in source.GetType().GetProperties()
                 let targetProperty = typeDest.GetProperty(srcProp.Name)
                 where srcProp.CanRead
                 && targetProperty != null
                 && (targetProperty.GetSetMethod(true) != null && !targetProperty.GetSetMethod(true).IsPrivate)
-                && (targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) == 0
+                && (targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) == 0
                 && targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType)
                 select new { sourceProperty = srcProp, targetProperty = targetProperty };
 
