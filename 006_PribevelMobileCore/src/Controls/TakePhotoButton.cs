@@ -182,7 +182,7 @@ namespace Pribevel.Mobile.Core.Controls
         /// <summary>
         /// False when there is no target, an id property is missing, the imagery type is unknown, a
         /// Well target lacks either depth, or an Embedded target has no name. Also false when the
-        /// start depth equals the collection's max depth.
+        /// start depth reaches or passes the collection's max depth.
         /// </summary>
         private async Task<bool> CheckCanTakePhotoAsync()
         {
@@ -216,9 +216,9 @@ namespace Pribevel.Mobile.Core.Controls
             if (collection != null)
             {
                 double? maxdepth = collection.AttributeValues.GetDoubleAttribute(CollectionAttributeTypes.CollectionSettingsDefinition, CollectionAttributeTypes.MaxDepthType);
-                // Exact equality only: max 120.0 with start 120.0 blocks, start 119.5 passes. A
-                // null max or start never blocks.
-                if (maxdepth != null && target.StartDepth != null && maxdepth == target.StartDepth)
+                // Max 120.0 with start 120.0 or 121 blocks, start 119.5 passes. A null max or
+                // start never blocks.
+                if (maxdepth != null && target.StartDepth != null && target.StartDepth >= maxdepth)
                 {
                     return false;
                 }

@@ -135,8 +135,7 @@ namespace Pribevel.Mobile.Core.ViewModels
         public Func<Task> TakePhotoAction { get; set; }
 
         /// <summary>
-        /// The match needs exact equality of the start depth with the collection's maximum depth. A
-        /// start depth past the maximum does not count.
+        /// True when the start depth lands on or passes the collection's maximum depth.
         /// </summary>
         public bool MaxDepthExceeded
         {
@@ -144,7 +143,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             {
                 if (MaxDepth != null &&
                     UserSettings?.Target?.StartDepth != null &&
-                    UserSettings.Target.StartDepth == MaxDepth)
+                    UserSettings.Target.StartDepth >= MaxDepth)
                 {
                     return true;
                 }

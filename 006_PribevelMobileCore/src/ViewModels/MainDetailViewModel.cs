@@ -178,10 +178,10 @@ namespace Pribevel.Mobile.Core.ViewModels
         public Boolean ShowMaxDepth => MaxDepth != null && EndDepth != null;
 
         /// <summary>
-        /// True when the start depth has reached the collection's maximum depth, for example
-        /// MaxDepth 1.5 with StartDepth 1.5. It compares doubles exactly.
+        /// True when the start depth has reached or passed the collection's maximum depth, for
+        /// example MaxDepth 1.5 with StartDepth 1.5 or 2.
         /// </summary>
-        public Boolean MaxDepthExceeded => MaxDepth != null && StartDepth != null && StartDepth == MaxDepth;
+        public Boolean MaxDepthExceeded => MaxDepth != null && StartDepth != null && StartDepth >= MaxDepth;
 
         public ReadOnlyObservableCollection<ImageItemViewModel> ImageItems
         {

@@ -80,6 +80,12 @@ namespace Pribevel.Tests.Jobs10
             Assert.Equal(("BOX 1", 4d), (target.ImageryName, target.EndDepth));
             foreach (var text in new[] { _name, "Dry", "Core Photos", "BOX 1", "4", "10" })
                 Assert.True(Shows(text), text + " not shown on " + _app.Describe());
+
+            // A start depth past the collection's max depth ends the hole, as one on it does.
+            await _app.OpenTarget();
+            await _app.Type("Start Depth", "11");
+            await _app.BackToMain();
+            Assert.True(Shows("End of Hole"), _app.Describe());
             _app.AssertNoErrors();
         }
 
