@@ -142,7 +142,7 @@ namespace Pribevel.Mobile.Core.Tools
             }
 
             // HandleTouch finished
-            if (e.Status == GestureStatus.Completed)
+            if (e.Status == GestureStatus.Completed || e.Status == GestureStatus.Canceled)
             {
                 if (!SharedSettings.IsPinching) { return; }
 
