@@ -363,14 +363,16 @@ namespace Pribevel.Mobile.Core.ViewModels
             int nextIndex = 0;
             int max = 15;   // max number of old log files to keep (up to this number)
 
-            // Every slot from 0 to 14 is scanned. The next index follows the highest existing file
-            // and wraps to 0 after 14. For example, if files 0 to 14 all exist, index 0 is reused
-            // and its file is deleted.
+            // Every slot from 0 to 14 is scanned. The next index follows the most recently written
+            // file and wraps to 0 after 14. For example, if file 14 is the newest, index 0 is
+            // reused and its file is deleted.
+            DateTime newestWrite = DateTime.MinValue;
             for (int i = 0; i < max; i++)
             {
                 string filePath = Path.Combine(logPath, $"mobile_capture-{i}.log");
-                if (File.Exists(filePath))
+                if (File.Exists(filePath) && File.GetLastWriteTimeUtc(filePath) >= newestWrite)
                 {
+                    newestWrite = File.GetLastWriteTimeUtc(filePath);
                     nextIndex = (i + 1) % max;
                 }
             }
