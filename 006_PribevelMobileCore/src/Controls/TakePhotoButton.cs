@@ -38,6 +38,7 @@ namespace Pribevel.Mobile.Core.Controls
         private readonly IStoreProvider _storeProvider;
         private readonly IProfileService _profileService;
         private readonly IMvxNavigationService _navigationService;
+        private bool _requestInProgress;
 
         public string Camera
         {
@@ -81,11 +82,14 @@ namespace Pribevel.Mobile.Core.Controls
         {
             // Blocks a second capture while one is pending. IsEnabled stays false from the request
             // until TakePhotoCompleted.
-            if (!IsEnabled)
+            if (!IsEnabled || _requestInProgress)
             {
                 return;
             }
 
+            _requestInProgress = true;
+            try
+            {
             if (AllowTakePhoto)
             {
                 if (await CheckCanTakePhotoAsync())
@@ -150,6 +154,11 @@ namespace Pribevel.Mobile.Core.Controls
                 // execute, the tap does nothing.
                 AlternativeCommand?.Execute(null);
             }
+            }
+            finally
+            {
+                _requestInProgress = false;
+            }
         }
 
         internal void RequestFieldModeCleanup()
@@ -173,7 +182,7 @@ namespace Pribevel.Mobile.Core.Controls
         /// <summary>
         /// False when there is no target, an id property is missing, the imagery type is unknown, a
         /// Well target lacks either depth, or an Embedded target has no name. Also false when the
-        /// start depth equals the collection's max depth.
+        /// start depth reaches or passes the collection's max depth.
         /// </summary>
         private async Task<bool> CheckCanTakePhotoAsync()
         {
@@ -207,9 +216,9 @@ namespace Pribevel.Mobile.Core.Controls
             if (collection != null)
             {
                 double? maxdepth = collection.AttributeValues.GetDoubleAttribute(CollectionAttributeTypes.CollectionSettingsDefinition, CollectionAttributeTypes.MaxDepthType);
-                // Exact equality only: max 120.0 with start 120.0 blocks, start 119.5 passes. A
-                // null max or start never blocks.
-                if (maxdepth != null && target.StartDepth != null && maxdepth == target.StartDepth)
+                // Max 120.0 with start 120.0 or 121 blocks, start 119.5 passes. A null max or
+                // start never blocks.
+                if (maxdepth != null && target.StartDepth != null && target.StartDepth >= maxdepth)
                 {
                     return false;
                 }

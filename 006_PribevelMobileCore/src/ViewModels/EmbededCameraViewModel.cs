@@ -135,8 +135,7 @@ namespace Pribevel.Mobile.Core.ViewModels
         public Func<Task> TakePhotoAction { get; set; }
 
         /// <summary>
-        /// The match needs exact equality of the start depth with the collection's maximum depth. A
-        /// start depth past the maximum does not count.
+        /// True when the start depth lands on or passes the collection's maximum depth.
         /// </summary>
         public bool MaxDepthExceeded
         {
@@ -144,7 +143,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             {
                 if (MaxDepth != null &&
                     UserSettings?.Target?.StartDepth != null &&
-                    UserSettings.Target.StartDepth == MaxDepth)
+                    UserSettings.Target.StartDepth >= MaxDepth)
                 {
                     return true;
                 }
@@ -364,14 +363,16 @@ namespace Pribevel.Mobile.Core.ViewModels
             int nextIndex = 0;
             int max = 15;   // max number of old log files to keep (up to this number)
 
-            // Every slot from 0 to 14 is scanned. The next index follows the highest existing file
-            // and wraps to 0 after 14. For example, if files 0 to 14 all exist, index 0 is reused
-            // and its file is deleted.
+            // Every slot from 0 to 14 is scanned. The next index follows the most recently written
+            // file and wraps to 0 after 14. For example, if file 14 is the newest, index 0 is
+            // reused and its file is deleted.
+            DateTime newestWrite = DateTime.MinValue;
             for (int i = 0; i < max; i++)
             {
                 string filePath = Path.Combine(logPath, $"mobile_capture-{i}.log");
-                if (File.Exists(filePath))
+                if (File.Exists(filePath) && File.GetLastWriteTimeUtc(filePath) >= newestWrite)
                 {
+                    newestWrite = File.GetLastWriteTimeUtc(filePath);
                     nextIndex = (i + 1) % max;
                 }
             }
