@@ -14,7 +14,7 @@ using Pribevel.Tests.Cloud;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     /// <summary>
     /// Each viewer test leaves the app signed out at the login page, for the tests after it.

@@ -11,7 +11,7 @@ using Xamarin.Forms;
 using Xunit;
 using MotionEventActions = Android.Views.MotionEventActions;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class ViewerTests : ViewerTest

@@ -18,7 +18,7 @@ using Pribevel.Utils;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class EnviTests : ViewerTest

@@ -7,7 +7,7 @@ using Pribevel.Tests.App;
 using Xunit;
 using MotionEventActions = Android.Views.MotionEventActions;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class DrawingTests : ViewerTest

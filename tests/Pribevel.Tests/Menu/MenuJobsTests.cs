@@ -16,11 +16,11 @@ using Pribevel.Utils;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs13
+namespace Pribevel.Tests.Menu
 {
     /// <summary>
     /// The side menu's jobs, run through the started app. The photo to upload is saved through the
-    /// store as PhotoTaker saves a capture (the capture path is issue 11's).
+    /// store as PhotoTaker saves a capture (the capture path has its own tests).
     /// </summary>
     [Collection(AppCollection.Name)]
     public class MenuJobsTests

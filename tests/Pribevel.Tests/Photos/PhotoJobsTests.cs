@@ -17,14 +17,14 @@ using Pribevel.Store;
 using Pribevel.Store.Models;
 using Pribevel.Tests.App;
 using Pribevel.Tests.Cloud;
-using Pribevel.Tests.Jobs10;
+using Pribevel.Tests.Target;
 using Pribevel.Utils;
 using Xamarin.Forms;
 using Xunit;
 using Keycode = Android.Views.Keycode;
 using MotionEventActions = Android.Views.MotionEventActions;
 
-namespace Pribevel.Tests.Jobs11
+namespace Pribevel.Tests.Photos
 {
     /// <summary>
     /// Taking photos and the image list's actions, through the started app. The target (a new

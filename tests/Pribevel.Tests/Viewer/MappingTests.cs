@@ -10,7 +10,7 @@ using Pribevel.Tests.App;
 using SkiaSharp;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class MappingTests : ViewerTest

@@ -9,10 +9,10 @@ using Pribevel.Tests.App;
 using Xamarin.Forms;
 using MotionEventActions = Android.Views.MotionEventActions;
 
-namespace Pribevel.Tests.Jobs10
+namespace Pribevel.Tests.Target
 {
     /// <summary>
-    /// Steps the issue 10 tests share, on top of the app driver: rows, buttons found by their label or
+    /// Steps the target tests share, on top of the app driver: rows, buttons found by their label or
     /// image, a long press, alert answers, and the way from the main screen to a chosen target.
     /// </summary>
     public static class TargetSteps

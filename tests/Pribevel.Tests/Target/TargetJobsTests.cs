@@ -8,10 +8,10 @@ using Pribevel.Tests.Cloud;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs10
+namespace Pribevel.Tests.Target
 {
     /// <summary>
-    /// Issue 10: the target screen, collections and data sets, imagery types and survey stations, the
+    /// The target screen, collections and data sets, imagery types and survey stations, the
     /// main screen's collection button with Edit and Delete Collection, and the target button's long
     /// press, each through the started app.
     /// </summary>

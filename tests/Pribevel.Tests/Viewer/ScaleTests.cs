@@ -10,7 +10,7 @@ using Pribevel.Store.Metadata;
 using Pribevel.Tests.App;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class ScaleTests : ViewerTest

@@ -6,7 +6,7 @@ using Pribevel.Tests.App;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs12
+namespace Pribevel.Tests.Viewer
 {
     [Collection(AppCollection.Name)]
     public class DeleteRetakeTests : ViewerTest

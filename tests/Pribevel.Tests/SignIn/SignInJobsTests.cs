@@ -22,10 +22,10 @@ using Pribevel.Utils.Services;
 using Xamarin.Forms;
 using Xunit;
 
-namespace Pribevel.Tests.Jobs9
+namespace Pribevel.Tests.SignIn
 {
     /// <summary>
-    /// Issue 9: sign in, the mirror at sign-in, offline sign-in, sign in again on the next start, sign
+    /// Sign in, the mirror at sign-in, offline sign-in, sign in again on the next start, sign
     /// out, and the support package from the login page, each through the started app.
     /// </summary>
     [Collection(AppCollection.Name)]
