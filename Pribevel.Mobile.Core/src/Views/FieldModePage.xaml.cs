@@ -14,7 +14,7 @@ namespace Pribevel.Mobile.Core.Views
         {
             InitializeComponent();
 
-            takePhotoButton.Unfocused += TakePhotoButton_Focused;
+            takePhotoButton.Unfocused += TakePhotoButton_Unfocused;
             // Focus is requested right after the handler is attached, and from then on any focus
             // loss makes the handler ask for it again, so the take-photo button keeps input focus.
             takePhotoButton.Focus();
@@ -31,7 +31,7 @@ namespace Pribevel.Mobile.Core.Views
             base.OnViewModelSet();
         }
 
-        private void TakePhotoButton_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
+        private void TakePhotoButton_Unfocused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             if (!e.IsFocused)
             {
