@@ -901,7 +901,7 @@ namespace Pribevel.Mobile.Core.Services
         {
             // Same pattern as UpdateMetaDataAsync. The image is changed only in memory, and each
             // child is saved one at a time.
-            _Image.MetaDataValues.RemoveMetaDataValuesAsync(
+            _Image.MetaDataValues.RemoveMetaDataValues(
                 serializer.DefinitionKey);
             _Image.UploadStatus = ImageUploadingStatus.WaitingForApproval;
             _Image.UploadError = ImageUploadingError.None;
@@ -910,7 +910,7 @@ namespace Pribevel.Mobile.Core.Services
                 var children = await _storeProvider.Store.GetImageChildrenAsync(_Image.ImageId);
                 foreach (var child in children)
                 {
-                    child.MetaDataValues.RemoveMetaDataValuesAsync(
+                    child.MetaDataValues.RemoveMetaDataValues(
                         serializer.DefinitionKey);
                     child.UploadStatus = ImageUploadingStatus.WaitingForApproval;
                     child.UploadError = ImageUploadingError.None;

@@ -58,9 +58,9 @@ namespace Pribevel.Store.Extensions
         }
 
         /// <summary>
-        /// Despite its name this runs synchronously. A missing definition is not an error.
+        /// A missing definition is not an error.
         /// </summary>
-        public static void RemoveMetaDataValuesAsync(
+        public static void RemoveMetaDataValues(
             this LocalImageMetaData metaData,
             string definition
         )
