@@ -13,8 +13,8 @@ namespace Pribevel.Mobile.Core.Effects
             // Start and last positions are filled in later by the handler that tracks the touch.
             StartLocation = null;
             LastLocation = null;
-            // Starts true; a handler can clear it once the touch moves too far.
-            WithinTolerance = true;
+            // Starts true; the handler that tracks the touch sets it from how far the touch moved.
+            BeyondTolerance = true;
         }
 
         public long Id { private set; get; }
@@ -29,6 +29,6 @@ namespace Pribevel.Mobile.Core.Effects
 
         public Point? LastLocation { set; get; }
 
-        public bool WithinTolerance { set; get; }
+        public bool BeyondTolerance { set; get; }
     }
 }

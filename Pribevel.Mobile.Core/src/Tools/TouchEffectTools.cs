@@ -53,12 +53,11 @@ namespace Pribevel.Mobile.Core.Tools
 
             args.StartLocation = StartLocation;
             args.LastLocation = LastArg.Location;
-            // Despite the name, WithinTolerance receives true when the finger has moved 10 or more
-            // from its start, or has lifted or left.
-            args.WithinTolerance = CheckWithinTolerance(args);
+            // True when the finger has moved 10 or more from its start, or has lifted or left.
+            args.BeyondTolerance = CheckBeyondTolerance(args);
         }
 
-        private bool CheckWithinTolerance(TouchActionEventArgs args)
+        private bool CheckBeyondTolerance(TouchActionEventArgs args)
         {
             bool isBeyondTolerance = false;
 

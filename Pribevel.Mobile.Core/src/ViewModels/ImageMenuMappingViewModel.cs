@@ -131,7 +131,7 @@ namespace Pribevel.Mobile.Core.ViewModels
 					// before touching bound properties.
 					InvokeOnMainThread(() =>
 					{
-						OnMappingUndoRedoStatusAsync(msg);
+						OnMappingUndoRedoStatus(msg);
 					});
 				});
 				_eventService.Subscribe<MappingImageTypeMessage>(this, (msg) =>
@@ -287,7 +287,7 @@ namespace Pribevel.Mobile.Core.ViewModels
 			MasterDetailHelper.HideMasterDetailMenuIfNeeded();
 		}
 
-		private void OnMappingUndoRedoStatusAsync(MappingUndoRedoStatusMessage msg)
+		private void OnMappingUndoRedoStatus(MappingUndoRedoStatusMessage msg)
 		{
 			CanUndo = msg.CanUndo;
 			CanRedo = msg.CanRedo;

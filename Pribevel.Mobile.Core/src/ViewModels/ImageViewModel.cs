@@ -417,7 +417,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             _Drawing.SelectedFeatureChanged += OnSelectedFeatureChanged;
             _TouchEffectTool.TouchActions += OnTouchActions;
 
-            _eventService.Subscribe<MappingUndoRedoStatusMessage>(this, (msg) => InvokeOnMainThread(() => { OnMappingUndoRedoStatusAsync(msg); }));
+            _eventService.Subscribe<MappingUndoRedoStatusMessage>(this, (msg) => InvokeOnMainThread(() => { OnMappingUndoRedoStatus(msg); }));
             _eventService.Subscribe<MappingUndoMessage>(this, (msg) => InvokeOnMainThread(async () => { await Undo(); }));
             _eventService.Subscribe<MappingRedoMessage>(this, (msg) => InvokeOnMainThread(async () => { await Redo(); }));
             _eventService.Subscribe<ClearMappingImageTypeMessage>(this, (msg) => InvokeOnMainThread(async () => { await ClearMappingImageType(msg); }));
@@ -646,8 +646,8 @@ namespace Pribevel.Mobile.Core.ViewModels
                     if (IsMappingInteraction)
                     {
                         // Mapping touches are ignored until a grid and a mapping image exist, and
-                        // only when the touch is within tolerance.
-                        if (Drawable.GridColumns != null && Drawable.GridRows != null && _Mapping.MappingImage != null && arg.WithinTolerance)
+                        // only once the touch has moved beyond the tolerance or ended.
+                        if (Drawable.GridColumns != null && Drawable.GridRows != null && _Mapping.MappingImage != null && arg.BeyondTolerance)
                         {
                             try
                             {
@@ -680,7 +680,7 @@ namespace Pribevel.Mobile.Core.ViewModels
             }
         }
 
-        private void OnMappingUndoRedoStatusAsync(MappingUndoRedoStatusMessage msg)
+        private void OnMappingUndoRedoStatus(MappingUndoRedoStatusMessage msg)
         {
             CanUndo = msg.CanUndo;
         }
