@@ -301,8 +301,8 @@ namespace Pribevel.Mobile.Core.Drawables
                     using var skBitmap = new SkiaSharp.SKBitmap(Columns.Value, Rows.Value, false);
                     using var img = skBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
 
-                    var nrd = new ArraySegment<byte>(img.ToArray());
-                    _MappingImage = new PNGMemoryImage(nrd,
+                    var pngBytes = new ArraySegment<byte>(img.ToArray());
+                    _MappingImage = new PNGMemoryImage(pngBytes,
                                                         skBitmap.Width,
                                                         skBitmap.Height);
                 }
@@ -401,9 +401,9 @@ namespace Pribevel.Mobile.Core.Drawables
                 // cleared map matches an unpainted one.
                 skBitmap.Erase(Color.Empty);
                 using var img = skBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
-                var nrd = new ArraySegment<byte>(img.ToArray());
+                var pngBytes = new ArraySegment<byte>(img.ToArray());
 
-                _MappingImage = new PNGMemoryImage(nrd,
+                _MappingImage = new PNGMemoryImage(pngBytes,
                                                     skBitmap.Width,
                                                     skBitmap.Height);
                 await SaveAsync();

@@ -389,16 +389,16 @@ namespace Pribevel.Mobile.Core.Services
         private string FormatSize(long lSize, bool booleanFormatOnly)
         {
             NumberFormatInfo nfi = new NumberFormatInfo();
-            string formattedSpeed;
+            string formattedSize;
             if (lSize < 1024)
             {
                 if (lSize == 0)
                 {
-                    formattedSpeed = "0";
+                    formattedSize = "0";
                 }
                 else
                 {
-                    formattedSpeed = "1";
+                    formattedSize = "1";
                 }
 
             }
@@ -414,10 +414,10 @@ namespace Pribevel.Mobile.Core.Services
                     size = (long)lSize;
                 }
 
-                formattedSpeed = size.ToString("n", nfi);
-                formattedSpeed = formattedSpeed.Replace(".00", "");
+                formattedSize = size.ToString("n", nfi);
+                formattedSize = formattedSize.Replace(".00", "");
             }
-            return formattedSpeed + "KB";
+            return formattedSize + "KB";
         }
 
         /// <summary>

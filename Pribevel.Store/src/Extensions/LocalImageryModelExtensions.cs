@@ -96,15 +96,15 @@ namespace Pribevel.Store.Extensions
                 // it, and every other value is treated as right.
                 if (!stationCenterline.Equals("Center", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    var stationOffsetValueOld = stationOffset.Value;
+                    var signedStationOffset = stationOffset.Value;
                     if (stationCenterline.Equals("Left", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        stationOffsetValueOld *= -1;
+                        signedStationOffset *= -1;
                     }
 
                     var azimConDir = -azimuth.Value;   //Convert WotingMine Diretion (CW 0=NORTH) into CON (CCW 0=EAST)
-                    distanceHorY += stationOffsetValueOld * Math.Sin(azimConDir * Math.PI / 180d);
-                    distanceHorX += stationOffsetValueOld * Math.Cos(azimConDir * Math.PI / 180d);
+                    distanceHorY += signedStationOffset * Math.Sin(azimConDir * Math.PI / 180d);
+                    distanceHorX += signedStationOffset * Math.Cos(azimConDir * Math.PI / 180d);
                 }
                 // Results are rounded to 6 decimal places.
                 imageryModel.X = Math.Round(stationX.Value + distanceHorX, 6);

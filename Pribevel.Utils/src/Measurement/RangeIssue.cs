@@ -10,9 +10,9 @@ namespace Pribevel.Utils.Measurement
         public RangeIssueType Type { get; }
         public RangeWithId Value { get; }
 
-        public RangeIssue(RangeWithId value, RangeIssueType direction)
+        public RangeIssue(RangeWithId value, RangeIssueType type)
         {
-            Type = direction;
+            Type = type;
             Value = value;
         }
     }
