@@ -72,7 +72,7 @@ namespace Pribevel.Mobile.Core
 		{
 			var		devManager			=	CameraManagerInstance.Current.DeviceManagers().FirstOrDefault(x => x.DeviceName == "NeoSpectraScanner") as SpectraDeviceManager;
 			if (devManager != null)
-				return ((ICamera)devManager.Camera).Name;
+				return devManager.Camera.Name;
 			
 			return string.Empty;
 		}
@@ -98,7 +98,7 @@ namespace Pribevel.Mobile.Core
 				cameraManager.RegisterDeviceManager(devManager);
 			}
 
-			if (devManager.Camera != null && await ((ICamera)devManager.Camera).GetStatus() == CameraStatus.Ready)
+			if (devManager.Camera != null && await devManager.Camera.GetStatus() == CameraStatus.Ready)
 			{
 				devManager.Camera.SaveDirectory = _environmentHelper.DirectoryPictures;
 				return devManager.Camera;

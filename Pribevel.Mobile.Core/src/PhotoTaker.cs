@@ -211,7 +211,7 @@ namespace Pribevel.Mobile.Core
                     var imagery = _existingTarget ?? _profileService.UserSettings.Target.Clone();
                     var imageCaptureResult = imageCaptureResults.First();
 
-                    var image = imageCaptureResult.Images.First() as IMultibandImage;
+                    var image = imageCaptureResult.Images.First();
                     // ENVI images skip rotation, compression and the EXIF location and direction
                     // writes, since those steps act on the image file as a bitmap with EXIF. The
                     // target's coordinates are not set either.

@@ -115,7 +115,7 @@ namespace Pribevel.Profiles
             // The previous value is read only for the telemetry event; a concurrent change between
             // this read and the update is not detected.
             this._selectedProfiles.TryGetValue(typeof(P).Name, out IBaseProfile prevProfile);
-            var result = _selectedProfiles.AddOrUpdate(typeof(P).Name, (IBaseProfile)newSelectedProfile, (oldId, oldValue) => (IBaseProfile)newSelectedProfile);
+            var result = _selectedProfiles.AddOrUpdate(typeof(P).Name, newSelectedProfile, (oldId, oldValue) => newSelectedProfile);
 
             var settings = await GetUserSettingsAsync();
             settings.SetSelectedProfile(typeof(P).Name, id);
@@ -216,7 +216,7 @@ namespace Pribevel.Profiles
                 // profile is the one selected.
                 if (selectedProfile != null && item.Id == selectedProfile.Id)
                 {
-                    this._selectedProfiles.AddOrUpdate(typeof(P).Name, (IBaseProfile)item, (oldId, oldValue) => (IBaseProfile)item);
+                    this._selectedProfiles.AddOrUpdate(typeof(P).Name, item, (oldId, oldValue) => item);
                 }
 
 
@@ -582,7 +582,7 @@ namespace Pribevel.Profiles
                             this._selectedProfiles.TryGetValue(typeof(P).Name, out IBaseProfile selectedProfile);
                             if (selectedProfile != null && id == selectedProfile.Id)
                             {
-                                this._selectedProfiles.AddOrUpdate(typeof(P).Name, (IBaseProfile)result, (oldId, oldValue) => (IBaseProfile)result);
+                                this._selectedProfiles.AddOrUpdate(typeof(P).Name, result, (oldId, oldValue) => result);
                             }
                         }
                         // The list is changed inside worker jobs; that is safe only if the worker

@@ -73,7 +73,7 @@ namespace Pribevel.Utils
         public static string ToKey(this Guid? idMyabe)
         {
             var val = idMyabe ?? Guid.Empty;
-            return val == Guid.Empty ? (string)null : val.ToString().ToLowerInvariant();
+            return val == Guid.Empty ? null : val.ToString().ToLowerInvariant();
         }
 
         /// <summary>

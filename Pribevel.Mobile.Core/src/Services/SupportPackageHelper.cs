@@ -407,11 +407,11 @@ namespace Pribevel.Mobile.Core.Services
                 long size = 0;
                 if (!booleanFormatOnly)
                 {
-                    size = (long)(lSize / 1024);
+                    size = lSize / 1024;
                 }
                 else
                 {
-                    size = (long)lSize;
+                    size = lSize;
                 }
 
                 formattedSize = size.ToString("n", nfi);

@@ -560,11 +560,11 @@ namespace Pribevel.Store.DB
             builder.AddAndEqualsQuery(() => imageryParams.CheckImageryName, "I.ImageryName", imageryParams.ImageryName);
             // Depth and coordinates are compared with exact floating-point equality, so a value
             // that went through a different calculation may not match a stored row.
-            builder.AddAndEqualsQuery(() => imageryParams.CheckStartDepth, "I.StartDepth", (double?)imageryParams.StartDepth);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckEndDepth, "I.EndDepth", (double?)imageryParams.EndDepth);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckX, "I.X", (double?)imageryParams.X);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckY, "I.Y", (double?)imageryParams.Y);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckZ, "I.Z", (double?)imageryParams.Z);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckStartDepth, "I.StartDepth", imageryParams.StartDepth);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckEndDepth, "I.EndDepth", imageryParams.EndDepth);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckX, "I.X", imageryParams.X);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckY, "I.Y", imageryParams.Y);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckZ, "I.Z", imageryParams.Z);
             builder.AddAndEqualsQuery(() => filterByActiveUser, "I.UserId", userId.ToKey());
 
             return await database.QueryAsync<LocalImagery>(builder.GetQueryString(), builder.GetQueryParameters());
@@ -974,11 +974,11 @@ namespace Pribevel.Store.DB
             builder.AddAndEqualsQuery(() => !imageryParams.CollectionId.IsEmpty(), "IM.CollectionId", imageryParams.CollectionId.ToKey());
             builder.AddAndEqualsQuery(() => !imageryParams.ImageryTypeId.IsEmpty(), "IM.ImageryTypeId", imageryParams.ImageryTypeId.ToKey());
             builder.AddAndEqualsQuery(() => imageryParams.CheckImageryName, "IM.ImageryName", imageryParams.ImageryName);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckStartDepth, "IM.StartDepth", (double?)imageryParams.StartDepth);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckEndDepth, "IM.EndDepth", (double?)imageryParams.EndDepth);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckX, "IM.X", (double?)imageryParams.X);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckY, "IM.Y", (double?)imageryParams.Y);
-            builder.AddAndEqualsQuery(() => imageryParams.CheckZ, "IM.Z", (double?)imageryParams.Z);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckStartDepth, "IM.StartDepth", imageryParams.StartDepth);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckEndDepth, "IM.EndDepth", imageryParams.EndDepth);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckX, "IM.X", imageryParams.X);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckY, "IM.Y", imageryParams.Y);
+            builder.AddAndEqualsQuery(() => imageryParams.CheckZ, "IM.Z", imageryParams.Z);
             builder.AddAndEqualsQuery(() => !targ.ImageTypeTargetId.IsEmpty(), "I.ImageTypeID", targ.ImageTypeTargetId.ToKey());
             builder.AddAndEqualsQuery(() => filterByActiveUser, "IM.UserId", userId.ToKey());
             builder.AddAndEqualsQuery(() => filterByActiveUser, "I.UserId", userId.ToKey());

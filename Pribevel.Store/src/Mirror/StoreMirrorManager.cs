@@ -599,7 +599,7 @@ namespace Pribevel.Store.Mirror
                     // The injected mirror manager is disposed here, so this class owns it.
                     // Unsubscribing comes first, so no status event reaches a disposed instance.
                     _mirrorManager.OnJobStatusChanged -= OnJobStatusChanged;
-                    ((IDisposable)_mirrorManager).Dispose();
+                    _mirrorManager.Dispose();
                 }
 
                 // The flag makes repeated Dispose calls do nothing.
