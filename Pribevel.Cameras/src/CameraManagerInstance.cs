@@ -12,9 +12,7 @@ namespace Pribevel.Cameras
 
         private static CameraManager CreateManagerInstance()
         {
-            CameraManager cm = new CameraManager();
-
-            return cm;
+            return new CameraManager();
         }
     }
 }

@@ -178,8 +178,7 @@ namespace Pribevel.Mobile.Core
 
 		public		override	Task			Startup()
 		{
-			var			instance		=			TelemetryLogger.Instance;
-			instance?.LogApplicationStart();
+			TelemetryLogger.Instance?.LogApplicationStart();
 
 			return base.Startup();
 		}

@@ -182,9 +182,7 @@ namespace Pribevel.Mobile.Core
         }
         private async Task<ICamera> GetNeoSpectra()
         {
-            var camera = await _neoSpectraScanner.GetNeoSpectraCameraAsync();
-
-            return camera;
+            return await _neoSpectraScanner.GetNeoSpectraCameraAsync();
         }
         private void SubscribeToCameraManagerEvents()
         {

@@ -179,8 +179,7 @@ namespace Pribevel.Profiles
                     throw new ArgumentException("Invalid user id.");
                 }
                 var serializedProfile = await db.GetSerializedProfileByIdAsync(activeUserId, FilterByActiveUser, id);
-                var result = await this.DeserializeProfile(serializedProfile, serializer);
-                return result;
+                return await this.DeserializeProfile(serializedProfile, serializer);
             });
         }
 

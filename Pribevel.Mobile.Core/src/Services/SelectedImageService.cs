@@ -634,8 +634,7 @@ namespace Pribevel.Mobile.Core.Services
         {
             // Depths are required only for line geometry. With no imagery type they are not
             // required.
-            var depthFieldsRequired = ImageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Line;
-            DepthFieldsRequired = depthFieldsRequired;
+            DepthFieldsRequired = ImageryType?.GeometryType == LocalImageryTypeModel.GeometryTypes.Line;
             
             CheckImageryName();
         }

@@ -883,9 +883,7 @@ namespace Pribevel.Store.DB
                 ImageTypeIds = new[] { imageTypeId }
             });
 
-            bool result = !images.Any();
-
-            return result;
+            return !images.Any();
         }
 
         internal async Task<bool> CanUpdateLocalImageAsync(Guid userId, bool filterByActiveUser, Guid imageId, Guid imageryId, Guid imageTypeId)
@@ -898,9 +896,7 @@ namespace Pribevel.Store.DB
 
             // The image being updated is left out, so saving it without changing its type does not
             // count as a clash with itself.
-            bool result = !images.Any(i => i.ImageId != imageId);
-
-            return result;
+            return !images.Any(i => i.ImageId != imageId);
         }
 
         internal async Task<DBImageModel> GetImageByIdAsync(Guid userId, bool filterByActiveUser, Guid id)

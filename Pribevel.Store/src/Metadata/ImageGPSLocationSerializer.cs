@@ -96,9 +96,7 @@ namespace Pribevel.Store.Metadata
 
             var json = JsonHelper.TrySerialize(metadata, _jsonSerializerSettings);
 
-            var deserialized = JsonHelper.TryDeserialize<object>(json, () => null);
-
-            return deserialized;
+            return JsonHelper.TryDeserialize<object>(json, () => null);
         }
     }
 }

@@ -158,8 +158,7 @@ namespace Pribevel.Store.Mirror
             // from the full images.
             var thumbDirProvider = new MirrorImageThumbnailDirectoryProvider(_data.DirectoryProvider);
 
-            var thumbnailFilePath = await _nativesupport.CreateThumbnailFile(thumbDirProvider.Directory, srcFilePath);
-            return thumbnailFilePath;
+            return await _nativesupport.CreateThumbnailFile(thumbDirProvider.Directory, srcFilePath);
         }
 
         public IMultibandImage BuildImage(string filePath, string thumbnailPath)
