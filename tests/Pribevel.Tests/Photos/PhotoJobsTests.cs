@@ -283,17 +283,17 @@ namespace Pribevel.Tests.Photos
         [Fact]
         public async Task NeoSpectraChosenInSettingsConnectsTheScannerAndSavesTheReadingAsAnEnviImage()
         {
-            Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-J11");
+            Environment.SetEnvironmentVariable("PRIBEVEL_NEOSPECTRA_NAME", "NS-Photo");
             // The adapter reads the name only when first made (another test may have made it first).
             var adapter = (Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter;
             adapter.DevicesInRange.Clear();
-            adapter.DevicesInRange.Add(new Plugin.BLE.NeoSpectraDevice("NS-J11"));
+            adapter.DevicesInRange.Add(new Plugin.BLE.NeoSpectraDevice("NS-Photo"));
             await SetTargetAndMode(profile => { });
             await _app.OpenMenu();
             await _app.Tap("Settings");
             await _app.Tap((VisualElement)ActivityHost.Run(() => _app.Shown().OfType<RadioButton>().First(r => (string)r.Content == "NeoSpectra Scanner")));
             await _app.Tap("Connect");
-            await _app.Find("NS-J11");
+            await _app.Find("NS-Photo");
             await _app.Back();
             // The choice is read back from the stored profile, as after a restart.
             await _app.WaitUntil(() => Profiles.Manager.GetProfileByIdAsync(Profiles.ActiveProfile.Id, MobileProfileSerializer.Current).Result.UseNeoSpectraScanner);
@@ -304,7 +304,7 @@ namespace Pribevel.Tests.Photos
             var image = (await Images()).Single();
             Assert.Equal("image/envi", image.MimeType);
             Assert.True(File.Exists(image.Filename));
-            Assert.Equal("NS-J11", Mvx.IoCProvider.Resolve<INeoSpectraScanner>().GetConnectedDeviceName());
+            Assert.Equal("NS-Photo", Mvx.IoCProvider.Resolve<INeoSpectraScanner>().GetConnectedDeviceName());
             _app.AssertNoErrors();
         }
     }

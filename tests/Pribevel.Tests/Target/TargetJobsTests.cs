@@ -21,7 +21,7 @@ namespace Pribevel.Tests.Target
         private readonly AppDriver _app;
 
         // Collection names are new in every test, as the app and its store live for the whole run.
-        private readonly string _name = "J10" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
+        private readonly string _name = "TGT" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();
 
         public TargetJobsTests(AppDriver app)
         {

@@ -102,7 +102,7 @@ namespace Pribevel.Tests.Viewer
                 await app.TapRow("Exploration");
             }
             await app.Tap("New");
-            var name = "J12-" + ++_collections;
+            var name = "VIEWER-" + ++_collections;
             await app.Type("Name", name);
             await app.Tap(await app.Shown<Button>());
             await app.TapRow(name);
