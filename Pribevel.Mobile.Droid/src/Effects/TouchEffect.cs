@@ -79,17 +79,14 @@ namespace Pribevel.Mobile.Droid.Effects
 					for (pointerIndex = 0; pointerIndex < motionEvent.PointerCount; pointerIndex++)
 					{
 						id = motionEvent.GetPointerId(pointerIndex);
+						senderView.GetLocationOnScreen(twoIntArray);
+						screenPointerCoords = new Point(twoIntArray[0] + motionEvent.GetX(pointerIndex), twoIntArray[1] + motionEvent.GetY(pointerIndex));
 						if (capture)
 						{
-							senderView.GetLocationOnScreen(twoIntArray);
-							screenPointerCoords = new Point(twoIntArray[0] + motionEvent.GetX(pointerIndex), twoIntArray[1] + motionEvent.GetY(pointerIndex));
 							FireEvent(this, id, TouchActionType.Moved, screenPointerCoords, true);
 						}
 						else
 						{
-							// Uses screenPointerCoords worked out for the pointer being looped over.
-							senderView.GetLocationOnScreen(twoIntArray);
-							screenPointerCoords = new Point(twoIntArray[0] + motionEvent.GetX(pointerIndex), twoIntArray[1] + motionEvent.GetY(pointerIndex));
 							CheckForBoundaryHop(id, screenPointerCoords);
 							if (idToEffectDictionary.ContainsKey(id))
 							{
