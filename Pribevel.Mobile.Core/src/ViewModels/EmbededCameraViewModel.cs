@@ -370,10 +370,14 @@ namespace Pribevel.Mobile.Core.ViewModels
             for (int i = 0; i < max; i++)
             {
                 string filePath = Path.Combine(logPath, $"mobile_capture-{i}.log");
-                if (File.Exists(filePath) && File.GetLastWriteTimeUtc(filePath) >= newestWrite)
+                if (File.Exists(filePath))
                 {
-                    newestWrite = File.GetLastWriteTimeUtc(filePath);
-                    nextIndex = (i + 1) % max;
+                    DateTime writeTime = File.GetLastWriteTimeUtc(filePath);
+                    if (writeTime >= newestWrite)
+                    {
+                        newestWrite = writeTime;
+                        nextIndex = (i + 1) % max;
+                    }
                 }
             }
             string logFile = Path.Combine(logPath, $"mobile_capture-{nextIndex}.log");
