@@ -33,8 +33,8 @@ namespace Pribevel.Cameras.NeoSpectra
         public event CameraStreamingEventHandler OnCameraStreamEvent;
 
         /// <summary>
-        /// Created lazily by GetStatus, InitializeAsync, StartCaptureAsync or UpdateSettingsAsync,
-        /// and set back to null by ReleaseAsync so the next call builds a new one.
+        /// Created lazily by GetStatus, InitializeAsync, TakeBackgroundScan, StartCaptureAsync or
+        /// UpdateSettingsAsync, and set back to null by ReleaseAsync so the next call builds a new one.
         /// </summary>
         ConnectionService _ConnectionService;
 
@@ -130,10 +130,11 @@ namespace Pribevel.Cameras.NeoSpectra
         }
 
         /// <summary>
-        /// Uses the existing connection; it does not create or open one first.
+        /// Connects first, as a capture does, when there is no open connection.
         /// </summary>
         public async Task TakeBackgroundScan(List<ICameraSensor> sensors = null, CancellationToken ct = default)
         {
+            await InitializeAsync();
             await _ConnectionService.TakeBackgroundScan();
         }
 

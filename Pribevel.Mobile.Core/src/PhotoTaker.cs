@@ -10,7 +10,6 @@ using Pribevel.Mobile.Core.Messaging;
 using Pribevel.Mobile.Core.Profiles;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Store;
-using Pribevel.Store.Exceptions;
 using Pribevel.Store.Extensions;
 using Pribevel.Store.Metadata;
 using Pribevel.Store.Models;
@@ -138,9 +137,9 @@ namespace Pribevel.Mobile.Core
 
         public void CancelCapture()
         {
-            // SetResult throws if the task has already completed, for example when the capture
-            // finished or failed before the cancel call.
-            _completionSource?.SetResult(false);
+            // The task may have completed already, when the capture finished or failed before the
+            // cancel call; it then keeps that result.
+            _completionSource?.TrySetResult(false);
 
             if ((_captureStopwatch != null) && (_captureStopwatch.IsRunning))
             {
@@ -260,16 +259,14 @@ namespace Pribevel.Mobile.Core
                     success = true;
                 }
             }
-            catch (StoreException e)
+            catch (Exception e)
             {
                 _alertService.LongAlert(e.Message);
             }
             finally
             {
                 // Runs on every exit path, including when the result list is empty or has no
-                // images, so the returned task always completes and _isBusy is cleared. Exceptions
-                // other than StoreException escape this async void handler after the finally
-                // block.
+                // images, so the returned task always completes and _isBusy is cleared.
                 CompleteTask(success);
             }
         }

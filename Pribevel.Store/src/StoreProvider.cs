@@ -32,6 +32,8 @@ namespace Pribevel.Store
             // The old store is disposed before the new one opens; if the user id is empty, Store
             // becomes null.
             Store?.Dispose();
+            // A given storage path is where the store keeps uploaded files.
+            if (!string.IsNullOrWhiteSpace(storagePath)) { _appConfig.DataFolder = storagePath; }
             Store = StoreManagerInstance.GetStoreForUser(userId, 
                                                          _nativeSupport,
                                                          _appConfig,

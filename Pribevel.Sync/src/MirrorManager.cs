@@ -85,17 +85,18 @@ namespace Pribevel.Sync
 				MirrorCompleted();
 		}
 
-		void MirrorCompleted()
+		void MirrorCompleted(bool jobsProcessed = true)
 		{
 			lock (_lock)
 			{
 				// Both the last finishing job and Cancel reach here; the flag under the lock lets
-				// SetComplete run once per run, since SetResult throws on a second call.
+				// SetComplete run once per run, since SetResult throws on a second call. A
+				// cancelled run completes with false.
 				if (!_wasStopped)
 				{
 					_wasStopped = true;
 					_activeJobs.Clear(); // clear any
-					SetComplete(true);
+					SetComplete(jobsProcessed);
 				}
 			}
 		}
@@ -164,7 +165,7 @@ namespace Pribevel.Sync
 			ThrowIfDisposed();
 
 			_cancellationSource.Cancel();
-			MirrorCompleted();
+			MirrorCompleted(false);
 
 			// A cancelled ActionBlock accepts no more jobs, so a fresh token source and block are
 			// built for the next MirrorAsync.

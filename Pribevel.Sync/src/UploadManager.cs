@@ -151,9 +151,9 @@ namespace Pribevel.Sync
 			ThrowIfDisposed();
 
 			_activeJobsCancellationSource.Cancel();
-			// Completion is forced here rather than waiting for jobs to observe the token; jobs
-			// that finish later find _wasStopped set and change nothing.
-			UploadCompleted();
+			// Completion (false) is forced here rather than waiting for jobs to observe the token;
+			// jobs that finish later find _wasStopped set and change nothing.
+			UploadCompleted(false);
 
 			// The cancelled block rejects further posts, so a new token source and block are
 			// created for the next UploadAsync.
@@ -166,7 +166,7 @@ namespace Pribevel.Sync
 				throw new ObjectDisposedException(nameof(UploadManager));
 		}
 
-		void UploadCompleted()
+		void UploadCompleted(bool jobsProcessed = true)
 		{
 			// this could be called by cancel token causing 2
 			lock (_lock)
@@ -177,7 +177,7 @@ namespace Pribevel.Sync
 				{
 					_wasStopped = true;
 					_activeJobs.Clear(); // clear any
-					SetComplete(true);       // Set task complete
+					SetComplete(jobsProcessed);       // Set task complete
 				}
 			}
 		}

@@ -197,8 +197,8 @@ namespace Pribevel.Utils
             // remove filename
             var filterPath = file.Replace(Path.GetFileName(file), "");
             // Throws if StartDirectory is null or empty, because Replace rejects an empty
-            // oldValue.
-            filterPath = filterPath.Replace(rule.StartDirectory, "");
+            // oldValue. A trailing separator on it is left in the path for the Substring below.
+            filterPath = filterPath.Replace(rule.StartDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), "");
 
             // Drops the leading separator left after removing StartDirectory and the trailing one
             // left after removing the file name. For example, "\w\d\" becomes "w\d". Throws when
@@ -215,12 +215,19 @@ namespace Pribevel.Utils
             else
                 folders = filterPath.Split(Path.AltDirectorySeparatorChar);
 
-            var pathOrderList = rule.FolderStructure.Split(new Char[] { '\\' }); ;
-            // Throws whenever the folder depth differs from FolderStructure, even when throwExc is
-            // false.
+            // A blank FolderStructure reads the default layout that GetFolderPath writes.
+            var locations = new[] { rule.WorkspaceLocation, rule.DatasetLocation, rule.CollectionLocation, rule.ImageryTypeLocation, rule.ImageTypeLocation };
+            var pathOrderList = string.IsNullOrWhiteSpace(rule.FolderStructure)
+                ? new[] { "w", "d", "c", "it", "t" }.Where((folder, i) => locations[i] != SourceLocation.FixedNoPath).ToArray()
+                : rule.FolderStructure.Split(new Char[] { '\\' }); ;
+            // On a folder depth that differs from the structure, the target is returned unchanged
+            // unless throwExc is set.
             if (folders.Length != pathOrderList.Length)
             {
-                throw new ArgumentException("Unknown folder path " + file);
+                if (throwExc)
+                    throw new ArgumentException("Unknown folder path " + file);
+                else
+                    return val;
             }
 
             for (int i = 0; i < pathOrderList.Length; i++)

@@ -39,7 +39,7 @@ namespace Pribevel.Imaging.OCR
                     break;
                 case "collection":
                     // Normalised to upper case with hyphens: "core box a" becomes "CORE-BOX-A".
-                    NamedResult.CollectionTargetName = (val as string).ToUpper().Replace(" ", "-");
+                    NamedResult.CollectionTargetName = (val as string)?.ToUpper().Replace(" ", "-");
                     break;
                 case "imagerytype":
                     NamedResult.ImageryTypeTargetName = val as string;

@@ -26,8 +26,8 @@ namespace Pribevel.Mobile.Core.Services
             OrientationMeasurement result = null;
             GetAverageOrientation(readings, x =>
             {
-                handover.Signal();
                 result = x;
+                handover.Signal();
             });
             while ( handover.CurrentCount == 1 )
             {

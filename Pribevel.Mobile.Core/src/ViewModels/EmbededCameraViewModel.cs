@@ -17,6 +17,7 @@ using Pribevel.Cameras;
 using Pribevel.Cameras.Mobile;
 using Pribevel.Store;
 using Pribevel.Store.Extensions;
+using Pribevel.Store.Models;
 
 using Pribevel.Store.Events;
 
@@ -229,7 +230,9 @@ namespace Pribevel.Mobile.Core.ViewModels
             var profile = _profileService.ActiveProfile;
             await RaisePropertyChanged(() => ShowPreviewSurface);
 
-            await _storeProvider.Store.GetLocalImageryTypeByIdAsync(UserSettings?.Target?.ImageryTypeTargetId ?? Guid.Empty);
+            var lit = await _storeProvider.Store.GetLocalImageryTypeByIdAsync(UserSettings?.Target?.ImageryTypeTargetId ?? Guid.Empty);
+            // As in field mode, only linear imagery shows the depth instead of the shot count.
+            _IsTraceImagery = lit != null && lit.GeometryType == LocalImageryTypeModel.GeometryTypes.Linear;
 
             await RaisePropertyChanged(() => ImageCount);
         }

@@ -591,13 +591,11 @@ namespace Pribevel.Mobile.Core.ViewModels
 
                     if (result != null)
                     {
-                        // The target is captured before the save, and the save is queued onto the
-                        // main thread without being awaited. The depth increment and the refresh
-                        // can therefore run against settings that do not yet hold the new
-                        // collection id.
+                        // The save is awaited, so the depth increment and the refresh run against
+                        // settings that hold the new collection id.
                         var target = _profileService.UserSettings.Target;
 
-                        InvokeOnMainThread(async () => await _profileService.SaveUserSettings((settings) => settings.Target.CollectionTargetId = result.Id));
+                        await _profileService.SaveUserSettings((settings) => settings.Target.CollectionTargetId = result.Id);
 
                         await ImageryHelper.AutoIncrementImageryDepth(_storeProvider, _profileService, target);
 

@@ -22,6 +22,7 @@ using MvvmCross;
 using System.Threading.Tasks;
 using Pribevel.Mobile.Core.Services;
 using Pribevel.Store;
+using Pribevel.Telemetry;
 using IMvxIoCProvider = MvvmCross.IoC.IMvxIoCProvider;
 using MvvmCross.IoC;
 using MvvmCross.Platforms.Android;
@@ -109,6 +110,12 @@ namespace Pribevel.Mobile.Droid.Controls
                     bool permissionGranted = await CheckPermissions();
                     var photoTaker = new PhotoTaker(InitializeLiveView, _storeProvider, _profileService);
                     await photoTaker.TakePhotoAndSave(false);
+                }
+                catch (Exception e)
+                {
+                    // The task that StartNew returns is not observed, so a failure is reported here.
+                    TelemetryLogger.Instance.LogException(e);
+                    Mvx.IoCProvider.Resolve<IAlertMessage>().LongAlert("Error Taking photo. " + e.Message);
                 }
                 finally
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Text;
 using System.Threading.Tasks;
 using Pribevel.Shared.IO.Classes;
@@ -94,16 +95,16 @@ namespace Pribevel.Store.DB
         }
 
         /// <summary>
-        /// The filter is a Func rather than an expression, so SQLite-net cannot turn it into SQL.
-        /// Only the first match is returned, even though the name is plural.
+        /// The filter is an expression, so SQLite-net turns it into SQL. Only the first match is
+        /// returned, even though the name is plural.
         /// </summary>
-        internal Task<T> GetItemsAsync<T>(Guid userId, bool filterByActiveUser, Func<T, bool> filter) where T : class, IIdentifyable, IModel, new()
+        internal Task<T> GetItemsAsync<T>(Guid userId, bool filterByActiveUser, Expression<Func<T, bool>> filter) where T : class, IIdentifyable, IModel, new()
         {
             string userIdAsString = userId.ToKey();
 
             return database.Table<T>()
-                .Where(i => filter(i)
-                            && (!filterByActiveUser || i.UserId == userIdAsString))
+                .Where(filter)
+                .Where(i => !filterByActiveUser || i.UserId == userIdAsString)
                 .FirstOrDefaultAsync();
         }
 

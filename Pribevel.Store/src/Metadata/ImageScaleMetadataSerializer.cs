@@ -42,18 +42,17 @@ namespace Pribevel.Store.Metadata
         {
             ImageScaleMetadata model;
 
-            // SafeGet's default of 0 turns into "0", which parses, so a missing number reads as 0
-            // and not as the fallback. The fallback only applies to stored text that does not
-            // parse, e.g. "abc" for RulerLength gives 1.
+            // A missing number reads as null, which does not parse, so it gets the fallback, as
+            // stored text that does not parse does, e.g. "abc" for RulerLength gives 1.
             model = values == null ? null : new ImageScaleMetadata
             {
                 References = JsonHelper.TryDeserialize<System.Collections.Generic.List<ImageScaleMetadata.Reference>>(values.Values.SafeGet("References", () => string.Empty)?.ToString(), () => new System.Collections.Generic.List<ImageScaleMetadata.Reference>(), _jsonSerializerSettings),
-                RulerLength = double.TryParse(values.Values.SafeGet("RulerLength", () => 0)?.ToString(), out var rulerLength) ? rulerLength : 1d,
-                AspectRatio = double.TryParse(values.Values.SafeGet("AspectRatio", () => 0)?.ToString(), out var orientation) ? orientation : 1d,
+                RulerLength = double.TryParse(values.Values.SafeGet("RulerLength", () => null)?.ToString(), out var rulerLength) ? rulerLength : 1d,
+                AspectRatio = double.TryParse(values.Values.SafeGet("AspectRatio", () => null)?.ToString(), out var orientation) ? orientation : 1d,
                 // Quaternion
                 Orientation = JsonHelper.TryDeserialize<ImageScaleMetadata.CustomQuaternion>(values.Values.SafeGet("Orientation", () => string.Empty)?.ToString(), () => new ImageScaleMetadata.CustomQuaternion(0f, 0f, 0f, 0f), _jsonSerializerSettings),
-                HorizontalFOV = double.TryParse(values.Values.SafeGet("HorizontalFOV", () => 0)?.ToString(), out var horizontalFOV) ? horizontalFOV : 45d,
-                VerticalFOV = double.TryParse(values.Values.SafeGet("VerticalFOV", () => 0)?.ToString(), out var verticalFOV) ? verticalFOV : 35d,
+                HorizontalFOV = double.TryParse(values.Values.SafeGet("HorizontalFOV", () => null)?.ToString(), out var horizontalFOV) ? horizontalFOV : 45d,
+                VerticalFOV = double.TryParse(values.Values.SafeGet("VerticalFOV", () => null)?.ToString(), out var verticalFOV) ? verticalFOV : 35d,
                 Offset = double.TryParse(values.Values.SafeGet("Offset", () => 0)?.ToString(), out var offset) ? offset : 0d
             };
 

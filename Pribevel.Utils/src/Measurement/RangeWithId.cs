@@ -81,9 +81,9 @@ namespace Pribevel.Utils.Measurement
             RangeWithId nextItem = null;
             foreach (var item in orderedItems)
             {
-                // Items come sorted by Start, so the last match is the closest preceding range by
-                // order.
-                if (tolerance.AreEqual(item.End, Start) || item.End < Start)
+                // The closest preceding range is the one that ends deepest, which need not be the
+                // last by Start.
+                if ((tolerance.AreEqual(item.End, Start) || item.End < Start) && (previousItem == null || previousItem.End <= item.End))
                 {
                     previousItem = item;
                 }

@@ -50,7 +50,7 @@ namespace Pribevel.Tests.Sync
             await waiting.Started.Task;
             manager.Cancel();
 
-            Assert.True(await run);
+            Assert.False(await run);
             await waiting.Finished.Task;
             Assert.Equal((MirrorStatus.Failed, MirrorError.Cancelled), (statuses[waiting].Last().Status, statuses[waiting].Last().Error));
 

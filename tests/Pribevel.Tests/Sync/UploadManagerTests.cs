@@ -63,7 +63,7 @@ namespace Pribevel.Tests.Sync
             await waiting.Started.Task;
             manager.Cancel();
 
-            Assert.True(await run);
+            Assert.False(await run);
             await waiting.Finished.Task;
             await Task.Delay(100);
             Assert.Equal((UploadingStatus.Error, UploadingError.Cancelled), (reported.Last().Item2, reported.Last().Item3));

@@ -9,9 +9,15 @@ namespace Pribevel.Tests.Utils
     {
         private static readonly NamedTargetPathRule Rule = new NamedTargetPathRule { StartDirectory = Path.Combine(Path.GetTempPath(), "mirror") };
 
-        [Fact]
-        public void PathBuiltFromATargetReadsBackToTheSameTarget()
+        // The same path reads back under the default layout (a blank structure) and under a start
+        // folder given with a trailing separator.
+        [Theory]
+        [InlineData("w\\d\\c\\it\\t", "")]
+        [InlineData("", "")]
+        [InlineData("w\\d\\c\\it\\t", "/")]
+        public void PathBuiltFromATargetReadsBackToTheSameTarget(string folderStructure, string startDirectoryEnd)
         {
+            var rule = new NamedTargetPathRule { StartDirectory = Rule.StartDirectory + startDirectoryEnd, FolderStructure = folderStructure };
             var target = new NamedImageryTarget
             {
                 WorkspaceTargetName = "Site",
@@ -23,10 +29,10 @@ namespace Pribevel.Tests.Utils
                 EndDepth = 12,
             };
 
-            var path = PathTargetConverter.GetFullPathWithoutExtension(target, Rule);
+            var path = PathTargetConverter.GetFullPathWithoutExtension(target, rule);
             Assert.Equal(Path.Combine(Rule.StartDirectory, "Site", "Drilling", "HOLE01", "Core", "Dry", "HOLE01_" + 10.5.ToString() + "_12_Dry"), path);
 
-            var read = PathTargetConverter.ReadFullPath(path + ".jpg", Rule);
+            var read = PathTargetConverter.ReadFullPath(path + ".jpg", rule);
 
             Assert.Equal("Site", read.WorkspaceTargetName);
             Assert.Equal("Drilling", read.DatasetTargetName);
@@ -47,11 +53,12 @@ namespace Pribevel.Tests.Utils
         }
 
         [Fact]
-        public void FolderPathOfAnotherDepthIsRefused()
+        public void FolderPathOfAnotherDepthIsLeftUnreadOrRefused()
         {
             var path = Path.Combine(Rule.StartDirectory, "Site", "Drilling", "HOLE01_10.5_12_Dry.jpg");
 
-            Assert.Throws<ArgumentException>(() => PathTargetConverter.ReadFolderPath(path, Rule));
+            Assert.Null(PathTargetConverter.ReadFolderPath(path, Rule).WorkspaceTargetName);
+            Assert.Throws<ArgumentException>(() => PathTargetConverter.ReadFolderPath(path, Rule, throwExc: true));
         }
     }
 }

@@ -87,6 +87,11 @@ namespace Pribevel.Tests.Utils
 
             Assert.Equal(closestBelow, target.Issues.Single(i => i.Type == RangeIssueType.GapBefore).Value);
             Assert.Equal(closestAbove, target.Issues.Single(i => i.Type == RangeIssueType.GapAfter).Value);
+
+            // Below, the closest is the range that ends deepest, not the one that starts last.
+            var touched = Range(5, 6);
+            touched.FlagIssues(new[] { Range(0, 5), Range(3, 4) }, new Tolerance());
+            Assert.False(touched.HasGap());
         }
     }
 }

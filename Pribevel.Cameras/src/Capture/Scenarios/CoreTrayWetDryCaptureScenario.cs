@@ -11,8 +11,8 @@ public class CoreTrayWetDryCaptureScenario {
     public CameraSettings WetSettings { get; set; }
 
     /// <summary>
-    /// Builds a pipeline with one trigger that captures only the dry core-tray image. The wet
-    /// properties are not read here, so they have no effect on the result.
+    /// Builds a pipeline with two triggers: the dry core-tray image, then the wet one. The wet
+    /// imagery type name is not read, since the pipeline holds one imagery type.
     /// </summary>
     public static CapturePipeline Generate(CoreTrayWetDryCaptureScenario scenario) {
 
@@ -30,6 +30,13 @@ public class CoreTrayWetDryCaptureScenario {
         };
         trigger.OutputTargets.Add(output);
         pipeline.Operations.Add(trigger);
+        var wetTrigger = new CaptureTriggerOperation();
+        wetTrigger.OutputTargets.Add(new CaptureOperationTarget {
+            ImageTypeName = scenario.WetImageTypeName,
+            Settings = scenario.WetSettings,
+            TargetSensorSource = SensorSources.CoreTray,
+        });
+        pipeline.Operations.Add(wetTrigger);
         return pipeline;
 
     }
