@@ -36,7 +36,7 @@ namespace Pribevel.Mobile.Core.ViewModels
         /// Raised with an index into ImageItems so the view can scroll to that item. The raise is
         /// always marshalled to the main thread.
         /// </summary>
-        private readonly IMvxInteraction<Int32> _scrollToInteraction = new MvxInteraction<Int32>();
+        private readonly MvxInteraction<Int32> _scrollToInteraction = new MvxInteraction<Int32>();
         public IMvxInteraction<Int32> ScrollToInteraction => _scrollToInteraction;
 
         #region Fields

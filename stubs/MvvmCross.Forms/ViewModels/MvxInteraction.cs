@@ -1,5 +1,4 @@
 // Stand-in for MvvmCross' interactions: a view model raises a request, the bound view handles it.
-// Raise is on the interface because the app raises through an IMvxInteraction<T> field.
 using System;
 using MvvmCross.Base;
 
@@ -8,8 +7,6 @@ namespace MvvmCross.ViewModels
     public interface IMvxInteraction<T>
     {
         event EventHandler<MvxValueEventArgs<T>> Requested;
-
-        void Raise(T request);
     }
 
     public class MvxInteraction<T> : IMvxInteraction<T>
